@@ -1,0 +1,6 @@
+namespace LanvaVel.CustomControls;
+
+partial class FullKeyboardView: ContentView
+{
+   
+}

@@ -1,0 +1,7 @@
+namespace LanvaVel.Models
+{
+    /// <summary>
+    /// Ordered from most to least available; the order fixes the int values.
+    /// </summary>
+    public enum ProductStockStatuses { InStock, NearEnd, OutOfStock }
+}

@@ -1,0 +1,118 @@
+using FreshMvvm.Maui;
+using LanvaVel.Utilities;
+using LanvaVel.ViewModels;
+using FenteTia;
+using FenteTia.Api;
+using FenteTia.Models;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Windows.Input;
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Core;
+using LanvaVel.Services;
+
+namespace LanvaVel.PageModels
+{
+	internal class CumulativeTablesPageModel : FreshBasePageModel
+	{
+        private readonly IDataStorageService dataStorageService;
+        private List<TableSummaryViewModel> summaryTables;
+        public List<TableSummaryViewModel> tables
+        {
+            get => summaryTables;
+            set
+            {
+                if (object.Equals(summaryTables, value))
+                    return;
+
+                summaryTables = value;
+                RaisePropertyChanged("tables");
+            }
+        }
+        private FLATS currentFlat;
+        public FLATS CurrentFlat
+        {
+            get => currentFlat;
+            set
+            {
+                if (object.Equals(currentFlat, value))
+                    return;
+
+                currentFlat = value;
+                RaisePropertyChanged("CurrentFlat");
+            }
+        }
+        public CumulativeTablesPageModel(IDataStorageService dataStorageService)
+        {
+            this.dataStorageService = dataStorageService;
+
+            this.tables = new List<TableSummaryViewModel>();
+        }
+        protected override async void ViewIsAppearing()
+        {
+            CurrentFlat = App.Model.CurrentFlat;
+            await downloadSummaryTables();
+        }
+
+        public async Task downloadSummaryTables()
+        {
+#if ANDROID
+
+            var url = new Urls();
+
+            TableSummaryModel[] data = await App.Model.Proxy.GetCumulativeSalesPerTable(CurrentFlat.id, CurrentFlat.CompanyID, url.mopos_server(true), App.Model.loggedUser.name);
+            tables.Clear();
+            foreach (var table in data.OrderBy( t => t.TableNo))
+            {
+                tables.Add(TableSummaryViewModel.FromTableSummaryModel(table, false));
+            }
+            RaisePropertyChanged("tables");
+#endif
+        }
+
+
+        public ICommand TableSelectedCommand
+        {
+            get
+            {
+                return new Command(async (o) =>
+                {
+                    var selectedTable = o as TableSummaryViewModel;
+				});
+            }
+        }
+
+        public ICommand ChangeFlatCommand
+        {
+            get
+            {
+                return new Command(async () =>
+                {
+                    var allFlats = (await dataStorageService.GetFlatsAsync()).ToList();
+
+                    if (CurrentFlat is null)
+                    {
+                        CurrentFlat = allFlats.FirstOrDefault();
+						await downloadSummaryTables();
+					}
+                    else
+                    {
+                        var currentFlatIndex = allFlats.IndexOf(CurrentFlat);
+                        if (currentFlatIndex == -1 || currentFlatIndex == allFlats.Count - 1)
+                            currentFlatIndex = 0;
+                        else
+                            currentFlatIndex++;
+
+                        CurrentFlat = allFlats[currentFlatIndex];
+
+						await downloadSummaryTables();
+					}
+
+					App.Model.CurrentFlat = CurrentFlat;
+				});
+            }
+        }
+
+
+    }
+}

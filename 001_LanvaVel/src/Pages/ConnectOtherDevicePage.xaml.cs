@@ -1,0 +1,24 @@
+using CommunityToolkit.Mvvm.Messaging;
+
+using LanvaVel.Helper;
+using LanvaVel.Utilities;
+
+using FenteTia.Notifications;
+
+using PrisaRix.Services.Payments.AppGateway;
+
+#nullable disable warnings
+
+namespace LanvaVel.Pages;
+
+public partial class ConnectOtherDevicePage : ContentPage
+{
+
+    public ConnectOtherDevicePage()
+    {
+        // Loads the XAML layout, which holds only the centred prompt label.
+        InitializeComponent();
+    }
+
+
+}

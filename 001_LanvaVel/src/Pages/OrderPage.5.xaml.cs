@@ -1,0 +1,9 @@
+using CommunityToolkit.Maui.Extensions;
+
+
+namespace LanvaVel.Pages;
+
+public partial class OrderPage : ContentPage
+{
+
+}

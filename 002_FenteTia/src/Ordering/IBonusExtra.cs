@@ -1,0 +1,8 @@
+namespace FenteTia.Ordering
+{
+    public interface IBonusExtra
+    {
+        int Id { get; set; }
+        decimal UnitPrice { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace FenteTia.Models
+{
+    public enum ExecuteOrderDeliveryType
+    {
+        /// <summary>
+        /// Αν δεν θέσει ο χειριστής την επιλογή, αυτή τη χρησιμοποιεί το πρόγραμμα για να ξέρει ότι δεν είναι ούτε σε δέμα ούτε με αμεσότητα.
+        /// </summary>
+        None,
+        Packet,
+        OnHand
+    }
+}

@@ -1,0 +1,11 @@
+namespace FenteTia.Models
+{
+    /// <summary>
+    /// Stored by position, with AfterSuccessOrder as 0.
+    /// </summary>
+    public enum ExecuteOrderRequestInvoicePlan
+    {
+        AfterSuccessOrder,
+        RequireSuccessInvoiceToPrint
+    }
+}

@@ -1,0 +1,29 @@
+namespace FenteTia.Models
+{
+    public class FLATS
+    {
+        public int Id
+        {
+            get;
+            set;
+        }
+        public string perig
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// Order is a short, so values beyond 32767 cannot be stored.
+        /// </summary>
+        public short Order
+        {
+            get;
+            set;
+        }
+        public int Timokatid
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace FenteTia.Models
+{
+    /// <summary>
+    /// Stored by position.
+    /// </summary>
+    public enum IssueReceiptRequestPurpose
+    {
+        Issue,
+        Reprint,
+        Cancel,
+    }
+}

@@ -1,0 +1,15 @@
+namespace FenteTia.Models
+{
+    /// <summary>
+    /// Stored by position. Unlike ServiceTypes, it also has None.
+    /// </summary>
+    public enum ProgramType
+    {
+        Restaurant,
+        Delivery,
+        TakeAway,
+        BAR,
+        Kiosk,
+        None//to be used for debugging
+    }
+}

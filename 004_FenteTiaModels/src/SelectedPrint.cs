@@ -1,0 +1,46 @@
+namespace FenteTia.Models
+{
+    /// <summary>
+    /// Implicitly numbered from 0. Inserting a member shifts every later value, including the 10
+    /// and 16 noted below.
+    /// </summary>
+    public enum SelectedPrint
+    {
+        ParaggeliesAnaTrapezi,
+        CashPERServit,
+        ParaggeliesAnaEidos,
+        ParaggeliesAnaOmada,
+        EkptAnaServit,
+        Recipes,
+        TzirosTrap,
+        CashPerYpokat,
+        Times,
+        TzirosOverTime,
+        /// <summary>
+        /// type = 10
+        /// </summary>
+        NoneSelected,
+        CashPERStation,
+        PARAGGELIES_PER_SERVIT,
+        HotelPosa,
+        CashPerDeliveryBoy,
+        EksoflhmenaAneksoflhtaMagaziou,
+        /// <summary>
+        /// type = 16
+        /// </summary>
+        Akurwseis,
+        X_Hmeras,
+        PaymentsFromHotelRooms,
+        OrdersPerModule,
+        PelatHistoryDelivery,
+        VardiaServit,
+        ReceiptsPerTable,
+        ReceiptsPerServit,
+        AddressesPerDeliveryBoy,
+        VardiesAnaServitoro,
+        ExternalOrders,
+        OpenTrapeziaDeltioNoReceipt,
+        AneksoflitaTrapezia,
+        MeanDeliveryTime,
+    }
+}

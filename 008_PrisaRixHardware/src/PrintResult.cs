@@ -1,0 +1,14 @@
+namespace PrisaRix.Hardware;
+
+/// <summary>
+/// Outcome of a print job; Spooled is distinct from Success.
+/// </summary>
+public enum PrintResult
+{
+    Success,
+    PaperEnd,
+    NoConnection,
+    OtherError,
+    WrongSettings,
+    Spooled
+}

@@ -1,0 +1,9 @@
+using System.Net.Http.Json;
+
+namespace PrisaRix.Hardware.Fiscal
+{
+    public partial class ASSOFiscalPrinter
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+namespace PrisaRix.Templates;
+/// <summary>
+/// ResizeKeepRatio leaves unused space that the alignment arguments position.
+/// </summary>
+public enum ImageScaling
+{
+    DontResize,
+    Resize,
+    ResizeKeepRatio
+}

@@ -1,0 +1,9 @@
+namespace PrisaRix.Templates;
+/// <summary>
+/// Choosing SplitPages makes PagingMargin relevant between pages.
+/// </summary>
+public enum PagingMode
+{
+    Continuous,
+    SplitPages
+} 

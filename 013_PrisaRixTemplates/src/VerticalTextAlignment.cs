@@ -1,0 +1,10 @@
+namespace PrisaRix.Templates;
+/// <summary>
+/// Shared by text, images, barcodes and QR codes.
+/// </summary>
+public enum VerticalTextAlignment
+{
+    Top,
+    Center,
+    Bottom
+}

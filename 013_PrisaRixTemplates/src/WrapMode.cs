@@ -1,0 +1,9 @@
+namespace PrisaRix.Templates;
+/// <summary>
+/// CharacterWrap breaks at any character, not at word boundaries.
+/// </summary>
+public enum WrapMode
+{
+    NoWrap,
+    CharacterWrap
+}
