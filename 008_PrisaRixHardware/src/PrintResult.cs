@@ -10,5 +10,13 @@ public enum PrintResult
     NoConnection,
     OtherError,
     WrongSettings,
-    Spooled
+    Spooled,
+    Succeeded = Success,
+    OK = Success,
+    PrintNotConnected = NoConnection,
+    PaperOut = PaperEnd,
+    Exception = OtherError,
+    CommandError = OtherError,
+    InvalidData = OtherError,
+    BadPrinter = OtherError
 }

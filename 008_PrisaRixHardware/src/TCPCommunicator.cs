@@ -411,6 +411,26 @@ namespace PrisaRix.Hardware
             }
         }
 
+        public int ReadChar()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ReadExisting()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ReadLine()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string[] GetSettings()
+        {
+            throw new NotSupportedException();
+        }
+
         public void Dispose()
         {
             stream?.Dispose();

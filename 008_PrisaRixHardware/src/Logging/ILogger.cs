@@ -20,13 +20,20 @@ namespace PrisaRix.Hardware.Logging
     public enum LogType
     {
         Info,
-        Err
+        Err,
+        Low,
+        Protocol,
+        Error = Err
     }
 
     public enum LogDirection
     {
         Send,
         Receive,
-        Inter
+        Inter,
+        In = Receive,
+        Out = Send,
+        Output = Send,
+        Info = Inter
     }
 }
