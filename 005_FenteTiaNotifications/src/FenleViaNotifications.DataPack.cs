@@ -92,9 +92,8 @@ namespace FenteTia.Notifications {
             try {
                 var length = ReadInt32();
                 var dataSpan = data.AsSpan();
-                // Unlike the other reads, this leaves the position on the length prefix's end, so
-                // a later read starts inside the JSON.
                 var ret = JsonSerializer.Deserialize<T>(dataSpan.Slice(position, length));
+                position += length;
                 return ret;
             }
             catch (Exception) {
@@ -107,9 +106,7 @@ namespace FenteTia.Notifications {
             try {
                 var dataSpan = data.AsSpan();
                 var ret = JsonSerializer.Deserialize<T>(dataSpan.Slice(position));
-                // Leaves the position on the last byte, not past the end, so a following ReadByte
-                // still returns that byte.
-                position = data.Length - 1;
+                position = data.Length;
                 return ret;
             }
             catch (Exception) {

@@ -34,5 +34,13 @@ namespace FenteTia.Notifications {
         /// The only type dispatched to a typed event, OnCallWaiter.
         /// </summary>
         CALL_WAITER = 20,
+
+        // Names the app uses for the types above.
+        TablesUpdates = TRAPEZI,
+        NewMessage = MESSAGE,
+        Panta_Kitchen = KITCHEN,
+        QUEUED_ORDER_STATUS_CHANGE_RESPONSE = CUSTOMER_QUEUE_MONITOR,
+
+        ServerConnectToOtherDevice = 21,
     }
 }

@@ -23,6 +23,11 @@ namespace FenteTia.Notifications {
 
         public TcpClient sockChanges;
 
+        /// <summary>
+        /// The server's notifications port; tests and local runs may point it elsewhere.
+        /// </summary>
+        public int Port { get; set; } = 1050;
+
         #region IsWorking
 
         //Monitor
@@ -138,7 +143,7 @@ namespace FenteTia.Notifications {
                 IdStation = Idstation;
                 this.tenantKey = tenantKey;
                 sockChanges = new TcpClient();
-                var connectTask = sockChanges.ConnectAsync(server, 1050);
+                var connectTask = sockChanges.ConnectAsync(server, Port);
                 var timeoutTask = Task.Delay(3_000);
                 // ConnectAsync has no timeout of its own here, so it is raced against 3 seconds
                 // and the socket is dropped if the delay wins.
