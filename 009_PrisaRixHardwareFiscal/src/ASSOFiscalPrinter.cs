@@ -43,6 +43,11 @@ namespace PrisaRix.Hardware.Fiscal
         public ILogger Logger { get; set; }
 
         /// <summary>
+        /// Password of the device's "service" user for Digest authentication; set by the caller before OpenAsync.
+        /// </summary>
+        public string ServicePassword { get; set; }
+
+        /// <summary>
         /// Runs one SSDP search, then loads each device description. Duplicates by serial number
         /// are kept once, and the search stops early when specific_id is found.
         /// </summary>
@@ -166,7 +171,7 @@ namespace PrisaRix.Hardware.Fiscal
             if (this.http == null)
             {
                 CredentialCache cc = new CredentialCache();
-                cc.Add(new Uri("http://" + this.ip?.ToString()), "Digest", new NetworkCredential("service", "<service-password>"));
+                cc.Add(new Uri("http://" + this.ip?.ToString()), "Digest", new NetworkCredential("service", ServicePassword));
                 this.http = new HttpClient(new HttpClientHandler() { Credentials = cc });
                 this.http.DefaultRequestHeaders.Accept.Clear();
                 // Turned off so POST bodies go out at once, without waiting for a 100-continue
@@ -208,10 +213,10 @@ namespace PrisaRix.Hardware.Fiscal
             List<FiscalDepartment> res = new List<FiscalDepartment>(resp.Length);
             foreach (var dept in resp)
             {
-                // Departments are matched to rates by comparing the rate percent with the
-                // department's Tax byte, which ToVatCategory reads as a category index. When
-                // nothing matches, vat is null and vat.Prc throws.
-                var vat = arr.Where(x => x.Prc == dept.Tax).FirstOrDefault();
+                // Departments are matched to rates by the rate id, the department's Tax byte,
+                // which ToVatCategory reads as a category index. When nothing matches, vat is
+                // null and vat.Prc throws.
+                var vat = arr.Where(x => x.id == dept.Tax).FirstOrDefault();
                 FiscalDepartment f = new FiscalDepartment()
                 {
                     DepNo = dept.id,

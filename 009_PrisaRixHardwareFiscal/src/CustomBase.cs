@@ -24,6 +24,12 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
     private byte frameCounter;
     private TCPCommunicator communicator;
 
+    static CustomBase()
+    {
+        // windows-1253 comes from the code-pages provider, which .NET does not register by itself.
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+    }
+
     internal CustomBase(string ip, int port)
     {
         this.ip = ip;
@@ -544,8 +550,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
         }
         buff.AddRange(Encoding.ASCII.GetBytes(frameCounter.ToString("00")));
         buff.Add(48);
-        // On .NET, windows-1253 needs the code-pages encoding provider to be registered, otherwise
-        // GetEncoding throws, and SendCommandAsync turns that into an empty reply.
+        // windows-1253 needs the code-pages encoding provider, registered in the static constructor.
         buff.AddRange(Encoding.GetEncoding("windows-1253")!.GetBytes(data.ToString()));
         buff.AddRange(CalcCheckSum(buff));
         buff.Add(ETX);

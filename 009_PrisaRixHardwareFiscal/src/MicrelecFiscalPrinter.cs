@@ -1,4 +1,3 @@
-using PrisaRix.Hardware.Common;
 using PrisaRix.Hardware.Logging;
 using PrisaRix.Hardware.Fiscal.MicrelecProtocol;
 using System;

@@ -17,6 +17,8 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
         /// </summary>
         static FrameDataField()
         {
+            // ISO-8859-7 (28597) comes from the code-pages provider, which .NET does not register by itself.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             decimalCulture = new CultureInfo(CultureInfo.CurrentCulture.Name);
             decimalCulture.NumberFormat.CurrencyDecimalSeparator = ".";
             decimalCulture.NumberFormat.NumberDecimalSeparator = ".";

@@ -1,9 +1,0 @@
-using System.Net.Http.Json;
-
-namespace PrisaRix.Hardware.Fiscal
-{
-    public partial class ASSOFiscalPrinter
-    {
-        
-    }
-}
