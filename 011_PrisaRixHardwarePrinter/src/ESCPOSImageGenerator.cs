@@ -13,6 +13,9 @@ public class ESCPOSImageGenerator
         SingleBytePixel = 0, // 单字节
         Rgba=1, // 4个字节
         Bgra,
+        // The app's names, fed SKBitmap pixels (4 bytes) on a transparent background: drawn pixels print black.
+        CT_BLACK_WHITE = Rgba,
+        Default = Rgba,
     }
     private readonly ColorType colorType;
     private int OriginalWidth;

@@ -114,7 +114,7 @@ public class AttributeHelper
     /// Same order as GetResponsiveAttributeOrDefault, but returns null when nothing matches and
     /// defaultValue is null.
     /// </summary>
-    public XAttribute GetResponsiveAttributeOrDefaultNull(string attrName, XElement element, IList<XAttribute> inheritedAttributes, string defaultValue)
+    public XAttribute GetResponsiveAttributeOrDefaultNull(string attrName, XElement element, IList<XAttribute> inheritedAttributes = null, string defaultValue = null)
     {
         var attr = GetAttributeOrDefaultNull(attrName + GetResponsiveExtension(), element, inheritedAttributes, null);
         if (attr == null)
@@ -152,7 +152,7 @@ public class AttributeHelper
     /// The value is parsed with the invariant culture, so "1.5" parses and "1,5" does not. A
     /// missing, blank or unparsable value gives defaultValue.
     /// </summary>
-    public static float GetFloatAttribute(string attributeName, XElement element, IList<XAttribute> inheritedAttributes, float defaultValue)
+    public static float GetFloatAttribute(string attributeName, XElement element, IList<XAttribute> inheritedAttributes = null, float defaultValue = 0)
     {
         var toParse = GetAttributeOrDefault(attributeName, element, inheritedAttributes, "").Value;
         if (float.TryParse(toParse, CultureInfo.InvariantCulture, out float result))
@@ -165,7 +165,7 @@ public class AttributeHelper
         }
     }
 
-    public static float? GetFloatAttributeNull(string attributeName, XElement element, IList<XAttribute> inheritedAttributes, float? defaultValue)
+    public static float? GetFloatAttributeNull(string attributeName, XElement element, IList<XAttribute> inheritedAttributes, float? defaultValue = null)
     {
         var toParse = GetAttributeOrDefault(attributeName, element, inheritedAttributes, "").Value;
         if (float.TryParse(toParse, CultureInfo.InvariantCulture, out float result))

@@ -10,5 +10,6 @@ public enum BarcodeType
     PDF417,
     UPS,
     MicroPDF,
-    Code39
+    Code39,
+    Code128 = CODE128
 }

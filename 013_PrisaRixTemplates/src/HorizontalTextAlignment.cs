@@ -6,5 +6,7 @@ public enum HorizontalTextAlignment
 {
     Left,
     Center,
-    Right
+    Right,
+    Start = Left,
+    RightBottom = Right
 } 

@@ -6,5 +6,8 @@ public enum ImageScaling
 {
     DontResize,
     Resize,
-    ResizeKeepRatio
+    ResizeKeepRatio,
+    ToFit = DontResize,
+    Fill = Resize,
+    ToScale = ResizeKeepRatio
 }

@@ -12,5 +12,12 @@ public enum ScreenSizes
     XL,
     S,
     M,
-    L
+    L,
+    Size384x688 = XS,
+    Size576x688 = SM,
+    Size792x688 = MD,
+    _80mm = SM,
+    _58mm = XS,
+    _40mm = XXS,
+    Small = XS
 }

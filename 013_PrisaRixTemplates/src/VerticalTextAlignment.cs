@@ -6,5 +6,7 @@ public enum VerticalTextAlignment
 {
     Top,
     Center,
-    Bottom
+    Bottom,
+    Left = Top,
+    RightBottom = Bottom
 }

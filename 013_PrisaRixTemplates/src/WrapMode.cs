@@ -5,5 +5,6 @@ namespace PrisaRix.Templates;
 public enum WrapMode
 {
     NoWrap,
-    CharacterWrap
+    CharacterWrap,
+    Wrap = CharacterWrap
 }

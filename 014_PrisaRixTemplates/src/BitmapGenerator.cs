@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 
 
@@ -27,13 +28,71 @@ namespace PrisaRix.Templates
             this.backgroundColor = backgroundColor;
         }
 
-        private readonly ScreenSizes size;
+        private readonly ScreenSizes? size;
 
 
         public BitmapGenerator(float width, ScreenSizes size)
         {
             pageSize = new NSize(width, 0);
             this.size = size;
+        }
+
+        /// <summary>
+        /// The screen size follows the width, as AttributeHelper.GetScreenSizeByWidth gives it.
+        /// </summary>
+        public BitmapGenerator(int width) : this(new NSize(width, 0))
+        {
+        }
+
+        /// <summary>
+        /// Renders the template on one bitmap as wide as the page (the paper width in dots) and as tall as the
+        /// content, or the page height when that is above zero, on the background colour (null: transparent).
+        /// Layout errors are reported in LastError as XamlProcessor reports them; parse and drawing errors also
+        /// go to LastError and are thrown.
+        /// </summary>
+        public SKBitmap Generate(string xamlTemplate, Dictionary<string, object> bindings)
+        {
+            LastError = null;
+            try
+            {
+                XElement root = XElement.Parse(xamlTemplate);
+                XamlProcessor processor = new XamlProcessor
+                {
+                    ScreenSize = size ?? AttributeHelper.GetScreenSizeByWidth(pageSize.Width),
+                    ScaleFactor = ScaleFactor
+                };
+                processor.SetBindings(bindings);
+                int width = (int)pageSize.Width;
+                float height = pageSize.Height;
+                var processorParams = new XamlProcessorParams { PreRender = true };
+
+                if (height <= 0)
+                {
+                    using (var measureBitmap = new SKBitmap(width, 1, false))
+                    using (var measureCanvas = new SKCanvas(measureBitmap))
+                    using (var grph = new SKNGraphics(measureCanvas) { ScaleFactor = ScaleFactor })
+                    {
+                        height = processor.ProcessXml(root, grph, new NRectangle(0, 0, width, float.MaxValue).Srink(PageMargin), processorParams).Height;
+                    }
+                    processorParams.IsPrerenderedXML = true;
+                }
+                processorParams.PreRender = false;
+
+                var bitmap = new SKBitmap(width, (int)Math.Ceiling(height), false);
+                using (var canvas = new SKCanvas(bitmap))
+                using (var grph = new SKNGraphics(canvas) { ScaleFactor = ScaleFactor, ClearColor = backgroundColor })
+                {
+                    processor.ProcessXml(root, grph, new NRectangle(0, 0, width, height).Srink(PageMargin), processorParams);
+                    grph.Flush();
+                }
+                LastError = processor.LastError;
+                return bitmap;
+            }
+            catch (Exception ex)
+            {
+                LastError = ex.Message;
+                throw;
+            }
         }
     }
 
