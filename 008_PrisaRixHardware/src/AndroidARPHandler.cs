@@ -11,10 +11,15 @@ namespace PrisaRix.Hardware
     /// </summary>
     public class AndroidARPHandler : IARPHandler
     {
+        /// <summary>
+        /// The kernel ARP table file, in the /proc/net/arp layout.
+        /// </summary>
+        public string ArpTablePath { get; set; } = "/proc/net/arp";
+
         public async Task<List<PrinterDiscoveryResult>> ExecuteARP()
         {
             List<PrinterDiscoveryResult> result = new List<PrinterDiscoveryResult>();
-            using (var file = new StreamReader("/proc/net/arp"))
+            using (var file = new StreamReader(ArpTablePath))
             {
                 // The first line is the column header.
                 await file.ReadLineAsync();

@@ -30,6 +30,11 @@ namespace PrisaRix.Hardware
         private IARPHandler arpHandler;
 
         /// <summary>
+        /// The addresses whose /24 the ping sweep covers; null (the default) takes this host's IPv4 addresses.
+        /// </summary>
+        public IPAddress[] PingSweepAddresses { get; set; }
+
+        /// <summary>
         /// pingParallelCount is how many pings run at once during a subnet sweep; it must be at
         /// least 1 for the batches to flush.
         /// </summary>
@@ -158,7 +163,7 @@ namespace PrisaRix.Hardware
             {
                 ServicePointManager.DefaultConnectionLimit = 20;
                 // Get the list of local IP addresses
-                var localIPs = Dns.GetHostEntry(Dns.GetHostName()).AddressList.Where(ip => ip.AddressFamily == AddressFamily.InterNetwork);
+                var localIPs = (PingSweepAddresses ?? Dns.GetHostEntry(Dns.GetHostName()).AddressList).Where(ip => ip.AddressFamily == AddressFamily.InterNetwork);
                 if (!string.IsNullOrEmpty(subnetFilter))
                 {
                     // Three dots means a full address; its last octet is removed so the filter

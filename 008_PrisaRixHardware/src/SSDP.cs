@@ -19,6 +19,11 @@ namespace PrisaRix.Hardware
         private Task searchTask = null;
         private Socket sock;
 
+        /// <summary>
+        /// Where the M-SEARCH goes: the broadcast address on port 1900 unless set.
+        /// </summary>
+        public IPEndPoint SearchTarget { get; set; } = new IPEndPoint(IPAddress.Broadcast, 1900);
+
         public SSDP()
         {
             Results = new List<string>();
@@ -41,7 +46,7 @@ namespace PrisaRix.Hardware
 
                     string request = "M-SEARCH * HTTP/1.1\r\nHOST: 239.255.255.250:1900\r\nST:upnp:rootdevice\r\nMAN:\"ssdp:discover\"\r\nMX:3\r\n\r\n";
                     byte[] requestBytes = Encoding.ASCII.GetBytes(request);
-                    IPEndPoint ipep = new IPEndPoint(IPAddress.Broadcast, 1900);
+                    IPEndPoint ipep = SearchTarget;
 
                     byte[] buffData = new byte[4096];
                     int bytes;

@@ -19,6 +19,11 @@ namespace PrisaRix.Hardware.Printer.DiscoveryServices
         private const int RECEIVE_PORT = 15001;
         private UdpClient udpClient;
 
+        /// <summary>
+        /// Where the query is sent: the broadcast address unless set.
+        /// </summary>
+        public string BroadcastAddress { get; set; } = "255.255.255.255";
+
         public async Task<IEnumerable<PrinterDiscoveryResult>> SearchAsync(int timeout)
         {
             var results = new List<PrinterDiscoveryResult>();
@@ -74,7 +79,7 @@ namespace PrisaRix.Hardware.Printer.DiscoveryServices
             var bydes = Encoding.ASCII.GetBytes("<CE><STSMOQ><0000>");
             // Sent as a broadcast to every host on the local network; the same printer can be
             // listed twice if it replies twice.
-            udpClient.Send(bydes, bydes.Length, "255.255.255.255", SEND_PORT);
+            udpClient.Send(bydes, bydes.Length, BroadcastAddress, SEND_PORT);
             await receiveTask;
             return results;
         }

@@ -1,0 +1,94 @@
+using PrisaRix.Hardware.Printer;
+using PrisaRix.Templates;
+using SkiaSharp;
+using UglyToad.PdfPig;
+
+namespace PrisaRix.Tests;
+
+public class TemplateTests
+{
+    static readonly string Receipt = File.ReadAllText("receipt.xml");
+
+    // The bindings as the app hands them over: strings, decimals and Items as a list of dictionaries.
+    static Dictionary<string, object> Bindings() => new()
+    {
+        ["StoreName"] = "Cafe Lanva", ["Address"] = "12 Harbour Street", ["ReceiptNo"] = "A-10042", ["Table"] = "7",
+        ["Items"] = new List<Dictionary<string, object>>
+        {
+            new() { ["Name"] = "Espresso", ["Qty"] = 2m, ["Total"] = 5.00m },
+            new() { ["Name"] = "Club sandwich", ["Qty"] = 1m, ["Total"] = 8.50m },
+        },
+        ["Total"] = 13.50m, ["Discount"] = 1.50m, ["Payment"] = "cash", ["Url"] = "https://example.com/r/A-10042",
+    };
+
+    [Fact]
+    public void RendersToText()
+    {
+        var text = new TextGraphics();
+        var processor = new XamlProcessor();
+        processor.SetBindings(Bindings());
+        processor.ProcessXml(Receipt, text, new NRectangle(0, 0, 300, 0), out _);
+        var result = text.ToString();
+        Assert.Contains("Cafe Lanva", result);
+        Assert.Contains("Club sandwich", result);
+        Assert.Contains("Discount 1.50", result);
+        Assert.DoesNotContain("Paid by card", result);
+    }
+
+    [Fact]
+    public void RendersToBitmapWithReadableBarcodeAndQrCode()
+    {
+        using var bitmap = new BitmapGenerator(384, ScreenSizes.Size384x688).Generate(Receipt, Bindings());
+        Assert.Equal(384, bitmap.Width);
+        Assert.Equal(0, bitmap.GetPixel(0, 0).Alpha); // transparent background
+        var codes = Decode(bitmap).Select(r => r.Text).ToList();
+        Assert.Contains("A-10042", codes);
+        Assert.Contains("https://example.com/r/A-10042", codes);
+    }
+
+    [Fact]
+    public void RendersToPdf()
+    {
+        using var pdf = new MemoryStream();
+        new PDFGenerator().Generate(Receipt, Bindings(), null, pdf);
+        using var document = PdfDocument.Open(pdf.ToArray());
+        var text = string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+        Assert.Contains("Espresso", text);
+        Assert.Contains("Discount 1.50", text);
+        Assert.DoesNotContain("card", text);
+    }
+
+    [Fact]
+    public void RasterOfARenderedBitmapDecodesToTheSameBlackPixels()
+    {
+        using var bitmap = new BitmapGenerator(576, ScreenSizes._80mm).Generate(Receipt, Bindings());
+        using var raster = new MemoryStream();
+        var generator = new ESCPOSImageGenerator(bitmap.Width, bitmap.Height, ESCPOSImageGenerator.ColorType.CT_BLACK_WHITE);
+        generator.Begin(raster);
+        generator.Process(bitmap.GetPixelSpan(), raster);
+
+        var bytes = raster.ToArray();
+        Assert.Equal(new byte[] { 0x1d, 0x76, 0x30, 0 }, bytes[..4]);
+        int rowBytes = bytes[4] | bytes[5] << 8, rows = bytes[6] | bytes[7] << 8;
+        Assert.Equal((576 / 8, bitmap.Height), (rowBytes, rows));
+        int black = 0;
+        for (int y = 0; y < rows; y++)
+            for (int x = 0; x < bitmap.Width; x++)
+            {
+                bool dot = (bytes[8 + y * rowBytes + x / 8] & (0x80 >> (x % 8))) != 0;
+                Assert.Equal(bitmap.GetPixel(x, y).Alpha > 0, dot);
+                black += dot ? 1 : 0;
+            }
+        Assert.InRange(black, 1000, bitmap.Width * rows / 2);
+    }
+
+    // Drawn pixels become black on white, as they print, and ZXing reads every code on them.
+    static ZXing.Result[] Decode(SKBitmap bitmap)
+    {
+        var gray = new byte[bitmap.Width * bitmap.Height];
+        for (int i = 0; i < gray.Length; i++)
+            gray[i] = bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).Alpha > 0 ? (byte)0 : (byte)255;
+        var source = new ZXing.RGBLuminanceSource(gray, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8);
+        return new ZXing.BarcodeReaderGeneric { Options = { TryHarder = true } }.DecodeMultiple(source) ?? [];
+    }
+}
