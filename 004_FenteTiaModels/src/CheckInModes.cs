@@ -7,6 +7,8 @@ namespace FenteTia.Models
     {
         Inactive,
         WithSupervisor,
-        NoSupervisor
+        NoSupervisor,
+        // The cashier (supervisor) confirms each check-in and check-out.
+        CheckInOutByCashier = WithSupervisor
     }
 }

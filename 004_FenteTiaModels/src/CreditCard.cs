@@ -61,6 +61,14 @@ namespace FenteTia.Models
             credit,
             tips,
             tipscard,
+            Voucher,
+            Agores,
+
+            // Names the app uses for the members above; the lower-case names stay the ones
+            // ToString gives.
+            Cash = cash,
+            Card = card,
+            Credit = credit,
         }
 
 

@@ -24,6 +24,10 @@ namespace FenteTia.Models
         CANCEL_DEPA = 4,
         Autoparadosi = 5,
         Cancel_ALPO = 6,
-        Epistrofi = 7
+        Epistrofi = 7,
+        /// <summary>
+        /// Whatever document each part of the order needs.
+        /// </summary>
+        AllMixed = 8
     }
 }

@@ -7,6 +7,11 @@ namespace FenteTia.Models
         /// </summary>
         None,
         Packet,
-        OnHand
+        OnHand,
+
+        // Names the kiosk uses for the members above.
+        Immediate = None,
+        TakeOut = Packet,
+        EatIn = OnHand
     }
 }

@@ -1,12 +1,9 @@
-using PrisaRix.Hardware.Fiscal.Common.Enums;
 using System;
 using System.Collections.Generic;
 using static FenteTia.Models.Customer;
 
 namespace FenteTia.Models
 {
-    using static Invoice;
-
     public class ExecuteOrderRequest
     {
         /// <summary>

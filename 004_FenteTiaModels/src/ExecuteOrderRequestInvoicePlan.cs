@@ -6,6 +6,10 @@ namespace FenteTia.Models
     public enum ExecuteOrderRequestInvoicePlan
     {
         AfterSuccessOrder,
-        RequireSuccessInvoiceToPrint
+        RequireSuccessInvoiceToPrint,
+        /// <summary>
+        /// The invoice is issued with the order's payment and printed.
+        /// </summary>
+        PrintAndSend
     }
 }

@@ -10,6 +10,14 @@ namespace FenteTia.Models
         TakeAway,
         BAR,
         Kiosk,
-        None//to be used for debugging
+        None,//to be used for debugging
+        KSmart,
+        Anonymous,
+        PARAGELIA,
+
+        // Names the app uses for the members above.
+        Dinein = Restaurant,
+        Takeaway = TakeAway,
+        FastRetail = TakeAway
     }
 }

@@ -12,6 +12,12 @@ namespace FenteTia.Models
         CompletedPosPayment,
         Completed,
         Failed,
-        Cancelled
+        Cancelled,
+
+        // Names the app uses for the states above.
+        New = Queued,
+        Pending = WaitingPosPayment,
+        Finished = Completed,
+        ReceiptStatusPaid = Completed
     }
 }

@@ -8,6 +8,7 @@ namespace FenteTia.Models
         Viva,
         Nbg,
         Nexi,
-        Euronet
+        Euronet,
+        Nbg1155 = Nbg
     }
 }

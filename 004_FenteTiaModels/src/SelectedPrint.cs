@@ -42,5 +42,14 @@ namespace FenteTia.Models
         OpenTrapeziaDeltioNoReceipt,
         AneksoflitaTrapezia,
         MeanDeliveryTime,
+
+        // Names the app uses for the reports above.
+        ANAFORES = CashPERServit,
+        PARAGELIES_ANA_WAITER = PARAGGELIES_PER_SERVIT,
+        PARAG_ENOTHTES = ParaggeliesAnaOmada,
+        EKPTOSEIS_ANA_WAITER = EkptAnaServit,
+        PLIROMES_ANA_MODULE = OrdersPerModule,
+        ANEXOFLITA_TRAPEZIA = AneksoflitaTrapezia,
+        X_FULL_REPORT_BY_CHECKIN = VardiaServit,
     }
 }

@@ -9,6 +9,7 @@ namespace FenteTia.Models
         Delivery = 1,
         TakeAway = 2,
         Bar = 3,
-        Kiosk = 4
+        Kiosk = 4,
+        Rest = Restaurant
     }
 }

@@ -25,6 +25,7 @@ namespace FenteTia.Models
         /// ALL 4
         /// </summary>
         ALL = 4,
+        ServiceUser = SERVITOROS,
     }
 
     /// <summary>

@@ -12,6 +12,10 @@ namespace FenteTia.Models
         Blue = 2,
         Magenta = 5,
         Brown = 6,
-        PaymentPending = 7
+        PaymentPending = 7,
+
+        // A free table (no open bill).
+        FREE = Closed,
+        LIBRE = Closed
     }
 }

@@ -1,4 +1,3 @@
-using FenteTia.Models.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -48,16 +48,14 @@ namespace FenteTia.Storage
                         int count = 0;
                         foreach (var file in files)
                         {
-                            // count is never incremented, so with limit above zero this condition
-                            // holds only when seed is zero or below.
-                            if (limit <= 0 || count >= seed)
+                            if (limit <= 0 || count++ >= seed)
                             {
                                 using (FileStream fileStream = File.OpenRead(file))
                                 {
                                     ObjectWrapper<T> o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
                                     if (o != null)
                                     {
-                                        if (limit > 0 && count == limit)
+                                        if (limit > 0 && result.Count == limit)
                                             return;
 
                                         result.Add(o.Value);
@@ -193,9 +191,8 @@ namespace FenteTia.Storage
                 {
                     using FileStream fileStream = File.Create(file);
                     // The expiry is stored but never checked when reading, so entries do not
-                    // expire by themselves. TimeSpan.Milliseconds is only the milliseconds part: 2
-                    // seconds gives 0.
-                    ObjectWrapper<T> o = new ObjectWrapper<T>() { Value = value, CreatedAt = DateTime.Now, ExpiresInMilisec = expiration.HasValue ? expiration.Value.Milliseconds : 0 };
+                    // expire by themselves.
+                    ObjectWrapper<T> o = new ObjectWrapper<T>() { Value = value, CreatedAt = DateTime.Now, ExpiresInMilisec = expiration.HasValue ? (int)expiration.Value.TotalMilliseconds : 0 };
                     JsonSerializer.Serialize<ObjectWrapper<T>>(fileStream, o);
                     await fileStream.FlushAsync();
                     return;
