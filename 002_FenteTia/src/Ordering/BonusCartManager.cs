@@ -44,15 +44,13 @@ namespace FenteTia.Ordering
                 }
             }
 
-            // Computed but not passed on: applicability below is checked with zero added turnover
-            // and points.
             var cartAmmout = cartProducts.Sum(x => x.UnitPrice * x.Qnt);
             var cartPoints = SumCartPoints(cartProducts);
 
             foreach (Bonus bns in AvailableBonus)
             {
                 //Za kathe bonus
-                if (await IsBonusApplicable(cartProducts, bns, 0, 0))
+                if (await IsBonusApplicable(cartProducts, bns, cartAmmout, cartPoints))
                 {
                     if (bns.OfferType == OfferTypes.Percent) //Option 1 , Percentage discount
                     {
@@ -207,7 +205,7 @@ namespace FenteTia.Ordering
         }
 
         /// <summary>
-        /// Unlike ApplyBonusToCart, this passes the cart total and cart points as the added
+        /// Like ApplyBonusToCart, this passes the cart total and cart points as the added
         /// turnover and added points.
         /// </summary>
         public async Task<List<Bonus>> GetApplicableBonus(IEnumerable<T> cartProducts)
