@@ -554,9 +554,9 @@ namespace PrisaRix.Templates
                             }
                             else
                             {
-                                // On an exact width match, the search stops with left equal to the
+                                // On an exact width match, the search stops with right equal to the
                                 // fitting count.
-                                left = mid;
+                                right = mid;
                                 break;
                             }
                         }
@@ -568,7 +568,7 @@ namespace PrisaRix.Templates
                         result.Add(new Line
                         {
                             Value = realLine.Substring(currentPos, lineLength),
-                            Width = lineSize
+                            Width = paint.MeasureText(chars.Slice(currentPos, lineLength))
                         });
 
                         currentPos += lineLength;

@@ -82,6 +82,17 @@ public class TemplateTests
         Assert.InRange(black, 1000, bitmap.Width * rows / 2);
     }
 
+    [Fact]
+    public void WrapsAtAWidthThatALineMeasuresExactly()
+    {
+        const string line = "Espresso and cake ";
+        var width = new SKPaint(new SKFont(SKTypeface.Default, 20, 1, 0)).MeasureText(line);
+        using var canvas = new SKCanvas(new SKBitmap(400, 100));
+        var size = new SKNGraphics(canvas) { ScaleFactor = 2, PreRendering = true }.DrawString(line + line, new NFont { Size = 10 }, "#000000",
+            new NRectangle(0, 0, width, 0), HorizontalTextAlignment.Left, VerticalTextAlignment.Top, WrapMode.Wrap);
+        Assert.Equal(new NSize(width, 40), size);
+    }
+
     // Drawn pixels become black on white, as they print, and ZXing reads every code on them.
     static ZXing.Result[] Decode(SKBitmap bitmap)
     {

@@ -1,0 +1,90 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using PrisaRix.Hardware;
+using PrisaRix.Hardware.Printer;
+using PrisaRix.Hardware.Printer.DiscoveryServices;
+
+namespace PrisaRix.Tests;
+
+public class HardwareTests
+{
+    [Fact]
+    public async Task PrintsRawBytesOverTcp()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var printer = new XPrinterEthernetRaw(new TCPCommunicator("127.0.0.1", port));
+
+        Assert.Equal(PrintResult.OK, await printer.PrintAsync([0x1B, 0x40, 0x41, 0x0A], "application/octet-stream"));
+        using var client = await listener.AcceptTcpClientAsync();
+        var received = new byte[4];
+        await client.GetStream().ReadExactlyAsync(received).AsTask().WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal(new byte[] { 0x1B, 0x40, 0x41, 0x0A }, received);
+        printer.Close();
+
+        listener.Stop(); // nobody listens now: the result says so instead of throwing
+        var unreachable = new XPrinterEthernetRaw(new TCPCommunicator("127.0.0.1", port));
+        Assert.NotEqual(PrintResult.OK, await unreachable.PrintAsync([0x0A], null));
+    }
+
+    [Fact]
+    public async Task DiscoversCustomPrinter()
+    {
+        using var printer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15000));
+        var answer = Task.Run(async () =>
+        {
+            var query = await printer.ReceiveAsync();
+            Assert.Equal("<CE><STSMOQ><0000>", Encoding.ASCII.GetString(query.Buffer));
+            await printer.SendAsync(Encoding.ASCII.GetBytes("<CE><STSMOQ><00:11:62:AB:CD:EF>"), query.RemoteEndPoint);
+        });
+        using var discovery = new CustomPrinterDiscovery { BroadcastAddress = "127.0.0.1" };
+
+        var found = Assert.Single(await discovery.SearchAsync(1000));
+        await answer;
+        Assert.Equal(("127.0.0.1", "00-11-62-AB-CD-EF"), (found.IpAddress, found.MacAddress));
+    }
+
+    [Fact]
+    public async Task SsdpKeepsDeviceReplies()
+    {
+        using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var answer = Task.Run(async () =>
+        {
+            var search = await device.ReceiveAsync();
+            Assert.StartsWith("M-SEARCH * HTTP/1.1", Encoding.ASCII.GetString(search.Buffer));
+            await device.SendAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nLOCATION: http://127.0.0.1/cgi/device.xml\r\n\r\n"), search.RemoteEndPoint);
+        });
+        using var ssdp = new SSDP { SearchTarget = (IPEndPoint)device.Client.LocalEndPoint };
+
+        await ssdp.StartDiscoveryAsync(500);
+        await answer;
+        Assert.Contains(ssdp.Results, r => r.Contains("location: http://127.0.0.1/cgi/device.xml"));
+    }
+
+    [Fact]
+    public async Task FindsPrinterByMacAfterPingSweep()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var arpTable = Path.GetTempFileName();
+        const string header = "IP address       HW type     Flags       HW address            Mask     Device\n";
+        File.WriteAllText(arpTable, header); // the printer is not in the table until it answers a ping
+        var pinged = new List<string>();
+        var arp = new ArpHelper(new AndroidARPHandler { ArpTablePath = arpTable }) { PingSweepAddresses = [IPAddress.Loopback] };
+        arp.OnPingResult += (_, e) =>
+        {
+            lock (pinged) pinged.Add(e.IpAddress);
+            if (e.PingResult && e.IpAddress == "127.0.0.1")
+                File.WriteAllText(arpTable, header + "127.0.0.1        0x1         0x2         00:11:62:ab:cd:ef     *        lo\n");
+        };
+
+        using var communicator = await arp.CreateTCPCommunicatorAsync("00-11-62-AB-CD-EF", ((IPEndPoint)listener.LocalEndpoint).Port, 2000);
+        Assert.NotNull(communicator);
+        Assert.All(pinged, ip => Assert.StartsWith("127.0.0.", ip));
+        using var accepted = await listener.AcceptTcpClientAsync();
+        listener.Stop();
+        File.Delete(arpTable);
+    }
+}
