@@ -48,6 +48,11 @@ namespace PrisaRix.Hardware.Fiscal
         public string ServicePassword { get; set; }
 
         /// <summary>
+        /// Where AutoDiscovery sends its SSDP search; SSDP's own default (broadcast, port 1900) unless set.
+        /// </summary>
+        public IPEndPoint DiscoveryTarget { get; set; }
+
+        /// <summary>
         /// Runs one SSDP search, then loads each device description. Duplicates by serial number
         /// are kept once, and the search stops early when specific_id is found.
         /// </summary>
@@ -55,6 +60,7 @@ namespace PrisaRix.Hardware.Fiscal
         {
             List<AutoDiscoveryResult> results = new List<AutoDiscoveryResult>();
             SSDP ssdp = new SSDP();
+            if (DiscoveryTarget != null) ssdp.SearchTarget = DiscoveryTarget;
             await ssdp.StartDiscoveryAsync(timeout);
             if (ssdp.Results.Count > 0)
             {

@@ -9,9 +9,9 @@ namespace Fiscal.Tests;
 public class AssoTests
 {
     [Fact]
-    public async Task DigestReceiptReportsTablesAndPaperEnd()
+    public async Task DigestReceiptReportsTablesDiscoveryAndPaperEnd()
     {
-        await using var peer = new AssoPrinterPeer("s3cret");
+        await using var peer = new AssoPrinterPeer("s3cret", ssdpPort: 0);
         using var printer = new ASSOFiscalPrinter(IPAddress.Loopback) { ServicePassword = "s3cret" };
         using var intruder = new ASSOFiscalPrinter(IPAddress.Loopback) { ServicePassword = "wrong" };
         Assert.True(await printer.OpenAsync());
@@ -36,6 +36,9 @@ public class AssoTests
         var departments = (await printer.ReadFiscalDepartmentsAsync()).ToList();
         Assert.Equal((1, "ΦΑΓΗΤΟ", VatCategory.B, 13m), (departments[0].DepNo, departments[0].Descr, departments[0].VatCategory, departments[0].VatPercent));
         Assert.Equal(24m, departments[1].VatPercent);
+
+        var found = Assert.Single(await new ASSOFiscalPrinter { DiscoveryTarget = new IPEndPoint(IPAddress.Loopback, peer.SsdpPort) }.AutoDiscovery(500));
+        Assert.Equal((peer.Serial, peer.FriendlyName, "127.0.0.1"), (found.FiscalId, found.FriendlyName, found.ConnectionId));
 
         peer.PaperEnd = true;
         Assert.Equal(FiscalError.PaperEnd, await printer.SendReceiptAsync(Sample.Receipt()));
