@@ -74,6 +74,9 @@ namespace PrisaRix.Templates
                     {
                         height = processor.ProcessXml(root, grph, new NRectangle(0, 0, width, float.MaxValue).Srink(PageMargin), processorParams).Height;
                     }
+                    // As PDFGenerator measures a page: room below the last baseline for descenders.
+                    if (height > 0)
+                        height += 50;
                     processorParams.IsPrerenderedXML = true;
                 }
                 processorParams.PreRender = false;
