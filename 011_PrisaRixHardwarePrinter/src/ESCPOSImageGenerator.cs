@@ -81,7 +81,7 @@ public class ESCPOSImageGenerator
         {
             return pixelBytes[0] < 10;
         }
-        else if (colorType == ColorType.Rgba)
+        else if (colorType == ColorType.Rgba || colorType == ColorType.Bgra)
         {
             // A pixel counts as black when any of its four bytes is nonzero, so a fully
             // transparent zero pixel prints white.
@@ -92,7 +92,6 @@ public class ESCPOSImageGenerator
         }
         else
         {
-            // BGRA input never reaches a black test here, so it always prints blank.
             return false;
         }
     }
