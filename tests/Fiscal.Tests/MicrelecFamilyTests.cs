@@ -42,11 +42,12 @@ public class MicrelecFamilyTests
         Assert.Equal("+", peer.Received[^1]);
     }
 
-    [Fact]
-    public async Task Reports_XAndZWithConfirmAndRefuse()
+    [Theory]
+    [InlineData("Micrelec"), InlineData("Quorion")]
+    public async Task Reports_XAndZWithConfirmAndRefuse(string type)
     {
         using var peer = new MicrelecPrinterPeer();
-        using var printer = Create("Micrelec", peer);
+        using var printer = Create(type, peer);
         await printer.OpenAsync();
 
         Assert.Equal(FiscalError.None, await printer.XReportAsync());
