@@ -286,6 +286,7 @@ namespace FenteTia.Proxy
         {
 
             LastRequestFaild = false;
+            LastRequestErrorCode = 0;
             // Strips the 5-character "Async" suffix, so "LoadAsync" becomes "Load".
             if (apiurl.EndsWith("Async"))
             {
@@ -350,6 +351,7 @@ namespace FenteTia.Proxy
             {
 
                 LastRequestFaild = false;
+                LastRequestErrorCode = 0;
                 if (apiurl.EndsWith("Async"))
                 {
                     apiurl = apiurl.Remove(apiurl.Length - 5);
@@ -423,6 +425,7 @@ namespace FenteTia.Proxy
             try
             {
                 LastRequestFaild = false;
+                LastRequestErrorCode = 0;
                 if (client == null)
                 {
                     Init();
@@ -460,6 +463,7 @@ namespace FenteTia.Proxy
             try
             {
                 LastRequestFaild = false;
+                LastRequestErrorCode = 0;
                 if (client == null)
                 {
                     Init();
