@@ -25,14 +25,18 @@ namespace LanvaVel
             base.OnCreate(savedInstanceState);
             // Runs after base.OnCreate so MAUI platform helpers get the created activity and its
             // saved state.
+#if ANDROID
             Microsoft.Maui.ApplicationModel.Platform.Init(this, savedInstanceState);
+#endif
             Window.AddFlags(WindowManagerFlags.Fullscreen);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
             // Forwarded so permission requests made through MAUI complete.
+#if ANDROID
             Microsoft.Maui.ApplicationModel.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+#endif
 
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using LanvaVel.Converters;
 using LanvaVel.CustomControls;

@@ -42,9 +42,21 @@ public class FreshBasePageModel:INotifyPropertyChanged
 
     }
 
-    public void RaisePropertyChanged(string propertyName)
+    public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    /// <summary>
+    /// Stores the value and raises PropertyChanged when it differs from the field; returns whether it did.
+    /// </summary>
+    protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value))
+            return false;
+        field = value;
+        RaisePropertyChanged(propertyName);
+        return true;
     }
 
     protected async Task DisplayAlert(string title, string message, string cancel)

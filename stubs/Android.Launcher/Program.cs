@@ -1,0 +1,5 @@
+// The launcher's command line: dotnet run --project stubs/Android.Launcher -- [data folder]
+// Without a data folder the device starts fresh in a new temporary folder.
+var dataFolder = args.Length > 0 ? args[0] : Directory.CreateTempSubdirectory("android-").FullName;
+var launcher = Android.Launcher.AndroidSystem.Start(dataFolder);
+Console.Write(launcher.DescribeScreen());

@@ -1,0 +1,6 @@
+// Stands in for AndroidX.AppCompat.App.AppCompatActivity (AndroidX AppCompat).
+namespace AndroidX.AppCompat.App;
+
+public class AppCompatActivity : Android.App.Activity
+{
+}
