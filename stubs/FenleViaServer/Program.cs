@@ -58,7 +58,7 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["SaveNewPelat"] = (s, c) => s.SaveCustomer(c.As<Customer>()),
         ["SearchCustomerOnLine"] = (s, c) => s.SearchVatRegistry(c.Arg<string>("afm")),
         // Shifts, reports and close day
-        ["CheckinUser"] = (s, c) => s.CheckIn(c.Arg<string>("userPass"), c.Arg<string>("adminPass"), c.Arg<decimal>("amount")),
+        ["CheckinUser"] = (s, c) => s.CheckInUser(c.Arg<string>("userPass"), c.Arg<string>("adminPass"), c.Arg<decimal>("amount"), c),
         ["CheckOut"] = (s, c) => s.CheckOut(c.Arg<string>("password"), c.Arg<decimal>("amount"), c.Arg<string>("adminPassword"), c.Arg<bool>("firstTry")),
         ["GetUserCheckoutCash2"] = (s, c) => s.GetCheckoutCash(c.Arg<string>("password")),
         ["GetTMHMATA"] = (s, c) => s.Seed.PrintDepartments.Select(d => new TMHMATA_REST { ID = d.ID, perig = d.perig }).ToArray(),

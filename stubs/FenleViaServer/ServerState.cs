@@ -99,15 +99,6 @@ public class QueuedReceipt
     public int UserId { get; set; }
 }
 
-public class Shift
-{
-    public int UserId { get; set; }
-    public DateTime Opened { get; set; }
-    public DateTime? Closed { get; set; }
-    public decimal CashIn { get; set; }
-    public decimal CashOut { get; set; }
-}
-
 public class ServerState
 {
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { PropertyNamingPolicy = null, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -120,7 +111,7 @@ public class ServerState
 
     public List<LogarModel> Orders { get; } = [];
     public List<QueuedReceipt> Receipts { get; } = [];
-    public List<Shift> Shifts { get; } = [];
+    public List<CheckIn> Shifts { get; } = [];
     readonly Dictionary<string, List<PrintJob>> pendingPrints = [];
     readonly Dictionary<int, ReplyMessage> commands = [];
     readonly HashSet<int> billPrinted = [];
@@ -285,6 +276,7 @@ public class ServerState
                 ["Table"] = TableCaption(l),
                 ["OrderNo"] = l.OrderNo,
                 ["Waiter"] = c.User?.FullName ?? "",
+                ["Station"] = Seed.Stations.FirstOrDefault(s => s.Id == c.Station)?.Name ?? "",
                 ["Time"] = DateTime.Now.ToString("HH:mm"),
                 ["Comments"] = comments ?? "",
                 ["Items"] = g.Select(LineData).ToList()
@@ -886,9 +878,11 @@ public class ServerState
     bool SupervisorOk(string adminPass) =>
         CheckInMode != CheckInModes.WithSupervisor || UserByPassword(adminPass)?.Access.CheckinSupervisor == true;
 
-    Shift OpenShift(int userId) => Shifts.LastOrDefault(s => s.UserId == userId && s.Closed == null);
+    CheckIn OpenShift(int userId) => Shifts.LastOrDefault(s => s.IdServit == userId && s.Check_Out == default);
 
-    public KReply CheckIn(string userPass, string adminPass, decimal amount)
+    static DateTime End(CheckIn s) => s.Check_Out == default ? DateTime.MaxValue : s.Check_Out;
+
+    public KReply CheckInUser(string userPass, string adminPass, decimal amount, Call c)
     {
         var u = UserByPassword(userPass);
         if (u == null)
@@ -897,19 +891,19 @@ public class ServerState
             return Refuse(401, "$Wrong supervisor password");
         if (OpenShift(u.id) != null)
             return Refuse(409, $"${u.FullName} is already checked in");
-        Shifts.Add(new Shift { UserId = u.id, Opened = DateTime.Now, CashIn = amount });
+        Shifts.Add(new CheckIn { IdServit = u.id, IdStation_In = c.Station, Check_In = DateTime.Now, Cash_In = amount });
         return Ok();
     }
 
     /// <summary>Cash the user should hand in: the check-in cash plus the cash taken on the shift's receipts.</summary>
-    decimal ExpectedCash(Shift s)
+    decimal ExpectedCash(CheckIn s)
     {
         var cash = Seed.PaymentTypes.Where(t => t.tropEisprType == CreditCard.CreditPaymentType.cash).Select(t => t.ccardid).ToHashSet();
-        return s.CashIn + ShiftReceipts(s).SelectMany(r => r.Doc.payments).Where(p => cash.Contains(p.CardId)).Sum(p => p.Amount);
+        return s.Cash_In + ShiftReceipts(s).SelectMany(r => r.Doc.payments).Where(p => cash.Contains(p.CardId)).Sum(p => p.Amount);
     }
 
-    IEnumerable<QueuedReceipt> ShiftReceipts(Shift s) =>
-        Receipts.Where(r => r.Status == ReceiptIssueStatus.Completed && r.UserId == s.UserId && r.Doc.IssueDate >= s.Opened && r.Doc.IssueDate <= (s.Closed ?? DateTime.MaxValue));
+    IEnumerable<QueuedReceipt> ShiftReceipts(CheckIn s) =>
+        Receipts.Where(r => r.Status == ReceiptIssueStatus.Completed && r.UserId == s.IdServit && r.Doc.IssueDate >= s.Check_In && r.Doc.IssueDate <= End(s));
 
     public decimal GetCheckoutCash(string password) =>
         UserByPassword(password) is { } u && OpenShift(u.id) is { } s ? ExpectedCash(s) : 0;
@@ -928,8 +922,8 @@ public class ServerState
         var expected = ExpectedCash(s);
         if (firstTry && amount != expected)
             return Refuse(300, $"Declared {Money(amount)}, expected {Money(expected)}. Close the shift?");
-        s.CashOut = amount;
-        s.Closed = DateTime.Now;
+        s.Cash_Out = amount;
+        s.Check_Out = DateTime.Now;
         return Ok([ReportJob("Shift", ShiftText(u, s))]);
     }
 
@@ -951,19 +945,19 @@ public class ServerState
 
     string CardName(int id) => Seed.PaymentTypes.FirstOrDefault(p => p.ccardid == id)?.name ?? $"#{id}";
 
-    string ShiftText(SeedUser u, Shift s)
+    string ShiftText(SeedUser u, CheckIn s)
     {
         var sb = new StringBuilder();
         sb.AppendLine($"<b>SHIFT {u.FullName}<\\b>");
-        sb.AppendLine($"{s.Opened:dd/MM/yyyy HH:mm} - {(s.Closed ?? DateTime.Now):HH:mm}");
-        sb.AppendLine(Row("Cash in", s.CashIn));
-        var lines = Orders.SelectMany(o => o.TRANS).Where(t => t.IdServit == u.id && t.time1 >= s.Opened && t.time1 <= (s.Closed ?? DateTime.MaxValue));
+        sb.AppendLine($"{s.Check_In:dd/MM/yyyy HH:mm} - {(s.Check_Out == default ? DateTime.Now : s.Check_Out):HH:mm}");
+        sb.AppendLine(Row("Cash in", s.Cash_In));
+        var lines = Orders.SelectMany(o => o.TRANS).Where(t => t.IdServit == u.id && t.time1 >= s.Check_In && t.time1 <= End(s));
         sb.AppendLine(Row("Orders", lines.Sum(t => t.telaxia)));
         foreach (var g in ShiftReceipts(s).SelectMany(r => r.Doc.payments).GroupBy(p => p.CardId))
             sb.AppendLine(Row(CardName(g.Key), g.Sum(p => p.Amount)));
         sb.AppendLine(Row("Expected cash", ExpectedCash(s)));
-        if (s.Closed != null)
-            sb.AppendLine(Row("Cash out", s.CashOut));
+        if (s.Check_Out != default)
+            sb.AppendLine(Row("Cash out", s.Cash_Out));
         return sb.ToString();
     }
 
@@ -1033,7 +1027,7 @@ public class ServerState
             case SelectedPrint.VardiaServit:
                 var password = extra?.FirstOrDefault().ValueKind == JsonValueKind.String ? extra[0].GetString() : null;
                 var u = password != null ? UserByPassword(password) : c.User;
-                var s = u == null ? null : Shifts.LastOrDefault(x => x.UserId == u.id);
+                var s = u == null ? null : Shifts.LastOrDefault(x => x.IdServit == u.id);
                 if (s == null)
                     return new ProgramLibResponseModel { reply = "$No shift found" };
                 sb.Clear().Append(ShiftText(u, s));
@@ -1084,7 +1078,7 @@ public class ServerState
         var z = ReportJob("Z", DayText("Z"));
         Orders.RemoveAll(o => o.timeclose != null);
         Receipts.RemoveAll(r => r.Status >= ReceiptIssueStatus.Completed);
-        Shifts.RemoveAll(s => s.Closed != null);
+        Shifts.RemoveAll(s => s.Check_Out != default);
         appliedOrders.Clear();
         lastOrderNo = 0;
         return Ok([z]);
