@@ -25,7 +25,8 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["GetStatus"] = (s, c) => s.Seed.Version,
         ["GetLastMobileXAndroidUpdateSize"] = (s, c) => s.GetUpdateSize(),
         ["GetLastMobileXAndroidUpdate"] = (s, c) => s.GetUpdateChunk(c.Arg<long>("seed"), c.Arg<int>("limit")),
-        ["ReleaseHardware"] = (s, c) => { s.ReleaseHardware(c.Arg<string>("hardwareId")); return null; },
+        // This stand-in gives out no licence seats, so there is none to free.
+        ["ReleaseHardware"] = (s, c) => null,
         ["GetLanguageDescr"] = (s, c) => s.Seed.Languages,
         // Catalogue and stock
         ["GetProducts"] = (s, c) => s.GetProducts(c.Arg<int>("limit")),
@@ -142,7 +143,6 @@ public sealed class FenleViaServerHost : IAsyncDisposable
                 Device = headers["huid"].FirstOrDefault(),
                 Station = int.TryParse(headers["stationId"].FirstOrDefault(), out var st) ? st : 0
             };
-            State.SeenDevice(c.Device);
             result = route(State, c);
         }
         return result as IResult ?? Results.Json(result, ServerState.Json);

@@ -116,7 +116,6 @@ public class ServerState
     readonly Dictionary<int, ReplyMessage> commands = [];
     readonly HashSet<int> billPrinted = [];
     readonly HashSet<string> appliedOrders = [];
-    readonly HashSet<string> devices = [];
     int lastLogarId, lastLineId, lastOrderNo, stockSignature;
     long lastReceiptId;
 
@@ -139,12 +138,6 @@ public class ServerState
     SeedUser UserByPassword(string password) =>
         Seed.Users.FirstOrDefault(u => !string.IsNullOrEmpty(password) && u.Password == password);
 
-    public void SeenDevice(string device)
-    {
-        if (!string.IsNullOrEmpty(device))
-            devices.Add(device);
-    }
-
     static string Money(decimal d) => d.ToString("0.00", CultureInfo.InvariantCulture);
 
     #region Setup, updates, catalogue
@@ -165,8 +158,6 @@ public class ServerState
         f.ReadExactly(buf);
         return buf;
     }
-
-    public void ReleaseHardware(string hardwareId) => devices.Remove(hardwareId ?? "");
 
     public ProductModel[] GetProducts(int limit) => Seed.Products.Take(limit).ToArray<ProductModel>();
 
@@ -974,8 +965,15 @@ public class ServerState
         return sb.ToString();
     }
 
+    /// <summary>The report text as printed lines: the bold markers dropped, each row split into its name and amount.</summary>
     PrintJob ReportJob(string title, string text) =>
-        Job("Report", new() { ["Title"] = title, ["Items"] = text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(x => new Dictionary<string, object> { ["Line"] = x.TrimEnd('\r') }).ToList() });
+        Job("Report", new()
+        {
+            ["Title"] = title,
+            ["Items"] = text.Replace("<b>", "").Replace("<\\b>", "").Split('\n', StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => System.Text.RegularExpressions.Regex.Match(x.TrimEnd('\r'), @"^(.*?)(?:\s{2,}(-?\d+\.\d\d))?$"))
+                .Select(m => new Dictionary<string, object> { ["Line"] = m.Groups[1].Value, ["Amount"] = m.Groups[2].Value }).ToList()
+        });
 
     void PrintToDepartment(int department, PrintJob job, Call c)
     {

@@ -139,6 +139,103 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task SentLinesAreChangedAndDeleted()
+    {
+        await using var server = await Start();
+        using var proxy = Proxy(server);
+        var logarId = int.Parse((await proxy.FastRetailAsync(false, Items((1, 1, 2.5m), (3, 1, 3.5m)).ToArray(), [], Extra())).Err);
+        var lines = await proxy.GetKATAST_TRAPAsync(logarId, ProgramType.FastRetail);
+
+        var reply = await proxy.ChangeItemAsync(
+        [
+            new ParagItemModel { IdTRANS_TR = lines[0].Id, idAPOTH = 1, sngPOSOT = 3, TIMHM = 2.5m, Extras = [new ExtraModel { Id = 2, Descr = "Γάλα", Qnt = 1, UPrice = 0.3m, Modif = "" }] },
+            new ParagItemModel { IdTRANS_TR = lines[1].Id, idAPOTH = 3, Deleted = true }
+        ], ProgramType.PARAGELIA);
+
+        Assert.True(reply.IsReplyOK, reply.Err);
+        var changed = (await proxy.GetKATAST_TRAPAsync(logarId, ProgramType.FastRetail)).Single();
+        Assert.Equal((3m, 8.40m, "Γάλα"), (changed.posot, changed.telaxia, changed.ExtrasInlineString));
+    }
+
+    [Fact]
+    public async Task KioskCardOrderQueuesItsInvoiceUntilPaid()
+    {
+        await using var server = await Start();
+        using var proxy = Proxy(server, device: "kiosk-1");
+        var order = new ExecuteOrderRequest
+        {
+            TableId = null,
+            UniqueId = Guid.NewGuid(),
+            ProgramType = ProgramType.Kiosk,
+            OrderItems = [new ExecuteOrderRequestItem { ProductId = 20, Qnt = 2, Extras = [], UniqueID = Guid.NewGuid(), UnitGrossPrice = 4m }],
+            IssueInvoiceInfo = new ExecuteOrderRequestInvoice { InvoiceIssuePlan = ExecuteOrderRequestInvoicePlan.PrintAndSend, Payments = [new Payment { CardId = 2, Amount = 8m }] }
+        };
+
+        var reply = await proxy.api.PostData<ExecuteOrderRequest, ExecuteOrderResponse>(order, false, "kiosk/order");
+
+        Assert.True(reply.IsReplyOK, reply.Err);
+        Assert.Equal(ReceiptIssueStatus.ReceiptStatusPaid, await WaitStatus(proxy, reply.InvoiceQueueIds.Single(), ReceiptIssueStatus.ReceiptStatusPaid));
+        Assert.Equal(8m, (await proxy.GetKATAST_TRAPAsync(1, ProgramType.Kiosk)).Single().telaxia);
+    }
+
+    [Fact]
+    public async Task ReadyOrderReachesTheQueueMonitorAndTheWaiterIsCalled()
+    {
+        await using var server = await Start();
+        using var proxy = Proxy(server);
+        var frames = new BlockingCollection<byte[]>();
+        var called = new BlockingCollection<int>();
+        var notifications = new FenleViaNotifications { Port = server.Hub.Port };
+        notifications.FenleViaNotificationReceived += (_, e) => { if (e.NotificationType == NotifyTypes.QUEUED_ORDER_STATUS_CHANGE_RESPONSE) frames.Add(e.NotificationBuffer); };
+        notifications.OnCallWaiter += n => called.Add(n.TableId);
+        Assert.True(await notifications.Start("127.0.0.1", 1, "", [NotifyTypes.QUEUED_ORDER_STATUS_CHANGE_RESPONSE, NotifyTypes.CALL_WAITER]));
+        await WaitFor(() => server.Hub.ClientCount == 1);
+        await proxy.DoParag2Async(6, Items((3, 1, 3.5m)), Extra()); // order no 1
+
+        Assert.StartsWith("$", await proxy.SetOrderKitchenReadyAsync(99));
+        Assert.Equal("", await proxy.SetOrderKitchenReadyAsync(1));
+        await proxy.CallWaiterAsync(new CallWaiterRequest { OrderId = 1, WaiterId = 2 });
+
+        Assert.True(frames.TryTake(out var frame, 5000));
+        var ready = new NotificationData(frame).ReadAsJsonPrefixed<FenteTia.Notifications.Models.CustomerQueueNotification>();
+        Assert.Equal(("1", true), (ready.OrderNo, ready.Completed.HasValue));
+        Assert.True(called.TryTake(out var table, 5000));
+        Assert.Equal(6, table);
+        notifications.Shutdown();
+    }
+
+    [Fact]
+    public async Task KitchenListIsRefusedForWantOfALicence()
+    {
+        await using var server = await Start();
+        using var proxy = Proxy(server);
+
+        Assert.Null(await proxy.GetKitchenListAsync(null, [1, 2], true, 100));
+        Assert.Equal(429, proxy.api.LastRequestErrorCode);
+        Assert.Equal(2, (await proxy.GetKitchenTmhmataAsync()).Length);
+    }
+
+    [Fact]
+    public async Task UpdateFileIsServedInChunks()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "seed.json"), Path.Combine(folder, "seed.json"));
+        var file = new byte[250_000];
+        Random.Shared.NextBytes(file);
+        File.WriteAllBytes(Path.Combine(folder, "LanvaVelX.apk"), file);
+        await using var server = await FenleViaServerHost.StartAsync("--HttpPort=0", "--NotifyPort=0", "--DiscoveryPort=0", $"--Seed={folder}/seed.json");
+        using var proxy = Proxy(server);
+
+        var size = await proxy.GetLastMobileXAndroidUpdateSizeAsync();
+        var got = new List<byte>();
+        while (got.Count < size)
+            got.AddRange(await proxy.GetLastMobileXAndroidUpdateAsync(got.Count, 100000));
+
+        Assert.Equal(file, got.ToArray());
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
     public async Task CustomersSavedAreFound()
     {
         await using var server = await Start();
