@@ -33,6 +33,8 @@ namespace PrisaRix.Hardware.Bluetooth
         {
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
             {
+#if ANDROID
+                // MAUI implements runtime permissions only in its platform builds.
                 var permissions = new Microsoft.Maui.ApplicationModel.Permissions.Bluetooth();
                 var permissionStatus = await permissions.CheckStatusAsync ();
                 if(permissionStatus != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted)
@@ -41,6 +43,7 @@ namespace PrisaRix.Hardware.Bluetooth
                     // below may fail or find nothing.
                     await permissions.RequestAsync ();
                 }
+#endif
             }
 			// Reconnecting over a live socket is refused, but a disconnected leftover socket is
 			// replaced without being disposed.

@@ -5,7 +5,11 @@ using System.Threading;
 using System.Threading.Tasks;
 namespace PrisaRix.Hardware.BluetoothPrinter {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Tools.BootstrapTasks", "1.0.0.0")]
-	public class Resource : global::_Microsoft.Android.Resource.Designer.Resource {
+	public class Resource
+#if ANDROID
+		: global::_Microsoft.Android.Resource.Designer.Resource
+#endif
+	{
 		public Resource ()
 		{
 		}

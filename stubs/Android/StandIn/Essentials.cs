@@ -1,5 +1,5 @@
 // Installs what the Android platform gives MAUI Essentials and Controls: Preferences, DeviceInfo, AppInfo,
-// MainThread, the dispatcher and the named font sizes. MAUI keeps these hooks internal on net10.0, so
+// MainThread, Vibration, SecureStorage, the dispatcher and the named font sizes. MAUI keeps these hooks internal on net10.0, so
 // they are reached by reflection.
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
@@ -28,6 +28,9 @@ public static class Essentials
         Call(typeof(Preferences), "SetDefault", new FilePreferences());
         Call(typeof(DeviceInfo), "SetCurrent", new AndroidDeviceInfo());
         Call(typeof(AppInfo), "SetCurrent", new AndroidAppInfo(app));
+        ActivityManager.AppPackage = AppInfo.Current.PackageName;
+        Call(typeof(Vibration), "SetDefault", new Vibrator());
+        Call(typeof(SecureStorage), "SetDefault", new KeystoreSecureStorage());
         Call(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => true), (Action<Action>)(a => MainLooper.Instance.Dispatch(a)));
         DispatcherProvider.SetCurrent(MainLooper.Instance);
         DependencyService.Register<IFontNamedSizeService, FontNamedSizes>();

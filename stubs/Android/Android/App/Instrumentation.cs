@@ -10,5 +10,9 @@ public class Instrumentation
 
     public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.OnCreate(icicle);
 
-    public void CallActivityOnResume(Activity activity) => activity.OnResume();
+    public void CallActivityOnResume(Activity activity)
+    {
+        activity.OnResume();
+        StandIn.ActivityManager.Resumed = activity;
+    }
 }

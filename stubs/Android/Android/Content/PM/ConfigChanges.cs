@@ -1,4 +1,4 @@
-// Stands in for Android.Content.PM.ConfigChanges and Permission (Mono.Android).
+// Stands in for Android.Content.PM.ConfigChanges, Permission and ScreenOrientation (Mono.Android).
 namespace Android.Content.PM;
 
 [Flags]
@@ -13,5 +13,14 @@ public enum ConfigChanges
 
 public enum Permission
 {
+    Denied = -1,
     Granted = 0,
+}
+
+public enum ScreenOrientation
+{
+    Unspecified = -1,
+    Landscape = 0,
+    Portrait = 1,
+    Sensor = 4,
 }

@@ -1,0 +1,7 @@
+// Stands in for Android.Content.BroadcastReceiver (Mono.Android): receives the broadcasts its filter names.
+namespace Android.Content;
+
+public abstract class BroadcastReceiver : Java.Lang.Object
+{
+    public abstract void OnReceive(Context context, Intent intent);
+}
