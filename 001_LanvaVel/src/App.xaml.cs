@@ -7,6 +7,10 @@ public partial class App : Application
 {
     public static AppModel Model;
     /// <summary>
+    /// The app's services, set by MauiProgram once the app is built.
+    /// </summary>
+    public static IServiceProvider provider;
+    /// <summary>
     /// Model is assigned here, so static readers see null before App is constructed.
     /// </summary>
     public App()

@@ -1,5 +1,8 @@
 using LanvaVel.PageModels;
 using LanvaVel.Pages;
+using LanvaVel.Services;
+using FenteTia;
+using FenteTia.Storage;
 
 namespace LanvaVel;
 
@@ -19,6 +22,17 @@ public static class MauiProgram
         builder.Services.AddTransient<LoginPage>();
         builder.Services.AddTransient<LoginPageModel>();
 
-        return builder.Build();
+        // Services (one instance each: they cache what they read; AppModel uses the same storage).
+        builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();
+        builder.Services.AddSingleton<PricelistService>();
+
+        // FenteTia's CacheManager resolves its caches from its own container.
+        IoC.Kernel = new LightInject.ServiceContainer();
+        IoC.RegisterServiceSingle<IStorageCacheService, XUserStorageCache>();
+        IoC.RegisterServiceSingle<IMemoryCacheService, MemoryCacheService>();
+
+        var app = builder.Build();
+        App.provider = app.Services;
+        return app;
     }
 }

@@ -15,6 +15,17 @@ namespace FenteTia.Models
         /// Seats.
         /// </summary>
         public short MaxATOMA { get; set; }
+        /// <summary>
+        /// Where the table stands on its floor's plan and how big it is, in plan units.
+        /// </summary>
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        /// <summary>
+        /// 0 a rectangular table, 1 a round one.
+        /// </summary>
+        public byte Shape { get; set; }
     }
 
     /// <summary>

@@ -115,6 +115,47 @@ namespace FenteTia.Proxy
 
         #endregion
 
+        #region Floors, tables and catalogue files
+
+        public async Task<FLATS[]> GetFlatsAsync()
+        {
+            return await api.PostDictionary<FLATS[]>(new Dictionary<string, object>());
+        }
+
+        /// <summary>
+        /// Every table of every floor, with its place on the floor plan.
+        /// </summary>
+        public async Task<TableModel[]> GetTablesAsync()
+        {
+            return await api.PostDictionary<TableModel[]>(new Dictionary<string, object>());
+        }
+
+        /// <summary>
+        /// The state (enumFREE) of every table on this floor; idFlat -1 means all floors.
+        /// </summary>
+        public async Task<TableStatus[]> GetTablesStateAsync(int idFlat)
+        {
+            return await api.PostDictionary<TableStatus[]>(new Dictionary<string, object> { { "idFlat", idFlat } });
+        }
+
+        /// <summary>
+        /// The categories with their texts in this language; idLang null gives the default texts.
+        /// </summary>
+        public async Task<CategoryModel[]> GetCategoriesAsync(int? idLang)
+        {
+            return await api.PostDictionary<CategoryModel[]>(new Dictionary<string, object> { { "idLang", idLang } });
+        }
+
+        /// <summary>
+        /// Every product with its texts in this language; idLang null gives the default texts.
+        /// </summary>
+        public async Task<ProductModel[]> GetItemsAsync(int? idLang)
+        {
+            return await api.PostDictionary<ProductModel[]>(new Dictionary<string, object> { { "idLang", idLang } });
+        }
+
+        #endregion
+
         #region Orders
 
         public async Task<KReply> DoParag2Async(int idTrap, List<ParagItemModel> items, ParagExtraField extraInfo)

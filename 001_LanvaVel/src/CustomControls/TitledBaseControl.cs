@@ -105,12 +105,12 @@ namespace LanvaVel.CustomControls
             if (TextOrientation == StackOrientation.Vertical)
             {
                 Children.Add(element);
-                SetRow(element, 1);
+                SetRow((BindableObject)element, 1);
             }
             else
             {
                 Children.Add(element);
-                SetColumn(element, 1);
+                SetColumn((BindableObject)element, 1);
             }
         }
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Views;
-using LanvaVel.Helper;
 using LanvaVel.ViewModels;
 using FenteTia.Models;
 using Microsoft.Maui.Layouts;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CommunityToolkit.Maui.Behaviors;
 using LanvaVel.CustomControls;
-using LanvaVel.PrisaRix.Xaml.Controls;
+using PrisaRix.Xaml.Controls;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;

@@ -1,7 +1,7 @@
 using CommunityToolkit.Maui;
 using LanvaVel.Behaviors;
 using LanvaVel.Helpers;
-using LanvaVel.PrisaRix.Xaml.Controls;
+using PrisaRix.Xaml.Controls;
 using LanvaVel.ViewModels;
 
 

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LanvaVel.Models.Kiosk;
 using FenteTia.Models;
-using FenteTia.ProgramLib;
 using System.Collections.ObjectModel;
 
 namespace LanvaVel.Services

@@ -69,6 +69,11 @@ public class CategoryVM:CategoryModel, ICatalogueItem, INotifyPropertyChanged
 		get => perig;
 	}
 
+	/// <summary>
+	/// A category has no price of its own.
+	/// </summary>
+	public decimal Price => 0;
+
 	decimal ICatalogueItem.Price
 	{
 		get => Price;

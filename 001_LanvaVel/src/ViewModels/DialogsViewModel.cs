@@ -1,8 +1,4 @@
-using CommunityToolkit.Maui.ApplicationModel;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
-using LanvaVel.Extensions.Popups;
-using LanvaVel.Managers;
 
 namespace LanvaVel.ViewModels;
 

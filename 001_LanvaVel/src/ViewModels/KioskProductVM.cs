@@ -1,6 +1,4 @@
 using FenteTia.Models;
-using CommunityToolkit.Maui.Markup;
-using LanvaVel.Managers;
 
 namespace LanvaVel.ViewModels;
 

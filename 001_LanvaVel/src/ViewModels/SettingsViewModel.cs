@@ -3,7 +3,6 @@ using FenteTia.Models;
 using LanvaVel.Models;
 using Microsoft.Maui;
 using SkiaSharp;
-using LanvaVel.Pages.Components;
 using System.Xml.Serialization;
 using Microsoft.Maui.Storage;
 

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Extensions;
 using LanvaVel.ViewModels;
 using System.Collections;
 

@@ -251,6 +251,50 @@ public partial class pTablesGraphics : ContentView, ITablesView, IDrawable
         }
     }
 
+    /// <summary>
+    /// Draws the current floor as its plan: each table where its X, Y, Width and Height put it,
+    /// scaled so the whole plan fits the view, round or rectangular by its Shape, with its chairs
+    /// and caption, in the colour of its state.
+    /// </summary>
+    private void DrawTablesAsMap(ICanvas canvas)
+    {
+        var tables = App.Model.Tables.Values.Where(x => x.iFlat == _currentFlat).ToList();
+        if (tables.Count == 0)
+            return;
+
+        maximumWidth = tables.Max(x => x.X + x.Width);
+        maximumHeight = tables.Max(x => x.Y + x.Height);
+        if (maximumWidth <= 0 || maximumHeight <= 0)
+            return;
+        var scale = Math.Min((Width - 2 * padding) / maximumWidth, (Height - 2 * padding) / maximumHeight);
+
+        canvas.FontSize = (float)App.Model.AppSettings.TablesFontSizeSetting;
+        canvas.StrokeColor = Colors.Gray;
+        foreach (var t in tables)
+        {
+            var rect = new Rect(padding + t.X * scale, padding + t.Y * scale, t.Width * scale, t.Height * scale);
+            t.RenderRegion = rect;
+
+            canvas.FillColor = App.Model.TableColors[(int)t.State];
+            if ((Shapes)t.Shape == Shapes.Circle)
+            {
+                var radius = (float)Math.Min(rect.Width, rect.Height) / 2;
+                var center = rect.Center;
+                DrawChairsCircle(canvas, t, center, radius);
+                canvas.FillCircle((float)center.X, (float)center.Y, radius * (1 - ChairToTableRatio));
+            }
+            else
+            {
+                var offset = DrawChairs(canvas, t, rect);
+                canvas.FillRectangle(rect.Inflate(-offset, -offset));
+            }
+
+            canvas.FontColor = Colors.Black;
+            canvas.DrawString(t.Caption, (float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height,
+                HorizontalAlignment.Center, VerticalAlignment.Center, TextFlow.ClipBounds);
+        }
+    }
+
     private float DrawChairs(ICanvas canvas, TableViewModel t, Rect rect)
     {
         // Wide tables get chairs on the long sides and at most one end chair for an odd count; 7

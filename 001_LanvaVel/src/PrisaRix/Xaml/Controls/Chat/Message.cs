@@ -21,5 +21,12 @@ namespace PrisaRix.Xaml.Controls.Chat
         /// counts as incoming.
         /// </summary>
         internal static string currentUserId;
+
+        /// <summary>
+        /// Outgoing when the current user sent it, otherwise incoming.
+        /// </summary>
+        public MessageDirection Direction => SenderId.ToString() != currentUserId ? MessageDirection.Incoming : MessageDirection.Outgoing;
     }
+
+    public enum MessageDirection { Incoming, Outgoing }
 }

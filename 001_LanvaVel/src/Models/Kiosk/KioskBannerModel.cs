@@ -1,0 +1,7 @@
+namespace LanvaVel.Models.Kiosk
+{
+    public class KioskBannerModel
+    {
+        public string ImageUrl { get; set; }
+    }
+}
