@@ -35,6 +35,12 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["GetAllTimokat"] = (s, c) => s.Seed.Pricelists,
         ["GetITEMS_APOTHEMA"] = (s, c) => s.GetStockMarks(),
         ["GetAllDiscounts2"] = (s, c) => s.Seed.Discounts,
+        // Floors, tables and catalogue files
+        ["GetFlats"] = (s, c) => s.Seed.Flats,
+        ["GetTables"] = (s, c) => s.Seed.Tables,
+        ["GetTablesState"] = (s, c) => s.TablesState(c.Arg<int>("idFlat")),
+        ["GetCategories"] = (s, c) => s.GetCategories(c.Arg<int?>("idLang")),
+        ["GetItems"] = (s, c) => s.GetItems(c.Arg<int?>("idLang")),
         // Orders
         ["DoParag2"] = (s, c) => s.DoParag2(c.Arg<int>("idTrap"), c.Arg<List<ParagItemModel>>("items"), c.Arg<ParagExtraField>("extraInfo"), c),
         ["FastRetail"] = (s, c) => s.FastRetail(c.Arg<bool>("print"), c.Arg<ParagItemModel[]>("items"), c.Arg<FieldTagsModel[]>("tags"), c.Arg<ParagExtraField>("extraInfo"), c),

@@ -306,6 +306,26 @@ public class ServerState
 
     public enumFREE TableState(int tableId) => OpenCheck(tableId)?.Free ?? enumFREE.FREE;
 
+    /// <summary>The state of every table on the floor (-1: every floor).</summary>
+    public TableStatus[] TablesState(int idFlat) =>
+        Seed.Tables.Where(t => idFlat == -1 || t.iFlat == idFlat).Select(t => new TableStatus { TID = t.Id, State = (byte)TableState(t.Id) }).ToArray();
+
+    /// <summary>The categories with their texts in this language (null: as seeded).</summary>
+    public CategoryModel[] GetCategories(int? idLang) => Seed.Categories.Select(c =>
+    {
+        var copy = JsonSerializer.Deserialize<CategoryModel>(JsonSerializer.Serialize(c, Json), Json);
+        copy.perig = c.Descriptions?.FirstOrDefault(d => d.IdLang == idLang)?.Descr ?? c.perig;
+        return copy;
+    }).ToArray();
+
+    /// <summary>Every product with its texts in this language (null: as seeded).</summary>
+    public ProductModel[] GetItems(int? idLang) => Seed.Products.Select(p =>
+    {
+        var copy = JsonSerializer.Deserialize<ProductModel>(JsonSerializer.Serialize<ProductModel>(p, Json), Json);
+        copy.perig = p.Descriptions?.FirstOrDefault(d => d.IdLang == idLang)?.Descr ?? p.perig;
+        return copy;
+    }).ToArray();
+
     static bool Paid(TranstrModel t) => t.HasReceipt;
 
     /// <summary>
