@@ -17,9 +17,11 @@ namespace LanvaVel;
 public class AppModel
 {
     /// <summary>
-    /// The server's HTTP port; its REST root is http://{ip}:31514/FENLEVIA/.
+    /// The server's HTTP port (its REST root is http://{ip}:31514/FENLEVIA/) and its notifications
+    /// port; runs against a local server may point them elsewhere.
     /// </summary>
-    public const int ServerPort = 31514;
+    public static int ServerPort { get; set; } = 31514;
+    public static int NotificationsPort { get; set; } = 1050;
 
     /// <summary>
     /// The server used when ServerSetting is "cloud" (the tenant key tells the tenant). No address is
@@ -227,7 +229,7 @@ public class AppModel
     {
         if (Notifications == null)
         {
-            Notifications = new FenleViaNotifications();
+            Notifications = new FenleViaNotifications { Port = NotificationsPort };
             Notifications.FenleViaNotificationReceived += Notifications_FenleViaNotificationReceived;
         }
         if (Notifications.IsWorking)

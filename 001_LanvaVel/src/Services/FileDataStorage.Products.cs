@@ -69,7 +69,7 @@ namespace LanvaVel.Services
                 return results;
             }
             
-            catch(FileNotFoundException _)
+            catch (IOException _) when (_ is FileNotFoundException or DirectoryNotFoundException)
             {
                 return [];
             }
@@ -171,7 +171,7 @@ namespace LanvaVel.Services
                 }
 
             } 
-            catch (FileNotFoundException _)
+            catch (IOException _) when (_ is FileNotFoundException or DirectoryNotFoundException)
             {
                 return null;
             }
@@ -288,7 +288,7 @@ namespace LanvaVel.Services
                 return doc.RootElement.EnumerateArray().Count();
 
             }
-            catch (FileNotFoundException _)
+            catch (IOException _) when (_ is FileNotFoundException or DirectoryNotFoundException)
             {
                 return 0;
             }
