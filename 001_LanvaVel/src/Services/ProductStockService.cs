@@ -34,7 +34,7 @@ namespace LanvaVel.Services
         {
             productsStock = [];
             var priceLists = await ((FenleViaProxy)App.Model.Proxy).GetITEMS_APOTHEMA();
-            if (productsStock == null)
+            if (priceLists == null)
             {
                 priceLists = await dataStorageService.GetProductsStockAsync();
                 if (priceLists == null)
