@@ -2,6 +2,12 @@ using Android.Content;
 using Android.OS;
 using AndroidX.Core.Content;
 using LanvaVel.Helpers;
+#if ANDROID
+using Platform = Microsoft.Maui.ApplicationModel.Platform;
+#else
+// MAUI's Platform.AppContext and CurrentActivity exist only in its Android build.
+using Platform = Android.StandIn.Platform;
+#endif
 
 namespace LanvaVel
 {
@@ -24,21 +30,21 @@ namespace LanvaVel
             // rely on the global setting.
             if ((int)Build.VERSION.SdkInt >= 26)
             {
-                if (!Microsoft.Maui.ApplicationModel.Platform.AppContext.PackageManager.CanRequestPackageInstalls())
+                if (!Platform.AppContext.PackageManager.CanRequestPackageInstalls())
                 {
                     // Sends the user to this app's own settings page; the request code 1 is not
                     // read in this class.
-                    Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.StartActivityForResult(new Intent(
+                    Platform.CurrentActivity.StartActivityForResult(new Intent(
                         Android.Provider.Settings.ActionManageUnknownAppSources,
-                        Android.Net.Uri.Parse($"package:{Microsoft.Maui.ApplicationModel.Platform.AppContext.PackageName}")),
+                        Android.Net.Uri.Parse($"package:{Platform.AppContext.PackageName}")),
                         1);
                 }
             }
 
-            if (Microsoft.Maui.ApplicationModel.Platform.AppContext.CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted)
+            if (Platform.AppContext.CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted)
             {
                 // Both storage permissions are requested together when read access is missing.
-                Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestPermissions([
+                Platform.CurrentActivity.RequestPermissions([
                     Android.Manifest.Permission.WriteExternalStorage,
                     Android.Manifest.Permission.ReadExternalStorage], 1);
             }
@@ -46,9 +52,9 @@ namespace LanvaVel
 
             // Runs even right after the request above, since that request has not been answered
             // yet.
-            if (Microsoft.Maui.ApplicationModel.Platform.AppContext.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
+            if (Platform.AppContext.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
             {
-                Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestPermissions([
+                Platform.CurrentActivity.RequestPermissions([
                     Android.Manifest.Permission.WriteExternalStorage], 1);
             }
 
@@ -76,7 +82,7 @@ namespace LanvaVel
 
                 Intent runInstall = new Intent(Intent.ActionView);
 
-                runInstall.SetDataAndType(uriFromFile(Microsoft.Maui.ApplicationModel.Platform.AppContext, javaFile), MIME_TYPE);
+                runInstall.SetDataAndType(uriFromFile(Platform.AppContext, javaFile), MIME_TYPE);
 
                 // Needed because the activity is started from the application context rather than
                 // from an activity.
@@ -88,7 +94,7 @@ namespace LanvaVel
                 {
                     // A device with no activity for the APK MIME type makes this throw, and the
                     // exception is swallowed, so the call fails silently.
-                    Microsoft.Maui.ApplicationModel.Platform.AppContext.StartActivity(runInstall);
+                    Platform.AppContext.StartActivity(runInstall);
                 }
                 catch (ActivityNotFoundException)
                 {
@@ -96,7 +102,7 @@ namespace LanvaVel
             }
             else
             {
-                Android.Widget.Toast.MakeText(Microsoft.Maui.ApplicationModel.Platform.AppContext, "installing", Android.Widget.ToastLength.Long).Show();
+                Android.Widget.Toast.MakeText(Platform.AppContext, "installing", Android.Widget.ToastLength.Long).Show();
             }
                     }
 
@@ -107,7 +113,7 @@ namespace LanvaVel
             {
                 // The authority must match "<package>.provider" as declared for the FileProvider
                 // in the manifest.
-                return FileProvider.GetUriForFile(context, Microsoft.Maui.ApplicationModel.Platform.AppContext.PackageName + ".provider", file);
+                return FileProvider.GetUriForFile(context, Platform.AppContext.PackageName + ".provider", file);
             }
             else
             {

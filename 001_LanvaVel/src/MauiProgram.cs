@@ -3,6 +3,9 @@ using LanvaVel.Pages;
 using LanvaVel.Services;
 using FenteTia;
 using FenteTia.Storage;
+using LanvaVel.Helpers;
+using PrisaRix.Services.Payments.AppGateway.Nbg;
+using PrisaRix.Services.Payments.AppGateway.Viva;
 
 namespace LanvaVel;
 
@@ -25,6 +28,12 @@ public static class MauiProgram
         // Services (one instance each: they cache what they read; AppModel uses the same storage).
         builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();
         builder.Services.AddSingleton<PricelistService>();
+
+        // Android: the app update's installer hand-off and the card payment apps (each gateway waits for its app's answer).
+        builder.Services.AddSingleton<IAppUpdateService, AppUpdateService>();
+        builder.Services.AddSingleton<IAppPaymentGatewayResolver, AppPaymentGatewayResolver>();
+        builder.Services.AddSingleton<VivaPaymentService>();
+        builder.Services.AddSingleton<NbgAppPaymentService>();
 
         // FenteTia's CacheManager resolves its caches from its own container.
         IoC.Kernel = new LightInject.ServiceContainer();

@@ -3,6 +3,9 @@ namespace LanvaVel;
 /// <summary>
 /// Allows Xamarin's R.x to be defined globally.
 /// </summary>
-public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+public class Resource
+#if ANDROID
+    : _Microsoft.Android.Resource.Designer.ResourceConstant
+#endif
 {
 }

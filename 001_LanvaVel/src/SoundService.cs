@@ -13,7 +13,7 @@ namespace LanvaVel
         /// <summary>
         /// Plays on the music stream at volume 100, the maximum for ToneGenerator.
         /// </summary>
-        ToneGenerator toneGen1 = new ToneGenerator(Stream.Music, 100);
+        ToneGenerator toneGen1 = new ToneGenerator(Android.Media.Stream.Music, 100);
 
         public SoundService()
         {

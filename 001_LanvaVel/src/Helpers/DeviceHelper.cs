@@ -1,4 +1,10 @@
 using Android.Content.PM;
+#if ANDROID
+using Platform = Microsoft.Maui.ApplicationModel.Platform;
+#else
+// MAUI's Platform.AppContext and CurrentActivity exist only in its Android build.
+using Platform = Android.StandIn.Platform;
+#endif
 
 namespace LanvaVel.Helpers;
 
@@ -11,15 +17,15 @@ static class DeviceHelper
     {
         if (value == 0)
         {
-            Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Landscape;
+            Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Landscape;
         }
         else if (value == 1)
         {
-            Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Portrait;
+            Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Portrait;
         }
         else
         {
-            Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Sensor;
+            Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Sensor;
         }
     }
 }

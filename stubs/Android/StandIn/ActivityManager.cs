@@ -55,7 +55,7 @@ public static class ActivityManager
     /// <summary>The activities declared by the assemblies loaded (the app, its libraries and this stand-in).</summary>
     static IEnumerable<Type> Activities() =>
         AppDomain.CurrentDomain.GetAssemblies()
-            .Where(a => a == typeof(Activity).Assembly || a.GetReferencedAssemblies().Any(n => n.Name == typeof(Activity).Assembly.GetName().Name))
+            .Where(a => !a.IsDynamic && (a == typeof(Activity).Assembly || a.GetReferencedAssemblies().Any(n => n.Name == typeof(Activity).Assembly.GetName().Name)))
             .SelectMany(a => a.GetTypes())
             .Where(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>() != null);
 

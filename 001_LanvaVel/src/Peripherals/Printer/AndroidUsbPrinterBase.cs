@@ -1,16 +1,13 @@
 using Android.App;
 using Android.Content;
 using Android.Hardware.Usb;
-using Android.Util;
 using FenteTia.Models;
 using Microsoft.Maui.Animations;
 using PrisaRix.Hardware;
-using PrisaRix.Hardware.Common;
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using SkiaSharp;
 using System.Text;
-using static PrisaRix.Hardware.Printer.ESCPOSBluetoothPrinterBase;
 
 namespace LanvaVel.Peripherals.Printer
 {
@@ -36,7 +33,7 @@ namespace LanvaVel.Peripherals.Printer
         {
             try
             {
-                var context = Application.Context;
+                var context = Android.App.Application.Context;
 
                 usbManager = (UsbManager)context.GetSystemService(Context.UsbService);
                 // Throws if no device is listed under this path, which InitializeAsync reports as
@@ -45,7 +42,7 @@ namespace LanvaVel.Peripherals.Printer
                 usbio = new();
                 // The bool that Open returns is not checked, so a failed open still gives Success
                 // here; Write then returns -1 for every call.
-                usbio.Open(usbManager, usbDevice, Application.Context);
+                usbio.Open(usbManager, usbDevice, Android.App.Application.Context);
 
                 return Task.FromResult(PrintResult.Success);
             }

@@ -1,6 +1,6 @@
 using FenteTia.Models;
 using PrisaRix.Hardware.Bluetooth;
-using PrisaRix.Hardware.Common;
+using PrisaRix.Hardware;
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using SkiaSharp;

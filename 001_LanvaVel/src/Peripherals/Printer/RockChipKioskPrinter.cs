@@ -1,16 +1,13 @@
 using Android.App;
 using Android.Content;
 using Android.Hardware.Usb;
-using Android.Util;
 using FenteTia.Models;
 using Microsoft.Maui.Animations;
 using PrisaRix.Hardware;
-using PrisaRix.Hardware.Common;
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using SkiaSharp;
 using System.Text;
-using static PrisaRix.Hardware.Printer.ESCPOSBluetoothPrinterBase;
 
 namespace LanvaVel.Peripherals.Printer
 {
@@ -30,7 +27,7 @@ namespace LanvaVel.Peripherals.Printer
         {
             try
             {
-                var context = Application.Context;
+                var context = Android.App.Application.Context;
 
                 usbManager = (UsbManager)context.GetSystemService(Context.UsbService);
                 // Takes the first device whose manufacturer name contains "printer" in any case;
@@ -41,7 +38,7 @@ namespace LanvaVel.Peripherals.Printer
                 usbio = new();
                 // The Open result is ignored, so Success is returned even when no printer was
                 // found or opened.
-                usbio.Open(usbManager, usbDevice, Application.Context);
+                usbio.Open(usbManager, usbDevice, Android.App.Application.Context);
 
                 return Task.FromResult(PrintResult.Success);
             }

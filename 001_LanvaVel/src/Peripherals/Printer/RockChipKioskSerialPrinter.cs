@@ -1,6 +1,5 @@
 using FenteTia.Models;
 using PrisaRix.Hardware;
-using PrisaRix.Hardware.Common;
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using ZalveVo;

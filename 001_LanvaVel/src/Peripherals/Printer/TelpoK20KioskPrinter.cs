@@ -4,11 +4,9 @@ using Android.Hardware.Usb;
 using FenteTia.Models;
 using Microsoft.Maui.ApplicationModel;
 using PrisaRix.Hardware;
-using PrisaRix.Hardware.Common;
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using SkiaSharp;
-using static PrisaRix.Hardware.Printer.ESCPOSBluetoothPrinterBase;
 
 namespace LanvaVel.Peripherals.Printer
 {

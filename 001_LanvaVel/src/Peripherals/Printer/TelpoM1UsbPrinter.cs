@@ -2,8 +2,6 @@ using Android.Content;
 using Android.Widget;
 using Java.Lang;
 using Java.Lang.Reflect;
-using Java.Nio;
-using FenteTia.Helpers;
 using FenteTia.Models;
 using PrisaRix.Hardware;
 using PrisaRix.Hardware.Printer;

@@ -1,0 +1,27 @@
+using System.Text.Json;
+using Android.Launcher;
+using Android.StandIn;
+
+namespace LanvaVel.Tests;
+
+/// <summary>Starts the app on a fresh device whose device.json the test describes first.</summary>
+static class Device
+{
+    public static AndroidSystem Start(Action<AndroidDevice.Facts> describe)
+    {
+        var folder = Directory.CreateTempSubdirectory("lanvavel-").FullName;
+        var facts = new AndroidDevice.Facts();
+        describe(facts);
+        File.WriteAllText(Path.Combine(folder, "device.json"), JsonSerializer.Serialize(facts));
+        return AndroidSystem.Start(folder);
+    }
+
+    /// <summary>Waits (bounded) until <paramref name="done"/> holds, as activities start after the call that started them.</summary>
+    public static void WaitFor(Func<bool> done)
+    {
+        var until = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < until)
+            Thread.Sleep(20);
+        Assert.True(done());
+    }
+}
