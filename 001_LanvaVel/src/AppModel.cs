@@ -310,7 +310,7 @@ public class AppModel
 
     /// <summary>
     /// Downloads everything the app keeps locally: floors, tables (also into Tables), categories and
-    /// products in this language, price lists, languages and stock.
+    /// products (also in this language), price lists, languages and stock.
     /// </summary>
     public async Task DownloadFilesFromServerAsync(int? idLang)
     {
@@ -324,8 +324,14 @@ public class AppModel
             Tables[table.Id] = table;
         IsTablesSettingChanged = false;
 
-        await DownloadCategories(idLang);
-        await DownloadItems(idLang);
+        // The default texts, which the order pages read, and the user's language beside them.
+        await DownloadCategories();
+        await DownloadItems();
+        if (idLang != null)
+        {
+            await DownloadCategories(idLang);
+            await DownloadItems(idLang);
+        }
         await DownloadPricelists();
         await DownloadLanguages();
         var stock = await Proxy.GetITEMS_APOTHEMA();

@@ -55,10 +55,10 @@ public class CloudPrintHelper
     }
 
     /// <summary>
-    /// Polls once a second until the expected number of jobs has arrived, or the token is
-    /// cancelled. Any failure during a poll ends the wait silently.
+    /// Polls once a second until the expected number of jobs (one unless told) has arrived, or the
+    /// token is cancelled. Any failure during a poll ends the wait silently.
     /// </summary>
-    public static async Task WaitForPrintJobsAsync(int expectedPrintJobs, CancellationToken? cancellation = null)
+    public static async Task WaitForPrintJobsAsync(int expectedPrintJobs = 1, CancellationToken? cancellation = null)
     {
         // A token made this way is never cancelled, so without a caller token the loop ends only
         // by count or error.

@@ -51,7 +51,7 @@ namespace LanvaVel.PageModels
             }
             else
             {
-                tablesView = new Views.TablesOnKeyboard();
+                tablesView = new Views.TablesOnKeyboardView();
             }
             this.dataStorageService = dataStorageService;
         }

@@ -21,9 +21,9 @@ public partial class OrderDetails : ContentView
         if (width <= 0 || height <= 0)
             return;
 
-        // ROTATION_90 forces two columns and overrides ItemsColumnsSetting; a setting of zero or
+        // The portrait setting forces two columns and overrides ItemsColumnsSetting; a setting of zero or
         // less keeps the current Span.
-        if (App.Model.AppSettings.OrientationSetting == Orientation.ROTATION_90)
+        if (App.Model.AppSettings.OrientationSetting == (int)Services.Orientation.Portait)
         {
             productsCollection.Span = 2;
         }

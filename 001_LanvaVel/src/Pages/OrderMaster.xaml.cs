@@ -119,7 +119,7 @@ public partial class OrderMaster : ContentView
 
     private int SetColumns()
     {
-        if (App.Model.AppSettings.OrientationSetting == (int)ScreenOrientation.Portrait)
+        if (App.Model.AppSettings.OrientationSetting == (int)Services.Orientation.Portait)
         {
             // Portrait setting but a wider view means the tile list sits in a narrow side area, so
             // one column is used.

@@ -31,7 +31,7 @@ public partial class OrderPage : ContentPage
         InitializeComponent();
         // The setting is read only once, when the page is built, so later changes to it do not
         // affect this page.
-        isAutoOrientation = App.Model.AppSettings.OrientationSetting == (int)AppOrientation.Auto;
+        isAutoOrientation = App.Model.AppSettings.OrientationSetting == (int)Services.Orientation.Auto;
     }
 
     protected override void OnAppearing()

@@ -18,14 +18,14 @@ public interface IDataStorageService
     
     /// <summary>
     /// Categories and products are saved and read per nullable language id, so passing the same
-    /// idLanguage on both sides matters.
+    /// idLanguage on both sides matters. A reader that names no language reads the default texts.
     /// </summary>
     System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<CategoryModel>> GetCategoriesAsync( int? idLanguage );
 
     // Products
     System.Threading.Tasks.Task SaveProductsAsync( System.Collections.Generic.IEnumerable<ProductModel> products, int? idLanguage );
 
-    System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<ProductModel>> GetProductsByCategoryAsync( int categoryId, int? idLanguage );
+    System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<ProductModel>> GetProductsByCategoryAsync( int categoryId, int? idLanguage = null );
 
     /// <summary>
     /// Looked up by id alone, without a language parameter, unlike category lookups.
@@ -78,12 +78,12 @@ public interface IDataStorageService
 
 	System.Threading.Tasks.Task<int> GetFailedOrdersCountAsync();
 
-	System.Threading.Tasks.Task<CategoryModel> GetCategoryByIdAsync( int categoryId, int? idLanguage );
+	System.Threading.Tasks.Task<CategoryModel> GetCategoryByIdAsync( int categoryId, int? idLanguage = null );
 
 	/// <summary>
 	/// The parent id is nullable, so categories can be requested with no parent.
 	/// </summary>
-	System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<CategoryModel>> GetCategoriesOfParentAsync( int? parentId, int? idLanguage );
+	System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<CategoryModel>> GetCategoriesOfParentAsync( int? parentId = null, int? idLanguage = null );
 
-	System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<CategoryModel>> GetCategoriesWithTakeawayProductsAsync(int? idLanguage);
+	System.Threading.Tasks.Task<System.Collections.Generic.IEnumerable<CategoryModel>> GetCategoriesWithTakeawayProductsAsync(int? idLanguage = null);
 }

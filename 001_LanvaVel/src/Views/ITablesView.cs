@@ -4,8 +4,13 @@ using FenteTia.Models;
 
 namespace LanvaVel.Views
 {
-    internal interface ITablesView
+    /// <summary>
+    /// A table view is a view the main page places in its grid, found again by its AutomationId.
+    /// </summary>
+    internal interface ITablesView : IView
     {
+        new string AutomationId { get; set; }
+
         ICommand TableCommand { get; set; }
 
         Task<bool> RefreshTablesStatesFromServerAsync();

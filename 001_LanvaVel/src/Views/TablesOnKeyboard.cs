@@ -7,9 +7,9 @@ using View = Microsoft.Maui.Controls.View;
 
 namespace LanvaVel.Views;
 
-public class TablesOnKeyboard : ContentView, ITablesView
+public class TablesOnKeyboardView : ContentView, ITablesView
 {
-    public static Microsoft.Maui.Controls.BindableProperty TableCommandProperty = Microsoft.Maui.Controls.BindableProperty.Create("TableCommand", typeof(System.Windows.Input.ICommand), typeof(TablesOnKeyboard));
+    public static Microsoft.Maui.Controls.BindableProperty TableCommandProperty = Microsoft.Maui.Controls.BindableProperty.Create("TableCommand", typeof(System.Windows.Input.ICommand), typeof(TablesOnKeyboardView));
     string alj = "";
     public string captionTable
     { get => alj; set { if (alj == value) return; alj = value; OnPropertyChanged(); } }
