@@ -1,8 +1,6 @@
 using FreshMvvm.Maui;
-using LanvaVel.Utilities;
 using LanvaVel.ViewModels;
 using FenteTia;
-using FenteTia.Api;
 using FenteTia.Models;
 using System.Runtime.CompilerServices;
 using System.Text.Json;

@@ -1,11 +1,9 @@
 using FreshMvvm.Maui;
 using LanvaVel.Models;
 using LanvaVel.Services;
-using LanvaVel.Utilities;
 using FenteTia.Models;
 using FenteTia.Notifications;
 using FenteTia.Notifications.Models;
-using FenteTia.Api;
 using Microsoft.Maui.ApplicationModel;
 using System.Collections.ObjectModel;
 using System.Diagnostics.Tracing;

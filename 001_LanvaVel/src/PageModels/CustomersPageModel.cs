@@ -1,6 +1,5 @@
 using FreshMvvm.Maui;
 using LanvaVel.Services;
-using LanvaVel.Utilities;
 using FenteTia;
 using FenteTia.Models;
 using FenteTia.Proxy;

@@ -1,6 +1,5 @@
 using FreshMvvm.Maui;
 using LanvaVel.PageModels;
-using FenteTia.Api;
 using FenteTia.Models;
 using System.Windows.Input;
 using CommunityToolkit.Maui.Alerts;

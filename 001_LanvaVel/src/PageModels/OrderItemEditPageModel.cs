@@ -3,7 +3,6 @@ using System;
 using LanvaVel.Models;
 using FenteTia;
 using FenteTia.Models;
-using FenteTia.ViewModels;
 
 namespace LanvaVel.PageModels
 {

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using FreshMvvm.Maui;
 using LanvaVel;
-using LanvaVel.Messages;
 using LanvaVel.PageModels;
 using LanvaVel.Services;
 using FenteTia.Models;

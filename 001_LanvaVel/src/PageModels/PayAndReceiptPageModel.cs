@@ -19,7 +19,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 using PrisaRix.Services.Payments.AppGateway;
 
-using PrisaRix.Templates.SkiaSharpRenderer;
 
 using static LanvaVel.PageModels.PosPaymentWaitPopupPageModel;
 

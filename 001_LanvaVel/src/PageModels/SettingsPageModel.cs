@@ -1,9 +1,6 @@
 using Android.Content;
-using Android.Media;
 using CommunityToolkit.Mvvm.Input;
-using Java.Lang;
 using LanvaVel.Services;
-using Kds;
 using PrisaRix.Hardware;
 using System;
 using System.Collections.Generic;

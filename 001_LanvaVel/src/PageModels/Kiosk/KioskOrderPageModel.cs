@@ -1,9 +1,7 @@
 using CommunityToolkit.Mvvm.Input;
 using FreshMvvm.Maui;
-using LanvaVel.Config;
 using LanvaVel.Helpers;
 using LanvaVel.Models.Kiosk;
-using LanvaVel.SaleTerminalPageModels;
 using LanvaVel.Services;
 using LanvaVel.ViewModels;
 using FenteTia.Models;
