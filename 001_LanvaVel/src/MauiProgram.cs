@@ -25,6 +25,22 @@ public static class MauiProgram
         builder.Services.AddTransient<LoginPage>();
         builder.Services.AddTransient<LoginPageModel>();
 
+        // Page models: navigation resolves a new one for each page it pushes.
+        builder.Services.AddTransient<AppUpdatePageModel>();
+        builder.Services.AddTransient<ConnectOtherDevicePageModel>();
+        builder.Services.AddTransient<CumulativeTablesPageModel>();
+        builder.Services.AddTransient<CustomerQueueMonitorPageModel>();
+        builder.Services.AddTransient<CustomersPageModel>();
+        builder.Services.AddTransient<DisplayChangePageModel>();
+        builder.Services.AddTransient<OrderItemEditPageModel>();
+        builder.Services.AddTransient<OrderSettingsPageModel>();
+        builder.Services.AddTransient<OrderStatusSetterPageModel>();
+        builder.Services.AddTransient<PopUpPageModel>();
+        builder.Services.AddTransient<ProductsPageModel>();
+        builder.Services.AddTransient<ServerSearchPageModel>();
+        builder.Services.AddTransient<TablesPageModel>();
+        builder.Services.AddTransient<TablesSettingsPageModel>();
+
         // Services (one instance each: they cache what they read; AppModel uses the same storage).
         builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();
         builder.Services.AddSingleton<PricelistService>();

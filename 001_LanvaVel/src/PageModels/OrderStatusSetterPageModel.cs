@@ -86,7 +86,7 @@ namespace LanvaVel.PageModels
                 // The waiter list is fetched on the first call only and reused afterwards, so
                 // waiters added later will not appear until the page model is recreated.
                 Waiters ??= await App.Model.Proxy.GetUsersAsync(UserType.ServiceUser);
-                var userSelection = await DisplayActionSheet(string.Empty, "OK", cancel: null, Waiters.Select(x => x.FullName).ToArray());
+                var userSelection = await DisplayActionSheet(string.Empty, "OK", destruction: null, Waiters.Select(x => x.FullName).ToArray());
                 if (userSelection != null)
                 {
                     // Matches by full name, so the first waiter carrying a duplicate name is the
