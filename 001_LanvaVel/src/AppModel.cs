@@ -83,14 +83,14 @@ public class AppModel
     public IEnumerable<Languages> Languages { get; set; }
 
     /// <summary>
-    /// This device's id, sent with every call; made once and kept in the settings.
+    /// This device's id (the Android id), sent with every call; read once and kept in the settings.
     /// </summary>
     public string HardwareId
     {
         get
         {
             if (string.IsNullOrEmpty(AppSettings.DeviceIDSetting))
-                AppSettings.DeviceIDSetting = Guid.NewGuid().ToString();
+                AppSettings.DeviceIDSetting = new DeviceIdService().GetDeviceID();
             return AppSettings.DeviceIDSetting;
         }
     }

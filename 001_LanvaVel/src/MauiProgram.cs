@@ -44,6 +44,9 @@ public static class MauiProgram
         // Services (one instance each: they cache what they read; AppModel uses the same storage).
         builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();
         builder.Services.AddSingleton<PricelistService>();
+        builder.Services.AddSingleton<ProductStockService>();
+        // The kiosk pages share one cart, payment, delivery type and language.
+        builder.Services.AddSingleton<KioskService>();
 
         // Android: the app update's installer hand-off and the card payment apps (each gateway waits for its app's answer).
         builder.Services.AddSingleton<IAppUpdateService, AppUpdateService>();
