@@ -90,6 +90,24 @@ public class FoundationTests
     }
 
     [Fact]
+    public void KioskCart_TotalsCountPaidExtrasPerPiece()
+    {
+        AndroidSystem.Start(Directory.CreateTempSubdirectory("lanvavel-").FullName);
+        var cart = Service<KioskService>().Cart;
+        ExtraModel Extra(decimal price) => new ExtraModel { Qnt = 1, UPrice = price };
+
+        cart.AddItem(new ProductModel { id = 1, perig = "Espresso" }, 2, 3m, [Extra(0.5m), Extra(0.7m), Extra(-0.2m)]);
+        cart.AddItem(new ProductModel { id = 1, perig = "Espresso" }, 1, 3m, []);
+        Assert.Equal((2, 11.4m, 3m), (cart.Items.Count, cart.Total, cart.TotalQuantity));
+
+        var line = cart.Items[0];
+        cart.PlusQntCommand.Execute(line);
+        Assert.Equal(15.6m, cart.Total);
+        cart.MinusQntCommand.Execute(cart.Items[1]);
+        Assert.Equal((1, 12.6m), (cart.Items.Count, cart.Total));
+    }
+
+    [Fact]
     public async Task FailedOrdersKeptOnTheDevice()
     {
         AndroidSystem.Start(Directory.CreateTempSubdirectory("lanvavel-").FullName);
