@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 
-using LanvaVel.Helper;
-using LanvaVel.Utilities;
 
 using FenteTia.Notifications;
 

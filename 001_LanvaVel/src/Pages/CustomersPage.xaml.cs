@@ -13,6 +13,13 @@ namespace LanvaVel.Pages
 {
     public partial class CustomersPage : ContentPage
     {
+        CollectionView lstCustomers;
+
+        // Both orientations show the same customer row (CustomersPage.2).
+        private object LoadPortraitCustomersTemplate() => CreateCustomerItem();
+
+        private object LoadLandscapeCustomersTemplate() => CreateCustomerItem();
+
         /// <summary>
         /// Declares that lstCustomers is assigned once this method returns, for nullable analysis.
         /// </summary>
@@ -142,7 +149,7 @@ namespace LanvaVel.Pages
             StackLayout formLayout = new StackLayout();
 
             Style entryStyle = new Style(typeof(TitledEntry));
-            Setter paddingSetter = new Setter { Property = Layout.PaddingProperty };
+            Setter paddingSetter = new Setter { Property = Microsoft.Maui.Controls.Layout.PaddingProperty };
             paddingSetter.Value = CreateThemeBinding(paddingSetter, new Thickness(0), new Thickness(10), new Thickness(0));
             entryStyle.Setters.Add(paddingSetter);
             entryStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(5) });

@@ -1,11 +1,6 @@
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
-using LanvaVel.AppModels;
 using LanvaVel.Views;
-using KalypsoHelpers.Logs;
-using LanvaVel.KSLog;
 using Microsoft.Maui.Controls.Shapes;
-using PrisaRix.Hardware.Common.Status;
 using Microsoft.Maui.Layouts;
 using LanvaVel.Converters;
 using LanvaVel.CustomControls;
@@ -14,10 +9,9 @@ namespace LanvaVel.Pages;
 
 public partial class ExtrasView : ContentView
 {
-    public ExtrasView()
-    {
-        InitializeComponent();
-    }
+    ExtrasView ExtraViewPage;
+    Grid rootGrid;
+    CollectionViewDrawable extrasDrawableCollectionView;
 
     /// <summary>
     /// Builds the view in code, registering each named element in a name scope so lookups by name
@@ -61,7 +55,7 @@ public partial class ExtrasView : ContentView
         BackgroundColor = Colors.LightGray;
         Resources.Add(converters);
 
-        var extraView2Template = new DataTemplate(new ExtraView2TemplateFactory { root = this }.LoadDataTemplate);
+        var extraView2Template = new DataTemplate(new hw { parentValues = new object[] { this } }.LoadDataTemplate);
         Resources.Add("ExtraView2", extraView2Template);
 
         // Rows
@@ -137,7 +131,7 @@ public partial class ExtrasView : ContentView
         categoriesView.SelectionMode = SelectionMode.Single;
         categoriesView.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedExtraCateg", BindingMode.OneWay));
         categoriesView.SetBinding(VisualElement.IsVisibleProperty, "IsExtrasGroupVisible");
-        categoriesView.ItemTemplate = new DataTemplate(new ExtraCategoryTemplateFactory { root = this }.LoadDataTemplate);
+        categoriesView.ItemTemplate = CreateCategoryTemplate();
 
         categoriesGrid.Children.Add(categoriesView);
         rootGrid.Children.Add(categoriesGrid);

@@ -6,6 +6,8 @@ namespace LanvaVel.Pages {
 
     public partial class ExtrasView : ContentView {
         private sealed partial class hw {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate() {
                 var frame = new Frame {
                     HeightRequest = 60,

@@ -1,4 +1,3 @@
-using LanvaVel.Lib;
 using LanvaVel.PageModels;
 using LanvaVel.ViewModels;
 using Microsoft.Maui.Controls.Internals;
@@ -7,13 +6,6 @@ namespace LanvaVel.Pages;
 
 public partial class ExtrasView : ContentView
 {
-	/// <summary>
-	/// The constructor does not call InitializeComponent, so any markup for this view never loads.
-	/// </summary>
-	public ExtrasView()
-	{
-    }
-
 	/// <summary>
 	/// Each tile is a Frame wrapping one Label. The selected tile gets an accent border and bold
 	/// accent text.
@@ -48,7 +40,7 @@ public partial class ExtrasView : ContentView
 
 			var selected = new VisualState { Name = "Selected" };
 			selected.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Colors.Transparent });
-			selected.Setters.Add(new Setter { Property = Frame.BorderColorProperty, Value = accentColor });
+			selected.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Frame.BorderColorProperty, Value = accentColor });
 			selected.Setters.Add(new Setter { TargetName = "descriptionLabel", Property = Label.TextColorProperty, Value = accentColor });
 			selected.Setters.Add(new Setter { TargetName = "descriptionLabel", Property = Label.FontAttributesProperty, Value = FontAttributes.Bold });
 			commonStates.States.Add(selected);

@@ -1,12 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Services;
 using LanvaVel.Converters;
-using LanvaVel.Resources.Localization;
 using LanvaVel.Services;
 using LanvaVel.ViewModels;
-using LanvaVel.ViewModels.Settings;
 using Microsoft.Maui.Controls.Xaml;
 
 namespace LanvaVel.Pages;
@@ -20,11 +17,6 @@ public partial class GeneralSettingsPage : ContentPage
     private Picker selfPrintExternalPaperSize;
     private Picker modePicker;
     private Entry loginPassword;
-
-    public GeneralSettingsPage()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Every field listed here is assigned in this method; adding a field to the attribute without
@@ -186,9 +178,9 @@ public partial class GeneralSettingsPage : ContentPage
         externalPrinterGrid.Add(selectPrinterButton, 0);
         selfPrintExternalPaperSize = new Picker { HorizontalOptions = LayoutOptions.Start, WidthRequest = 80 };
         selfPrintExternalPaperSize.SelectedIndexChanged += selfPrintExternalPaperSize_SelectedIndexChanged;
-        selfPrintExternalPaperSize.Items.Add("57mm");
         selfPrintExternalPaperSize.Items.Add("80mm");
-        selfPrintExternalPaperSize.Items.Add("110mm");
+        selfPrintExternalPaperSize.Items.Add("58mm");
+        selfPrintExternalPaperSize.Items.Add("40mm");
         externalPrinterGrid.Add(selfPrintExternalPaperSize, 2);
         content.Children.Add(externalPrinterGrid);
 

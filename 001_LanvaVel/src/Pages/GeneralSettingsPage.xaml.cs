@@ -1,7 +1,5 @@
 using LanvaVel.PageModels;
-using LanvaVel.Resources.Strings;
 using FenteTia.Proxy;
-using PrisaRix.Hardware.Common.Models;
 using PrisaRix.Templates;
 
 namespace LanvaVel.Pages;

@@ -1,8 +1,6 @@
 using CommunityToolkit.Maui.Views;
-using LanvaVel.Common;
 using LanvaVel.Models;
 using LanvaVel.PageModels;
-using LanvaVel.Resources.Resx;
 using LanvaVel.Services;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui;

@@ -1,108 +1,19 @@
 namespace LanvaVel.Pages;
 
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
-using LanvaVel.Core.Extensions;
-using LanvaVel.Core.Helpers;
-using LanvaVel.Core.Helpers.Json;
-using LanvaVel.Core.Models.Errands;
-using LanvaVel.Extensions;
 using LanvaVel.PageModels;
 
-using LanvaVel.Platforms;
-using LanvaVel.Popups;
-using LanvaVel.Resources.Strings;
-using LanvaVel.Services.Proxy;
 using LanvaVel.ViewModels;
 using FenteTia.Common;
-using PrisaRix.Hardware.Common.Peripherals;
-using PrisaRix.Select.Xaml;
 using PrisaRix.Services.Payments.AppGateway;
 using System.Diagnostics;
 using System.Net.Http.Json;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using Colors = Microsoft.Maui.Graphics.Colors;
-using Constants = LanvaVel.Constants;
 using Path = System.IO.Path;
 
 public partial class OrderPage : ContentPage
 {
-    #region ctor
-
-    public OrderPage(OrderPageModel viewModel)
-    {
-        BindingContext = viewModel;
-
-        InitializeComponent();
-
-        orderPageModel = viewModel;
-
-        playoutPanel.MainPage = this;
-
-        // Any property change on the playout panel resets these sections to fill vertically and
-        // turns on AutoSize, so layout is recomputed whenever the panel changes.
-        playoutPanel.PropertyChanged += (s, e) =>
-        {
-            Debugger.Log(0, "Playout", "MyProperty changed: " + e.PropertyName);
-            layout.AutoSize = true;
-            LabelNgiCat.VerticalOptions = LayoutOptions.Fill;
-            gridExtras.VerticalOptions= LayoutOptions.Fill;
-            LabelPiato.VerticalOptions = LayoutOptions.Fill;
-            gridItems.VerticalOptions = LayoutOptions.Fill;
-            playOutLayout.VerticalOptions = LayoutOptions.Fill;
-            VerticalNavBar.VerticalOptions = LayoutOptions.Fill;
-        };
-
-        (ie as StackBase)!.Spacing = 20;
-
-        OrderPageModelHandler = new(orderPageModel,this);
-
-
-
-        QuickActBtn_ManageAccount.Clicked += QuickActBtn_ManageAccount_Clicked;
-        QuickActBtn_NavFoodItems.Clicked += QuickActBtn_NavFoodItems_Clicked;
-        QuickActBtn_NavOffersOrExtra.Clicked += QuickActBtn_NavOffersOrExtra_Clicked;
-        QuickActBtn_NavBeverage.Clicked += QuickActBtn_NavBeverage_Clicked;
-        QuickActBtn_NavDeserts.Clicked += QuickActBtn_NavDeserts_Clicked;
-        QuickActBtn_NavBook.Clicked += QuickActBtn_NavBook_Clicked;
-        QuickActBtn_NavAll.Clicked += QuickActBtn_NavAll_Clicked;
-        QuickActBtn_NavOrders.Clicked += QuickActBtn_NavOrders_Clicked;
-
-
-        MenuBtn.Behaviors.Add(new TouchBehavior()
-        {
-            DefaultBackgroundColor = Colors.Transparent,
-            PressedBackgroundColor = Colors.Transparent.WithAlpha(0.1f),
-        });
-
-        // Changing the selection returns the page model to the Idle action state.
-        SortT.SelectionChanged += (s, e) =>
-           {
-               ((OrderPageModel)this.BindingContext).SetActionState(LanvaVel.PageModels.BasePageModel.UserActionState.Idle);
-           };
-
-        // Search entry events are routed straight to SortT, which owns search focus, query and
-        // paging behaviour.
-        SearchEntryPhone.Focused += SortT.WhenSearchIsFocused;
-        SearchEntryPhone.Unfocused += SortT.OnFocusChanged;
-        SearchEntryPhone.TextChanged += SortT.WhenSearchQueryUpdate;
-        ShowMoreResultsButton.Clicked += SortT.ShowMoreClicked;
-
-        CategorySort.SelectionChanged += CategorySortClicked;
-
-        (PLatboForma as Layout)!.Loaded += (s, e) =>
-        {
-            (s as Layout)!.TryAddAlphaAnimation(0, 0.9, TimeSpan.FromMilliseconds(125), Easing.CubicOut);
-        };
-
-        this.Loaded += (s, e) =>
-        {
-            P.Debug("OrderPage Loaded Clg test");
-        };
-    }
-
-    #endregion ctor
-
     #region Fields
 
     /// <summary>
@@ -110,15 +21,6 @@ public partial class OrderPage : ContentPage
     /// depends on how OrderPage is registered.
     /// </summary>
     public static OrderPage Instance => App.provider.GetRequiredService<OrderPage>();
-
-    public BasePageModel? SwitchablePageModel => switchablePageModel;
-
-    #region ReadOnly
-
-    private readonly OrderPageModel orderPageModel;
-    private readonly OrderPageModelHandler OrderPageModelHandler;
-
-    #endregion ReadOnly
 
     #endregion Fields
 
@@ -265,27 +167,6 @@ public partial class OrderPage : ContentPage
         return root;
     });
 
-    /// <summary>
-    /// Looks up the page's own resources first, then the application's; a missing key yields null,
-    /// and the casts in the template then leave ControlTemplate or converter unset rather than
-    /// throwing.
-    /// </summary>
-    private object? FindResource(string key) =>
-        Resources.TryGetValue(key, out var value) ? value
-        : Application.Current?.Resources.TryGetValue(key, out value) == true ? value
-        : null;
-
     #endregion Templates
 
-    #region Overrides
-
-    /// <summary>
-    /// Deliberately empty and without a base call, so the base size-allocation handling does not
-    /// run for this page.
-    /// </summary>
-    protected override void OnSizeAllocated(double width, double height)
-    {
-    }
-
-    #endregion Overrides
 }

@@ -7,9 +7,8 @@ public partial class OrderPage : ContentPage
 	/// <summary>
 	/// Page model is supplied by the caller, so the page creates no model itself.
 	/// </summary>
-	public OrderPage(OrderPageModel pagemodel)
+	public OrderPage(OrderPageModel pagemodel) : this()
 	{
-		InitializeComponent();
 		// Set after InitializeComponent so compiled bindings resolve against this model.
 		BindingContext = pagemodel;
 	}

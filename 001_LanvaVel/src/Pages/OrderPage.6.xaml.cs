@@ -9,14 +9,6 @@ namespace LanvaVel.Pages;
 
 public partial class OrderPage : ContentPage
 {
-	Color clear = Colors.Transparent;
-
-	public OrderPage(ProductViewModel product)
-	{
-		InitializeComponent();
-		BindingContext = new PageModels.OrderPageModel(product);
-	}
-
     /// <summary>
     /// Builds the side button column as one Grid of six equal star rows (rows 0 to 5), one button
     /// per row, all in column 0.

@@ -7,15 +7,6 @@ namespace LanvaVel.Pages;
 
 public partial class OrderPage : ContentPage
 {
-	public OrderPage()
-	{
-		
-		InitializeComponent();
-
-		
-
-	}
-
 	private Grid BuildOrderLayout()
 	{
 		var layout = new Grid

@@ -29,6 +29,13 @@ public partial class OrderPage : ContentPage
     public OrderPage()
     {
         InitializeComponent();
+        // The layout and bar templates are built in code (OrderPage.2/.6/.8/.10/.12); they must be
+        // in the page's Resources before the first OnSizeAllocated picks one by key.
+        Resources["VerticalNavBarTemplate"] = new ControlTemplate(LoadDataTemplate);
+        Resources["ExtrasWithLastItem"] = new ControlTemplate(LoadEditingItemTemplate);
+        Resources["OneViewTemplate"] = new ControlTemplate(BuildOrderLayout);
+        Resources["SplitViewTabletTemplate"] = new ControlTemplate(new ij().LoadDataTemplate);
+        Resources["SplitViewTemplate"] = CreateOrderContentTemplate();
         // The setting is read only once, when the page is built, so later changes to it do not
         // affect this page.
         isAutoOrientation = App.Model.AppSettings.OrientationSetting == (int)Services.Orientation.Auto;
@@ -66,8 +73,8 @@ public partial class OrderPage : ContentPage
         // Every template except OneViewTemplate, including SplitViewTabletTemplate, maps to
         // split-screen mode.
         vm.OrderViewMode = template == "OneViewTemplate"
-            ? OrderPageModel.OrderViewModes.FullScreenGroups
-            : OrderPageModel.OrderViewModes.SplitScreenForSelectedGroup;
+            ? OrderPageModel.OrderViewModes.OneView
+            : OrderPageModel.OrderViewModes.SplitView;
     }
 
     protected override void OnSizeAllocated(double width, double height)

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using LanvaVel.Model.Ordering;
 using LanvaVel.PageModels;
 
 namespace LanvaVel.Pages

@@ -245,28 +245,23 @@ public partial class PayAndReceiptPage : ContentPage
         return layout;
     }
 
-    /// <summary>
-    /// Looks up a key in the page's own resources first, then in the application's. Returns null
-    /// when neither has it or when there is no current application, so callers have to handle null.
-    /// </summary>
-    private object FindResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-        {
-            return value;
-        }
-
-        return Application.Current != null && Application.Current.Resources.TryGetValue(key, out value)
-            ? value
-            : null;
-    }
+    bool? isLandscape;
 
     /// <summary>
-    /// Runs the markup extension by hand to get a translated string in code. ProvideValue receives
-    /// a null service provider, so this depends on TranslateExtension not using that provider.
+    /// Landscape gets the two-column layout (CreatePaymentContent), portrait the one-column layout
+    /// (CreatePaymentLayout); the page's template is swapped only when the orientation flips.
     /// </summary>
-    private static object Translate(string key)
+    protected override void OnSizeAllocated(double width, double height)
     {
-        return ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        base.OnSizeAllocated(width, height);
+        if (width <= 0 || height <= 0 || isLandscape == width > height)
+            return;
+        isLandscape = width > height;
+        ControlTemplate = new ControlTemplate(isLandscape.Value ? CreatePaymentContent : CreatePaymentLayout);
     }
+
+    /// <summary>The row of one payment type, from the page's PaymentTypeTemplate resource.</summary>
+    private DataTemplate CreatePaymentTypeTemplate() => (DataTemplate)FindResource("PaymentTypeTemplate");
+
+    private object CreatePaymentTypeItem() => CreatePaymentTypeTemplate().CreateContent();
 }

@@ -1,7 +1,5 @@
 #nullable disable
-using ELO;
 using LanvaVel.Helpers;
-using LanvaVel.FenleVia;
 using LanvaVel.PageModels;
 using FenteTia.Models;
 using Microsoft.Maui.Controls.Xaml;
@@ -90,7 +88,7 @@ public partial class PopUpPage : ContentPage
             orientation = "Portrait";
         }
 
-        if (vm.BindingModel.typeKeyboard != Enumerators.VirtualKeyboardType.Numpad)
+        if (vm.BindingModel.typeKeyboard == PopUpModel.InputType.Text)
             orientation += "FullKeyboard";
         else
             orientation += "NumKeyboard";

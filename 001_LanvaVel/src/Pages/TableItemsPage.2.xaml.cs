@@ -9,6 +9,8 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 {
 	private sealed partial class TableSummaryTemplate
 	{
+		internal object[] parentValues;
+
 		internal object LoadDataTemplate()
 		{
 			var button = new Microsoft.Maui.Controls.Button();

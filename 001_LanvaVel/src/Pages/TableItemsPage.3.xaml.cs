@@ -6,7 +6,6 @@ using LanvaVel.Converters;
 using LanvaVel.PageModels;
 
 
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Pages\\TableItemsPage.xaml")]
 public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPage
 {
     private sealed partial class ExtrasTemplate

@@ -1,11 +1,4 @@
-using LanvaVel.Behaviors;
-using LanvaVel.Common.Services;
-using LanvaVel.Common.Utilities;
-using LanvaVel.Data.Models;
-using LanvaVel.PageModels.Popups;
 using LanvaVel.PageModels;
-using LanvaVel.Platforms.Android.Services;
-using LanvaVel.Resources.Translations;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls.Shapes;
 using CommunityToolkit.Mvvm.Input;
@@ -55,20 +48,20 @@ namespace LanvaVel.Pages
             var buttons = new FlexLayout { Direction = FlexDirection.Row };
             Grid.SetRow(buttons, 2);
 
-            buttons.Children.Add(CreateOptionButton("Back", "\uF053", "BackCommand"));
-            buttons.Children.Add(CreateOptionButton("Eksoflisi", "\uF153", "EksoflisiCommand"));
+            buttons.Children.Add(CreateStyledOptionButton("Back", "\uF053", "BackCommand"));
+            buttons.Children.Add(CreateStyledOptionButton("Eksoflisi", "\uF153", "EksoflisiCommand"));
 
-            var receiptButton = CreateOptionButton("Receipt", "\uF543", "ReceiptCommand");
+            var receiptButton = CreateStyledOptionButton("Receipt", "\uF543", "ReceiptCommand");
             BindAccess(receiptButton, "UserAccess.EKDOSH_APOD");
             buttons.Children.Add(receiptButton);
 
-            var deleteButton = CreateOptionButton("Delete", "\uF1F8", "DeleteCommand");
+            var deleteButton = CreateStyledOptionButton("Delete", "\uF1F8", "DeleteCommand");
             BindAccess(deleteButton, "UserAccess.DeleteItem");
             buttons.Children.Add(deleteButton);
 
-            buttons.Children.Add(CreateOptionButton("TableOrderState_MoveItems", "\uF064", "MoveItemsCommand"));
-            buttons.Children.Add(CreateOptionButton("TableOrderState_NewOrder", "\uF067", "NewOrderCommand"));
-            buttons.Children.Add(CreateOptionButton("TableOrderState_More", "\uF141", "MoreChoicesCommand"));
+            buttons.Children.Add(CreateStyledOptionButton("TableOrderState_MoveItems", "\uF064", "MoveItemsCommand"));
+            buttons.Children.Add(CreateStyledOptionButton("TableOrderState_NewOrder", "\uF067", "NewOrderCommand"));
+            buttons.Children.Add(CreateStyledOptionButton("TableOrderState_More", "\uF141", "MoreChoicesCommand"));
 
             grid.Children.Add(buttons);
 
@@ -94,7 +87,7 @@ namespace LanvaVel.Pages
             return grid;
         }
 
-        private Button CreateOptionButton(string textKey, string glyph, string commandPath)
+        private Button CreateStyledOptionButton(string textKey, string glyph, string commandPath)
         {
             var button = new Button();
             SetTranslated(button, Button.TextProperty, textKey);

@@ -11,6 +11,8 @@ public partial class TableItemsPage : ContentPage
 {
 	private sealed partial class jv
 	{
+		internal object[] parentValues;
+
 		/// <summary>
 		/// Builds the table-order layout: item list, totals strip and action bar, with a busy
 		/// spinner over the top two rows. Returned as object so it can serve as a DataTemplate

@@ -10,8 +10,15 @@ public partial class TableItemsPage : ContentPage
     /// <summary>
     /// Data template loader that creates the UI for each table item.
     /// </summary>
+    public TableItemsPage()
+    {
+        InitializeComponent();
+    }
+
     private sealed partial class TransItemTemplate
     {
+        internal object[] parentValues;
+
         internal object LoadDataTemplate()
         {
             // The fixed height of 60 and the 3 padding on top and bottom of the inner grid leave

@@ -57,7 +57,7 @@ public partial class TogoPage : ContentPage
 
             // The frame gets its own name scope so every tile can reuse the same four names
             // without clashing with other tiles or the page.
-            var nameScope = new NameScope();
+            INameScope nameScope = new NameScope();
             NameScope.SetNameScope(frame, nameScope);
             nameScope.RegisterName("lblIcon", lblIcon);
             nameScope.RegisterName("lblTotal", lblTotal);

@@ -1,11 +1,6 @@
 using LanvaVel.PageModels;
 using Microsoft.Maui.Layouts;
-using PrisaRix.Services.OrderUpdater;
-using LanvaVel.Devices.Printer;
-using FenteTia.Data;
 using FenteTia;
-using FenteTia.Networking;
-using PrisaRix.Services.Motors;
 using PrisaRix.Hardware.Printer;
 
 namespace LanvaVel.Pages;

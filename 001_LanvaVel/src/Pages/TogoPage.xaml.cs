@@ -11,6 +11,8 @@ namespace LanvaVel.Pages;
 
 public partial class TogoPage : ContentPage
 {
+	TogoPage _this;
+
 	public TogoPage()
 	{
 		InitializeComponent();
@@ -191,5 +193,112 @@ public partial class TogoPage : ContentPage
 
 		rootGrid.Children.Add(orderGrid);
 		Content = rootGrid;
+	}
+
+	private object CreateParkedOrderButton() => new OrderTemplate().LoadDataTemplate();
+
+	/// <summary>
+	/// The single send bar: discount, "1 X", send and the order's total, on the page's
+	/// TogoPageModel (the template of TogoPage.xaml, which is not built).
+	/// </summary>
+	private object CreateSendOrderSingleButton()
+	{
+		var root = new Grid { ColumnSpacing = 0 };
+		root.SetBinding(BindingContextProperty, new TemplateBinding("BindingContext"));
+		var frame = new Frame { Padding = new Thickness(0), Margin = new Thickness(5), CornerRadius = 10 };
+		frame.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromArgb("#d9d9d9"), Color.FromArgb("#292929"));
+		var grid = new Grid
+		{
+			ColumnDefinitions = new ColumnDefinitionCollection(
+				new ColumnDefinition(new GridLength(40)),
+				new ColumnDefinition(new GridLength(40)),
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(new GridLength(70)))
+		};
+		var qntFrame = new Frame
+		{
+			CornerRadius = 10,
+			Padding = new Thickness(1),
+			BackgroundColor = Colors.Transparent,
+			VerticalOptions = LayoutOptions.Center,
+			Content = new Label { Text = "1 Χ", FontSize = 18, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center }
+		};
+		Grid.SetColumn(qntFrame, 1);
+		grid.Children.Add(qntFrame);
+		var sendLabel = new Label
+		{
+			VerticalOptions = LayoutOptions.Center,
+			HorizontalTextAlignment = TextAlignment.Center,
+			FormattedText = new FormattedString
+			{
+				Spans =
+				{
+					new Span { Text = "\uf1d8  ", FontSize = 18, FontFamily = "FontAwesome" },
+					new Span { Text = "Αποστολή", FontSize = 20 }
+				}
+			}
+		};
+		Grid.SetColumn(sendLabel, 2);
+		grid.Children.Add(sendLabel);
+		grid.Children.Add(CreateOrderSumLabel(3));
+		grid.Children.Add(CreateDiscountButton());
+		frame.Content = grid;
+		root.Children.Add(frame);
+		return root;
+	}
+
+	/// <summary>
+	/// The send bar under the order review: discount, send as packet, send on hand and the total.
+	/// The review is bound to the current order, so the send commands are taken from the page's
+	/// TogoPageModel.
+	/// </summary>
+	private object CreateSendOrderPaketoXeriButton()
+	{
+		var grid = new Grid
+		{
+			Margin = new Thickness(5),
+			ColumnSpacing = 3,
+			ColumnDefinitions = new ColumnDefinitionCollection(
+				new ColumnDefinition(new GridLength(40)),
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(GridLength.Star),
+				new ColumnDefinition(new GridLength(70)))
+		};
+		grid.SetBinding(BindingContextProperty, new Binding("BindingContext", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
+		grid.Children.Add(CreateDiscountButton());
+		var packetButton = new Button { Text = "Πακέτο", FontSize = 16 };
+		packetButton.SetBinding(Button.CommandProperty, "PacketCommand");
+		Grid.SetColumn(packetButton, 1);
+		grid.Children.Add(packetButton);
+		var onHandButton = new Button { Text = "Χέρι", FontSize = 16 };
+		onHandButton.SetBinding(Button.CommandProperty, "OnHandCommand");
+		Grid.SetColumn(onHandButton, 2);
+		grid.Children.Add(onHandButton);
+		grid.Children.Add(CreateOrderSumLabel(3));
+		return grid;
+	}
+
+	private static Label CreateOrderSumLabel(int column)
+	{
+		var sum = new Label { VerticalOptions = LayoutOptions.Center, FontAttributes = FontAttributes.Bold, FontSize = 20 };
+		if (Application.Current.Resources.TryGetValue("DarkLabelStyle", out var style))
+			sum.Style = (Style)style;
+		sum.SetBinding(Label.TextProperty, new Binding("CurrentOrder.OrderSum", stringFormat: "{0:C}"));
+		Grid.SetColumn(sum, column);
+		return sum;
+	}
+
+	private static Button CreateDiscountButton()
+	{
+		var discount = new Button
+		{
+			Text = "\uf295",
+			FontFamily = "FontAwesome",
+			FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Button)),
+			HorizontalOptions = LayoutOptions.Start,
+			Margin = new Thickness(-5, -2)
+		};
+		discount.SetBinding(Button.CommandProperty, "CurrentOrder.EkptosiCommand");
+		return discount;
 	}
 }

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Windows.Input;
-using LanvaVel.Model.SdModel;
 using Microsoft.Maui.Layouts;
 
 namespace LanvaVel.Pages.Order;

@@ -1,9 +1,0 @@
-using CommunityToolkit.Maui.Extensions;
-
-
-namespace LanvaVel.Pages;
-
-public partial class OrderPage : ContentPage
-{
-
-}
