@@ -10,9 +10,29 @@ public partial class TableItemsPage : ContentPage
     /// <summary>
     /// Data template loader that creates the UI for each table item.
     /// </summary>
+    bool? isLandscape;
+
     public TableItemsPage()
     {
         InitializeComponent();
+        // The templates built in code, under the keys the layouts and mainList look up.
+        object[] parents = { this };
+        Resources["TransItemTemplate"] = new DataTemplate(new TransItemTemplate { parentValues = parents }.LoadDataTemplate);
+        Resources["sumsTemplate"] = new ControlTemplate(new TableSummaryTemplate { parentValues = parents }.LoadDataTemplate);
+        extras.ControlTemplate = new ControlTemplate(new ExtrasTemplate().LoadDataTemplate);
+    }
+
+    /// <summary>
+    /// Landscape gets the layout with the option buttons down both sides (TableItemsPage.5),
+    /// portrait the one with a button row under the list (TableItemsPage.4).
+    /// </summary>
+    protected override void OnSizeAllocated(double width, double height)
+    {
+        base.OnSizeAllocated(width, height);
+        if (width <= 0 || height <= 0 || isLandscape == width > height)
+            return;
+        isLandscape = width > height;
+        root.ControlTemplate = new ControlTemplate(isLandscape.Value ? CreateTableItemsLayout : CreateTableItemsTemplateContent);
     }
 
     private sealed partial class TransItemTemplate

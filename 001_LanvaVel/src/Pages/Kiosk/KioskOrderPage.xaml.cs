@@ -1,0 +1,9 @@
+namespace LanvaVel.Pages.Kiosk;
+
+public partial class KioskOrderPage : ContentPage
+{
+	public KioskOrderPage()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,9 @@
+namespace LanvaVel.Pages.Kiosk;
+
+public partial class KioskProductOrderPage : ContentPage
+{
+	public KioskProductOrderPage()
+	{
+		InitializeComponent();
+	}
+}
