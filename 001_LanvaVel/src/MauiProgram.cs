@@ -41,6 +41,18 @@ public static class MauiProgram
         builder.Services.AddTransient<TablesPageModel>();
         builder.Services.AddTransient<TablesSettingsPageModel>();
 
+        // Pages: navigation resolves the page named after the model it pushes.
+        builder.Services.AddTransient<AppUpdatePage>();
+        builder.Services.AddTransient<ConnectOtherDevicePage>();
+        builder.Services.AddTransient<CumulativeTablesPage>();
+        builder.Services.AddTransient<CustomerQueueMonitorPage>();
+        builder.Services.AddTransient<CustomersPage>();
+        builder.Services.AddTransient<OrderItemEditPage>();
+        builder.Services.AddTransient<OrderStatusSetterPage>();
+        builder.Services.AddTransient<PopUpPage>();
+        builder.Services.AddTransient<ServerSearchPage>();
+        builder.Services.AddTransient<TablesPage>();
+
         // Services (one instance each: they cache what they read; AppModel uses the same storage).
         builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();
         builder.Services.AddSingleton<PricelistService>();

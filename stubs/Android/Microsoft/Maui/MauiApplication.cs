@@ -28,6 +28,16 @@ public abstract class MauiApplication : Android.App.Application, IPlatformApplic
         var mauiApp = CreateMauiApp();
         Services = mauiApp.Services;
         Application = Services.GetRequiredService<IApplication>();
+        // As MAUI's Android build does, the application gets its handler and context: elements not yet
+        // on screen find their services (the animation manager) through it.
+        var handler = new ApplicationHandler();
+        handler.SetMauiContext(new MauiContext(Services));
+        Application.Handler = handler;
         base.OnCreate();
+    }
+
+    sealed class ApplicationHandler() : Handlers.ElementHandler<IApplication, object>(new PropertyMapper<IApplication, ApplicationHandler>())
+    {
+        protected override object CreatePlatformElement() => new object();
     }
 }
