@@ -335,6 +335,15 @@ namespace FenteTia.Proxy
 
         #region Users, kitchen and queue
 
+        /// <summary>
+        /// The user whose password this is, or null; then api.LastRequestErrorCode is 401 for a
+        /// password no user has, or 428 when the user has to check in before working.
+        /// </summary>
+        public async Task<SERVIT> LoginAsync(string password)
+        {
+            return await api.PostDictionary<SERVIT>(new Dictionary<string, object> { { "password", password } });
+        }
+
         public async Task<SERVIT[]> GetUsersAsync(UserType type)
         {
             return await api.PostDictionary<SERVIT[]>(new Dictionary<string, object> { { "type", type } });

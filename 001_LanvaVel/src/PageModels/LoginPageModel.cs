@@ -1,6 +1,8 @@
 using System.Windows.Input;
 using FreshMvvm.Maui;
 using LanvaVel.Models;
+using LanvaVel.PageModels.Kiosk;
+using FenteTia.Models;
 
 namespace LanvaVel.PageModels
 {
@@ -81,5 +83,131 @@ namespace LanvaVel.PageModels
 
         /// <summary>Opens the update download (the button shown when IsNewUpdateAvailable).</summary>
         public ICommand DownloadUpdateCommand { get; protected set; }
+
+        public LoginPageModel()
+        {
+            LoginCommand = new Command(async () => await LoginAsync(Password));
+            TestConnectionCommand = new Command(async () => await TestConnectionAsync());
+            DownloadUpdateCommand = new Command(async () => await PushPageModel<AppUpdatePageModel>());
+        }
+
+        /// <summary>
+        /// Shows whether the server answers and has a newer version. The kiosk and the customer
+        /// queue monitor log in by themselves with the password kept in the settings.
+        /// </summary>
+        protected override async void ViewIsAppearing()
+        {
+            await TestConnectionAsync();
+
+            var settings = App.Model.AppSettings;
+            if ((settings.Mode == "kiosk" || settings.Mode == "customer-queue") && !string.IsNullOrEmpty(settings.LoginPassword))
+                await LoginAsync(settings.LoginPassword);
+        }
+
+        /// <summary>
+        /// The check-in page pops back here with its InitData once the shift is open; the login
+        /// is then made again.
+        /// </summary>
+        public override async void ReverseInit(object returnedData)
+        {
+            if (returnedData is CheckInPageModel.InitData data && data.Action == CheckInPageModel.InitData.CheckAction.CheckIn)
+                await LoginAsync(data.UserPassword);
+        }
+
+        async Task TestConnectionAsync()
+        {
+            try
+            {
+                if (App.Model.Proxy == null && !string.IsNullOrEmpty(App.Model.AppSettings.ServerSetting))
+                    await App.Model.InitProxyAsync();
+
+                var status = App.Model.Proxy == null ? null : await App.Model.Proxy.GetStatusAsync();
+                IsConnected = status != null;
+                IsNewUpdateAvailable = Version.TryParse(status?.MobileXVersion, out var lastVersion) && lastVersion > AppInfo.Version;
+            }
+            catch (Exception)
+            {
+                IsConnected = false;
+            }
+        }
+
+        /// <summary>
+        /// Logs the user in through the server, then opens the page of the app's mode in place of
+        /// this one: the tables (normal), the kiosk or the customer queue monitor.
+        /// </summary>
+        async Task LoginAsync(string password)
+        {
+            if (LoggingIn || string.IsNullOrWhiteSpace(password))
+                return;
+
+            LoggingIn = true;
+            try
+            {
+                if (App.Model.Proxy == null)
+                    await App.Model.InitProxyAsync();
+                if (App.Model.Proxy == null)
+                {
+                    IsConnected = false;
+                    await DisplayAlert("KALYPSO", L10n.Localize("ConnectionError"), L10n.Localize("OK"));
+                    return;
+                }
+
+                var user = await App.Model.Proxy.LoginAsync(password);
+                IsConnected = !App.Model.Proxy.api.LastRequestFaild;
+                if (user == null)
+                {
+                    if (App.Model.Proxy.api.LastRequestErrorCode == 428)
+                    {
+                        // The server wants the shift opened first; the mode of check-in is setup 174.
+                        var setup = await App.Model.Proxy.GetSetupAsync(174);
+                        int.TryParse(setup?.FirstOrDefault(), out var checkInMode);
+                        await PushPageModel<CheckInPageModel>(new CheckInPageModel.InitData
+                        {
+                            UserPassword = password,
+                            Mode = (CheckInModes)checkInMode,
+                            Action = CheckInPageModel.InitData.CheckAction.CheckIn
+                        });
+                    }
+                    else
+                    {
+                        await DisplayAlert("KALYPSO", L10n.Localize("WrongPassword"), L10n.Localize("OK"));
+                    }
+                    return;
+                }
+
+                App.Model.LoggedInUser = user;
+                App.Model.Proxy.Username = user.FullName;
+                App.Model.Proxy.IdUser = user.id.ToString();
+                Password = string.Empty;
+
+                // The login page is the root; it is removed once the mode page is on top of it.
+                var rootNav = Application.Current.MainPage as NavigationPage;
+                var oldRoot = rootNav.Navigation.NavigationStack.First();
+
+                switch (App.Model.AppSettings.Mode)
+                {
+                    case "kiosk":
+                        await PushPageModel<KioskWelcomePageModel>();
+                        break;
+                    case "customer-queue":
+                        await PushPageModel<CustomerQueueMonitorPageModel>();
+                        break;
+                    default:
+                        await PushPageModel<MainPageModel>();
+                        break;
+                }
+
+                await Task.Delay(2000);
+                rootNav.Navigation.RemovePage(oldRoot);
+            }
+            catch (Exception)
+            {
+                IsConnected = false;
+            }
+            finally
+            {
+                LoggingIn = false;
+            }
+        }
     }
 }
