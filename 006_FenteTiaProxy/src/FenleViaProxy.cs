@@ -176,6 +176,10 @@ namespace FenteTia.Proxy
             return await api.PostDictionary<KReply>(new Dictionary<string, object> { { "items", items }, { "program", program } });
         }
 
+        /// <summary>
+        /// The lines of an order: for the Restaurant program logarId is a table's id (the lines of its
+        /// open order), otherwise the order's own id.
+        /// </summary>
         public async Task<TranstrExtendedModel[]> GetKATAST_TRAPAsync(int logarId, ProgramType program)
         {
             return await api.PostDictionary<TranstrExtendedModel[]>(new Dictionary<string, object> { { "logarId", logarId }, { "program", program } });

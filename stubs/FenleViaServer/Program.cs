@@ -45,7 +45,7 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["DoParag2"] = (s, c) => s.DoParag2(c.Arg<int>("idTrap"), c.Arg<List<ParagItemModel>>("items"), c.Arg<ParagExtraField>("extraInfo"), c),
         ["FastRetail"] = (s, c) => s.FastRetail(c.Arg<bool>("print"), c.Arg<ParagItemModel[]>("items"), c.Arg<FieldTagsModel[]>("tags"), c.Arg<ParagExtraField>("extraInfo"), c),
         ["ChangeItem"] = (s, c) => s.ChangeItem(c.Arg<ParagItemModel[]>("items"), c),
-        ["GetKATAST_TRAP"] = (s, c) => s.GetCheckLines(c.Arg<int>("logarId")),
+        ["GetKATAST_TRAP"] = (s, c) => s.GetCheckLines(c.Arg<int>("logarId"), c.Arg<ProgramType>("program")),
         ["PreviewCustoEkptosi"] = (s, c) => s.PreviewDiscount(c.Arg<int>("discountId"), c.Arg<ParagItemModel[]>("items")),
         ["GetCumulativeSalesPerTable"] = (s, c) => s.SalesPerTable(c.Arg<int>("flatId")),
         ["kiosk/order"] = (s, c) => s.KioskOrder(c.As<ExecuteOrderRequest>(), c),
@@ -74,6 +74,7 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["CloseDay"] = (s, c) => { s.StartCloseDay(c.Arg<int>("requestId"), c); return null; },
         ["GetCommandState"] = (s, c) => s.GetCommandState(c.Arg<int>("requestId")),
         // Users, kitchen and queue
+        ["Login"] = (s, c) => s.Login(c.Arg<string>("password")),
         ["GetUsers"] = (s, c) => s.Seed.Users.Where(u => c.Arg<UserType>("type") == UserType.ALL || u.Type == c.Arg<UserType>("type")).Cast<SERVIT>().ToArray(),
         ["SetOrderKitchenReady"] = (s, c) => s.SetOrderKitchenReady(c.Arg<int>("orderNo")),
         ["AddOrderToCustomerQueueMonitor"] = (s, c) => s.AddOrderToQueueMonitor(c.Arg<int>("orderNo")),

@@ -564,8 +564,9 @@ public class ServerState
         return Ok(null, touched.ToArray());
     }
 
-    public TranstrExtendedModel[] GetCheckLines(int logarId) =>
-        Orders.FirstOrDefault(o => o.ID == logarId)?.TRANS.Cast<TranstrExtendedModel>().ToArray() ?? [];
+    /// <summary>The lines of a table's open order (Restaurant) or of the order with this id.</summary>
+    public TranstrExtendedModel[] GetCheckLines(int logarId, ProgramType program) =>
+        (program == ProgramType.Restaurant ? OpenCheck(logarId) : Orders.FirstOrDefault(o => o.ID == logarId))?.TRANS.Cast<TranstrExtendedModel>().ToArray() ?? [];
 
     public TableSummaryModel[] SalesPerTable(int flatId) =>
         Seed.Tables.Where(t => t.iFlat == flatId).Select(t => new TableSummaryModel
@@ -892,6 +893,20 @@ public class ServerState
     CheckIn OpenShift(int userId) => Shifts.LastOrDefault(s => s.IdServit == userId && s.Check_Out == default);
 
     static DateTime End(CheckIn s) => s.Check_Out == default ? DateTime.MaxValue : s.Check_Out;
+
+    /// <summary>
+    /// The user with this password, as the app sees a user: 401 when no user has it, 428 when shifts
+    /// are kept (setup 174) and the user has none open.
+    /// </summary>
+    public object Login(string password)
+    {
+        var u = UserByPassword(password);
+        if (u == null)
+            return Results.Json<SERVIT>(null, Json, statusCode: StatusCodes.Status401Unauthorized);
+        if (CheckInMode != CheckInModes.Inactive && OpenShift(u.id) == null)
+            return Results.Json<SERVIT>(null, Json, statusCode: StatusCodes.Status428PreconditionRequired);
+        return new SERVIT { id = u.id, LastName = u.LastName, FirstName = u.FirstName, IdLang = u.IdLang, Access = u.Access };
+    }
 
     public KReply CheckInUser(string userPass, string adminPass, decimal amount, Call c)
     {
