@@ -1,4 +1,6 @@
 using LanvaVel.PageModels;
+using LanvaVel.PageModels.Kiosk;
+using CommunityToolkit.Maui;
 using LanvaVel.Pages;
 using LanvaVel.Services;
 using FenteTia;
@@ -20,6 +22,7 @@ public static class MauiProgram
         var builder = MauiApp.CreateBuilder();
         builder
             .UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
             .ConfigureFonts(fonts => fonts.AddFont("fa-solid-900.ttf", "FontAwesome"));
 
         builder.Services.AddTransient<LoginPage>();
@@ -27,19 +30,42 @@ public static class MauiProgram
 
         // Page models: navigation resolves a new one for each page it pushes.
         builder.Services.AddTransient<AppUpdatePageModel>();
+        builder.Services.AddTransient<ChatPageModel>();
+        builder.Services.AddTransient<CheckInPageModel>();
+        builder.Services.AddTransient<CheckoutUserPageModel>();
+        builder.Services.AddTransient<CloseDayPageModel>();
         builder.Services.AddTransient<ConnectOtherDevicePageModel>();
         builder.Services.AddTransient<CumulativeTablesPageModel>();
         builder.Services.AddTransient<CustomerQueueMonitorPageModel>();
         builder.Services.AddTransient<CustomersPageModel>();
         builder.Services.AddTransient<DisplayChangePageModel>();
+        builder.Services.AddTransient<EcatalogPageModel>();
+        builder.Services.AddTransient<ExtrasPageModel>();
+        builder.Services.AddTransient<FailedOrderPageModel>();
+        builder.Services.AddTransient<KitchenPageModel>();
+        builder.Services.AddTransient<MainPageModel>();
+        builder.Services.AddTransient<MenuSelectionPageModel>();
         builder.Services.AddTransient<OrderItemEditPageModel>();
+        builder.Services.AddTransient<OrderPageModel>();
         builder.Services.AddTransient<OrderSettingsPageModel>();
         builder.Services.AddTransient<OrderStatusSetterPageModel>();
+        builder.Services.AddTransient<PayAndReceiptPageModel>();
         builder.Services.AddTransient<PopUpPageModel>();
+        builder.Services.AddTransient<ProductSearchPageModel>();
         builder.Services.AddTransient<ProductsPageModel>();
         builder.Services.AddTransient<ServerSearchPageModel>();
+        builder.Services.AddTransient<SettingsPageModel>();
+        builder.Services.AddTransient<TableItemsPageModel>();
         builder.Services.AddTransient<TablesPageModel>();
         builder.Services.AddTransient<TablesSettingsPageModel>();
+        builder.Services.AddTransient<TogoOrderPageModel>();
+        builder.Services.AddTransient<TogoPageModel>();
+        builder.Services.AddTransient<KioskCartPageModel>();
+        builder.Services.AddTransient<KioskExtrasPageModel>();
+        builder.Services.AddTransient<KioskLanguagesPageModel>();
+        builder.Services.AddTransient<KioskOrderPageModel>();
+        builder.Services.AddTransient<KioskProductOrderPageModel>();
+        builder.Services.AddTransient<KioskWelcomePageModel>();
 
         // Pages: navigation resolves the page named after the model it pushes.
         builder.Services.AddTransient<AppUpdatePage>();

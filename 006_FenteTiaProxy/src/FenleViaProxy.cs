@@ -193,6 +193,22 @@ namespace FenteTia.Proxy
             return await api.PostDictionary<ProgramLibResponseModel>(new Dictionary<string, object> { { "discountId", discountId }, { "items", items }, { "program", program } });
         }
 
+        /// <summary>
+        /// Moves sent lines to another table's order (opened for them when the table is free).
+        /// </summary>
+        public async Task<KReply> MoveTableItemsAsync(MoveTableItemsRequest request)
+        {
+            return await api.PostData<MoveTableItemsRequest, KReply>(request);
+        }
+
+        /// <summary>
+        /// Closes the table's order; lines still unpaid need the right to close without payment.
+        /// </summary>
+        public async Task<KReply> CloseTableAsync(int tableId)
+        {
+            return await api.PostDictionary<KReply>(new Dictionary<string, object> { { "tableId", tableId } });
+        }
+
         public async Task<TableSummaryModel[]> GetCumulativeSalesPerTable(int flatId, int companyId, string url, string user)
         {
             return await api.PostDictionary<TableSummaryModel[]>(new Dictionary<string, object> { { "flatId", flatId }, { "companyId", companyId }, { "url", url }, { "user", user } });
@@ -205,6 +221,14 @@ namespace FenteTia.Proxy
         public async Task<KReply> ReceiptAsync(ReceiptModel receipt)
         {
             return await api.PostData<ReceiptModel, KReply>(receipt);
+        }
+
+        /// <summary>
+        /// Prints lines of an order as a draft bill; nothing is issued or changed.
+        /// </summary>
+        public async Task<KReply> DraftPrintAsync(DraftPrintRequest request)
+        {
+            return await api.PostData<DraftPrintRequest, KReply>(request);
         }
 
         public async Task<KReply> EkdoshAllApodeikseisAsync()
@@ -394,6 +418,27 @@ namespace FenteTia.Proxy
         public async Task<bool> PlusItemKichenReadyAsync(KitchenItemAmount[] items)
         {
             return await api.PostData<KitchenItemAmount[], bool>(items);
+        }
+
+        #endregion
+
+        #region Messages
+
+        /// <summary>
+        /// The messages the user sent or was sent, oldest first, in the shape of T (the chat's
+        /// message: Id, SenderId, SenderName, ReceiverId, Text, TimeAdded, Readed, Sent).
+        /// </summary>
+        public async Task<T[]> GetMessagesAsync<T>()
+        {
+            return await api.PostDictionary<T[]>(new Dictionary<string, object>());
+        }
+
+        /// <summary>
+        /// Sends a message to ReceiverId; the answer is the message as kept, with its id, sender and time.
+        /// </summary>
+        public async Task<T> SendMessageAsync<T>(T message)
+        {
+            return await api.PostData<T, T>(message);
         }
 
         #endregion

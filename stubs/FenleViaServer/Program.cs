@@ -47,10 +47,13 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["ChangeItem"] = (s, c) => s.ChangeItem(c.Arg<ParagItemModel[]>("items"), c),
         ["GetKATAST_TRAP"] = (s, c) => s.GetCheckLines(c.Arg<int>("logarId"), c.Arg<ProgramType>("program")),
         ["PreviewCustoEkptosi"] = (s, c) => s.PreviewDiscount(c.Arg<int>("discountId"), c.Arg<ParagItemModel[]>("items")),
+        ["MoveTableItems"] = (s, c) => s.MoveTableItems(c.As<MoveTableItemsRequest>(), c),
+        ["CloseTable"] = (s, c) => s.CloseTable(c.Arg<int>("tableId"), c),
         ["GetCumulativeSalesPerTable"] = (s, c) => s.SalesPerTable(c.Arg<int>("flatId")),
         ["kiosk/order"] = (s, c) => s.KioskOrder(c.As<ExecuteOrderRequest>(), c),
         // Receipts and printing
         ["Receipt"] = (s, c) => s.Receipt(c.As<ReceiptModel>(), c),
+        ["DraftPrint"] = (s, c) => s.DraftPrint(c.As<DraftPrintRequest>()),
         ["EkdoshAllApodeikseis"] = (s, c) => s.IssueAllReceipts(c),
         ["GetPendingPrints"] = (s, c) => s.GetPendingPrints(c),
         ["IssueReceipt"] = (s, c) => s.IssueReceipt(c.As<IssueReceiptRequest>(), c),
@@ -59,6 +62,9 @@ public sealed class FenleViaServerHost : IAsyncDisposable
         ["SetReceiptPayment"] = (s, c) => { s.SetReceiptPayment(c.Arg<Guid>("queuedId"), c.Arg<CardPaymentInfoDto>("paymentInfo")); return null; },
         ["GetKK"] = (s, c) => s.Seed.InvoiceSeries.Where(k => !c.Arg<bool>("onlyActive") || k.IsActive).ToArray(),
         ["GetCreditCards"] = (s, c) => s.Seed.PaymentTypes,
+        // Messages
+        ["GetMessages"] = (s, c) => s.GetMessages(c),
+        ["SendMessage"] = (s, c) => s.SendMessage(c.As<ChatMessage>(), c),
         // Customers
         ["GetCustomerById"] = (s, c) => s.GetCustomer(c.Arg<int>("id")),
         ["GetAllPelats"] = (s, c) => s.FindCustomers(c.Arg<int>("offset"), c.Arg<int>("limit"), c.Arg<string>("filter")),

@@ -87,6 +87,19 @@ public class Call
     public T As<T>() => Body.ValueKind == JsonValueKind.Undefined ? default : Body.Deserialize<T>(ServerState.Json);
 }
 
+/// <summary>A chat message, in the shape the app's chat sends and reads.</summary>
+public class ChatMessage
+{
+    public int Id { get; set; }
+    public string SenderName { get; set; }
+    public int SenderId { get; set; }
+    public int ReceiverId { get; set; }
+    public string Text { get; set; }
+    public DateTime TimeAdded { get; set; }
+    public bool Readed { get; set; }
+    public bool Sent { get; set; }
+}
+
 public class QueuedReceipt
 {
     public Guid Id { get; set; }
@@ -112,6 +125,7 @@ public class ServerState
     public List<LogarModel> Orders { get; } = [];
     public List<QueuedReceipt> Receipts { get; } = [];
     public List<CheckIn> Shifts { get; } = [];
+    public List<ChatMessage> Messages { get; } = [];
     readonly Dictionary<string, List<PrintJob>> pendingPrints = [];
     readonly Dictionary<int, ReplyMessage> commands = [];
     readonly HashSet<int> billPrinted = [];
@@ -568,6 +582,45 @@ public class ServerState
     public TranstrExtendedModel[] GetCheckLines(int logarId, ProgramType program) =>
         (program == ProgramType.Restaurant ? OpenCheck(logarId) : Orders.FirstOrDefault(o => o.ID == logarId))?.TRANS.Cast<TranstrExtendedModel>().ToArray() ?? [];
 
+    /// <summary>Moves unpaid lines to the destination table's open check (opened for them when it has none).</summary>
+    public KReply MoveTableItems(MoveTableItemsRequest r, Call c)
+    {
+        if (Seed.Tables.All(t => t.Id != r?.DestinationTableId))
+            return Refuse(404, "$Table not found");
+        var moving = Orders.Where(o => o.timeclose == null).SelectMany(o => o.TRANS.Select(t => (From: o, Line: t)))
+            .Where(x => r.OrderItemIds?.Contains(x.Line.Id) == true).ToList();
+        if (moving.Count == 0)
+            return Refuse(404, "$No such lines");
+        if (moving.FirstOrDefault(x => Paid(x.Line)) is { Line: not null } paid)
+            return Refuse(409, $"${paid.Line.perig}: a receipt was issued for it");
+        var to = OpenCheck(r.DestinationTableId) ?? NewCheck(r.DestinationTableId, ServiceTypes.Restaurant, 0, Guid.NewGuid().ToString(), null, c);
+        foreach (var (from, line) in moving)
+        {
+            from.TRANS.Remove(line);
+            line.IdLogar = to.ID;
+            to.TRANS.Add(line);
+        }
+        var touched = moving.Select(x => x.From).Append(to).Distinct().ToArray();
+        foreach (var l in touched)
+            Refresh(l);
+        return Ok(null, touched);
+    }
+
+    /// <summary>Closes a table's check; unpaid lines need the right to close without payment.</summary>
+    public KReply CloseTable(int tableId, Call c)
+    {
+        var l = OpenCheck(tableId);
+        if (l == null)
+            return Refuse(404, "$The table has no open order");
+        if (l.TRANS.Any(t => !Paid(t)) && c.User?.Access.KLEISIMO_TRAPEZIOU_XORIS_EKSOFLISH != true)
+            return Refuse(409, "$The table has unpaid items");
+        l.timeclose = DateTime.Now;
+        l.LastFree = l.Free;
+        l.Free = enumFREE.FREE;
+        NotifyTable(tableId, l.Free);
+        return Ok(null, l);
+    }
+
     public TableSummaryModel[] SalesPerTable(int flatId) =>
         Seed.Tables.Where(t => t.iFlat == flatId).Select(t => new TableSummaryModel
         {
@@ -742,6 +795,17 @@ public class ServerState
         }
     }
 
+    /// <summary>A draft bill of the lines asked for (all the check's when none), changing nothing.</summary>
+    public KReply DraftPrint(DraftPrintRequest r)
+    {
+        var l = Orders.FirstOrDefault(o => o.ID == r?.IdLogar);
+        if (l == null)
+            return Refuse(404, "$No such order");
+        var ids = r.ParagItems?.Select(i => i.IdTRANS_TR).ToHashSet();
+        var lines = l.TRANS.Where(t => ids == null || ids.Count == 0 || ids.Contains(t.Id)).ToList();
+        return Ok([DocumentJob("Bill", "DRAFT", l, lines, lines.Sum(t => t.telaxia))]);
+    }
+
     void IssueNow(LogarModel l, Call c, List<PrintJob> jobs)
     {
         var r = Enqueue(ReceiptFor(l, DefaultSeries()), null, true, c);
@@ -844,6 +908,29 @@ public class ServerState
         if (l == null)
             return;
         hub?.Publish(NotifyTypes.CALL_WAITER, JsonSerializer.SerializeToUtf8Bytes(new CallWaiterNotification { TableId = l.IdTRAP ?? 0 }));
+    }
+
+    #endregion
+
+    #region Messages
+
+    /// <summary>The messages the caller sent or was sent, oldest first.</summary>
+    public ChatMessage[] GetMessages(Call c) =>
+        Messages.Where(m => c.User != null && (m.SenderId == c.User.id || m.ReceiverId == c.User.id)).ToArray();
+
+    /// <summary>Keeps a message from the caller and tells the devices a new one came.</summary>
+    public ChatMessage SendMessage(ChatMessage m, Call c)
+    {
+        if (m == null || c.User == null || string.IsNullOrWhiteSpace(m.Text))
+            return null;
+        m.Id = Messages.Count + 1;
+        m.SenderId = c.User.id;
+        m.SenderName = c.User.FullName;
+        m.TimeAdded = DateTime.Now;
+        m.Sent = true;
+        Messages.Add(m);
+        hub?.Publish(NotifyTypes.MESSAGE, BitConverter.GetBytes(m.ReceiverId));
+        return m;
     }
 
     #endregion

@@ -89,6 +89,10 @@ namespace LanvaVel.PageModels
 
 
         private FullyObservableCollection<IExtraItemViewModel> _orderItems;
+
+        /// <summary>The line added last, raised whenever the lines change.</summary>
+        public IExtraItemViewModel LastItem => OrderItems?.LastOrDefault();
+
         public FullyObservableCollection<IExtraItemViewModel> OrderItems
         {
             get

@@ -4,6 +4,7 @@ using LanvaVel.Services;
 using LanvaVel.ViewModels;
 using FenteTia;
 using FenteTia.Common;
+using RuntimeSettings = FenteTia.Common.RuntimeSettings;
 using FenteTia.Models;
 using FenteTia.Proxy;
 
