@@ -2,6 +2,7 @@ using LanvaVel.PageModels;
 using LanvaVel.PageModels.Kiosk;
 using CommunityToolkit.Maui;
 using LanvaVel.Pages;
+using LanvaVel.Views;
 using LanvaVel.Services;
 using FenteTia;
 using FenteTia.Storage;
@@ -66,6 +67,8 @@ public static class MauiProgram
         builder.Services.AddTransient<KioskOrderPageModel>();
         builder.Services.AddTransient<KioskProductOrderPageModel>();
         builder.Services.AddTransient<KioskWelcomePageModel>();
+        // The card payment and receipt wait popup, shown through the toolkit's popup service.
+        builder.Services.AddTransientPopup<PosPaymentWaitPopup, PosPaymentWaitPopupPageModel>();
 
         // Pages: navigation resolves the page named after the model it pushes.
         builder.Services.AddTransient<AppUpdatePage>();
