@@ -106,7 +106,7 @@ namespace LanvaVel.PageModels
         {
             tableId = (int)initData;
             TableName = App.Model.Tables.TryGetValue(tableId, out var table) ? table.Caption : tableId.ToString();
-            PortraitOrientation = DeviceDisplay.MainDisplayInfo.Height > DeviceDisplay.MainDisplayInfo.Width;
+            PortraitOrientation = App.Model.AppSettings.OrientationSetting == (int)Orientation.Portait;
         }
 
         protected override async void ViewIsAppearing()
