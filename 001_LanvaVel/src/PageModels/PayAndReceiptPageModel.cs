@@ -24,7 +24,7 @@ using static LanvaVel.PageModels.PosPaymentWaitPopupPageModel;
 
 namespace LanvaVel.PageModels
 {
-    internal partial class PayAndReceiptPageModel : FreshBasePageModel, INotifyPropertyChanged
+    public partial class PayAndReceiptPageModel : FreshBasePageModel, INotifyPropertyChanged
     {
         private bool initLoad;
         private int idLogar;

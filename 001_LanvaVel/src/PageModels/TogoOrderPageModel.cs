@@ -9,7 +9,7 @@ using FenteTia.Models;
 using FenteTia.Proxy;
 
 namespace LanvaVel.PageModels;
-internal partial class TogoOrderPageModel : OrderPageModel
+public partial class TogoOrderPageModel : OrderPageModel
 {
     public enum SendOrderType
     {

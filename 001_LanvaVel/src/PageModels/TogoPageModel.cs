@@ -12,7 +12,7 @@ using FenteTia.Proxy;
 using static LanvaVel.PageModels.TogoOrderPageModel;
 
 namespace LanvaVel.PageModels;
-internal partial class TogoPageModel : FreshBasePageModel
+public partial class TogoPageModel : FreshBasePageModel
 {
     /// <summary>
     /// Replacing the collection re-raises the commands whose bindings depend on it.

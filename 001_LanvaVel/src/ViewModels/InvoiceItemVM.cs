@@ -8,7 +8,7 @@ namespace LanvaVel.ViewModels;
 /// Only quantity, net unit price, VAT percent and discount percent are stored. Every other amount
 /// is derived from them on read.
 /// </summary>
-class InvoiceItemVM : INotifyPropertyChanged
+public class InvoiceItemVM : INotifyPropertyChanged
 {
 	private decimal _qnt;
 	private decimal _discountPercent;

@@ -4,7 +4,7 @@ using System;
 using FenteTia.Models;
 using System.ComponentModel;
 
-internal class PaymentVM : CreditCard, INotifyPropertyChanged
+public class PaymentVM : CreditCard, INotifyPropertyChanged
 {
 	private decimal amount;
 
