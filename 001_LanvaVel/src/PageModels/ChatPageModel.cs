@@ -14,7 +14,13 @@ namespace LanvaVel.PageModels
     /// </summary>
     internal class ChatPageModel : FreshBasePageModel
     {
-        public ObservableCollection<Conversation> Conversations { get; } = new();
+        private ObservableCollection<Conversation> _conversations = new();
+        public ObservableCollection<Conversation> Conversations
+        {
+            get => _conversations;
+            set => SetProperty(ref _conversations, value);
+        }
+
         public ObservableCollection<MessageContact> Contacts { get; } = new();
         public ObservableCollection<MessageContact> Users { get; } = new();
         public ObservableCollection<MessageContact> Departments { get; } = new();
