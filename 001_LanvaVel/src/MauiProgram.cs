@@ -2,6 +2,7 @@ using LanvaVel.PageModels;
 using LanvaVel.PageModels.Kiosk;
 using CommunityToolkit.Maui;
 using LanvaVel.Pages;
+using LanvaVel.Pages.Kiosk;
 using LanvaVel.Views;
 using LanvaVel.Services;
 using FenteTia;
@@ -70,17 +71,37 @@ public static class MauiProgram
         // The card payment and receipt wait popup, shown through the toolkit's popup service.
         builder.Services.AddTransientPopup<PosPaymentWaitPopup, PosPaymentWaitPopupPageModel>();
 
-        // Pages: navigation resolves the page named after the model it pushes.
+        // Pages: navigation resolves the page named after the model it pushes. A page that takes its model
+        // in its constructor gets it from here (PayAndReceipt, Togo, KioskWelcome, Order).
         builder.Services.AddTransient<AppUpdatePage>();
+        builder.Services.AddTransient<ChatPage>();
+        builder.Services.AddTransient<CheckInPage>();
+        builder.Services.AddTransient<CheckoutUserPage>();
+        builder.Services.AddTransient<CloseDayPage>();
         builder.Services.AddTransient<ConnectOtherDevicePage>();
         builder.Services.AddTransient<CumulativeTablesPage>();
         builder.Services.AddTransient<CustomerQueueMonitorPage>();
         builder.Services.AddTransient<CustomersPage>();
+        builder.Services.AddTransient<FailedOrderPage>();
+        builder.Services.AddTransient<KitchenPage>();
+        builder.Services.AddTransient<MainPage>();
         builder.Services.AddTransient<OrderItemEditPage>();
         builder.Services.AddTransient<OrderStatusSetterPage>();
+        builder.Services.AddTransient<PayAndReceiptPage>();
         builder.Services.AddTransient<PopUpPage>();
+        builder.Services.AddTransient<ProductSearchPage>();
         builder.Services.AddTransient<ServerSearchPage>();
+        builder.Services.AddTransient<SettingsPage>();
+        builder.Services.AddTransient<TableItemsPage>();
         builder.Services.AddTransient<TablesPage>();
+        builder.Services.AddTransient<TogoPage>();
+        builder.Services.AddTransient<KioskCartPage>();
+        builder.Services.AddTransient<KioskLanguagesPage>();
+        builder.Services.AddTransient<KioskOrderPage>();
+        builder.Services.AddTransient<KioskProductOrderPage>();
+        builder.Services.AddTransient<KioskWelcomePage>();
+        // One order page for the app: OrderPage.Instance resolves it from App.provider, and it keeps its model.
+        builder.Services.AddSingleton<OrderPage>();
 
         // Services (one instance each: they cache what they read; AppModel uses the same storage).
         builder.Services.AddSingleton<IDataStorageService, FileDataStorageWithCache>();

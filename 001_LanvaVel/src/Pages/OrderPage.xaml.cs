@@ -106,7 +106,7 @@ public partial class OrderPage : ContentPage
             }
             else
             {
-                if (App.Model.AppSettings.ViewModeSetting == (int)OrderViewMode.OneViewMode)
+                if (App.Model.AppSettings.ViewModeSetting == (int)OrderPageModel.OrderViewModes.OneView)
                 {
                     newTemplate = "OneViewTemplate";
                 }
