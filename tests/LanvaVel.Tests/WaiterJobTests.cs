@@ -12,7 +12,7 @@ namespace LanvaVel.Tests;
 // stand-in on free loopback ports.
 public class WaiterJobTests
 {
-    static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> Start(bool keepsShifts = true)
+    internal static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> Start(bool keepsShifts = true)
     {
         var server = await FenleViaServerHost.StartAsync("--HttpPort=0", "--NotifyPort=0", "--DiscoveryPort=0");
         if (!keepsShifts)
@@ -27,7 +27,7 @@ public class WaiterJobTests
     }
 
     /// <summary>The model of the page on screen, once it is a <typeparamref name="T"/>.</summary>
-    static T OnScreen<T>(AndroidSystem launcher) where T : class
+    internal static T OnScreen<T>(AndroidSystem launcher) where T : class
     {
         Device.WaitFor(() => launcher.CurrentPage.BindingContext is T);
         return (T)launcher.CurrentPage.BindingContext;
@@ -37,7 +37,7 @@ public class WaiterJobTests
     static void AloneOnTheStack(AndroidSystem launcher) =>
         Device.WaitFor(() => launcher.Window.Page.Navigation.NavigationStack.Count == 1);
 
-    static MainPageModel LogIn(AndroidSystem launcher, string password)
+    internal static MainPageModel LogIn(AndroidSystem launcher, string password)
     {
         var login = OnScreen<LoginPageModel>(launcher);
         login.Password = password;

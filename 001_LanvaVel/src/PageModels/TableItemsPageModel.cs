@@ -143,7 +143,7 @@ namespace LanvaVel.PageModels
         {
             SelectedItems.Clear();
             Items = new ObservableCollection<TransItemViewModel>(allItems.Where(x => pareaFilter == null || x.ypologar == pareaFilter));
-            PareaFilterText = pareaFilter == null ? L10n.Localize("All") : $"Π: {pareaFilter}";
+            PareaFilterText = pareaFilter == null ? L10n.Localize("all_items") : $"Π: {pareaFilter}";
             RaiseSums();
         }
 
@@ -168,7 +168,7 @@ namespace LanvaVel.PageModels
         /// </summary>
         private static ParagItemModel ToParag(TransItemViewModel x)
         {
-            var gross = (x.timhm + (x.Extras?.Sum(e => e.FPrice) ?? 0)) * x.posot;
+            var gross = x.telaxia + x.ekpt;
             return new ParagItemModel
             {
                 IdTRANS_TR = x.Id,
@@ -204,7 +204,7 @@ namespace LanvaVel.PageModels
         {
             await CloudPrintHelper.HandleKReply(reply);
             if (reply?.IsReplyOK != true)
-                await DisplayAlert("KALYPSO", reply?.Err ?? L10n.Localize("ActionFaild"), L10n.Localize("OK"));
+                await DisplayAlert("KALYPSO", reply?.Err ?? FenteTia.MultiLang.ActionFaild, L10n.Localize("OK"));
             await LoadAsync();
         }
 
@@ -256,7 +256,7 @@ namespace LanvaVel.PageModels
         [RelayCommand]
         private async Task Posot(TransItemViewModel item)
         {
-            var qty = await AskNumberAsync(L10n.Localize("PopUp_Qnt"), PopUpModel.InputType.Decimal);
+            var qty = await AskNumberAsync(L10n.Localize("PopUp_Quantity"), PopUpModel.InputType.Decimal);
             if (qty > 0)
                 await ChangeLinesAsync([item], x => x.sngPOSOT = qty.Value);
         }
@@ -274,7 +274,7 @@ namespace LanvaVel.PageModels
         {
             if (!HasUserAccessToChangePrice)
                 return;
-            var price = await AskNumberAsync(L10n.Localize("PopUp_Price"), PopUpModel.InputType.Decimal);
+            var price = await AskNumberAsync(L10n.Localize("TableOrderState_Give_Price_Unit"), PopUpModel.InputType.Decimal);
             if (price >= 0)
                 await ChangeLinesAsync([item], x => x.TIMHM = price.Value);
         }
@@ -335,7 +335,7 @@ namespace LanvaVel.PageModels
         [RelayCommand]
         private async Task Ekptosi()
         {
-            var percent = await AskNumberAsync(L10n.Localize("Discount"), PopUpModel.InputType.Decimal);
+            var percent = await AskNumberAsync(L10n.Localize("TableOrderState_PressPercentDiscount"), PopUpModel.InputType.Decimal);
             if (percent >= 0 && percent <= 100)
                 await ChangeLinesAsync(Chosen().Where(x => !x.IsEKSOFLIMENO), x => x.EKPTOSH_100 = percent.Value);
         }
@@ -392,8 +392,9 @@ namespace LanvaVel.PageModels
                 Qnt = x.posot,
                 IdTransTr = x.Id,
                 VatPercent = x.fpa100,
-                DiscountAmount = x.ekpt,
                 UnitPriceVated = x.posot > 0 ? (x.telaxia + x.ekpt) / x.posot : 0,
+                // Set after the price: the amount is kept as a percent of the gross.
+                DiscountAmount = x.ekpt,
             }).ToList();
             if (items.Count == 0)
                 return;
@@ -453,7 +454,7 @@ namespace LanvaVel.PageModels
             if (reply?.IsReplyOK == true)
                 await PopPageModel();
             else
-                await DisplayAlert("KALYPSO", reply?.Err ?? L10n.Localize("ActionFaild"), L10n.Localize("OK"));
+                await DisplayAlert("KALYPSO", reply?.Err ?? FenteTia.MultiLang.ActionFaild, L10n.Localize("OK"));
         }
 
         [RelayCommand]
