@@ -34,7 +34,7 @@ public class WaiterJobTests
     }
 
     /// <summary>The page on screen is the only one left: the one before it was taken away.</summary>
-    static void AloneOnTheStack(AndroidSystem launcher) =>
+    internal static void AloneOnTheStack(AndroidSystem launcher) =>
         Device.WaitFor(() => launcher.Window.Page.Navigation.NavigationStack.Count == 1);
 
     internal static MainPageModel LogIn(AndroidSystem launcher, string password)
@@ -113,10 +113,10 @@ public class WaiterJobTests
         var pay = OnScreen<PayAndReceiptPageModel>(launcher);
         Device.WaitFor(() => !pay.IsBusy && pay.SelectedInvoiceType != null);
         Assert.Equal((18m, 0m), (pay.Total, pay.Balance));
-        // Print returns once the wait popup has seen the receipt completed.
+        // Print returns once the wait popup has seen the receipt completed and the page is closed.
         await pay.PrintCommand.ExecuteAsync(null);
 
-        Assert.IsType<PayAndReceiptPageModel>(launcher.CurrentPage.BindingContext);
+        Assert.Same(items, OnScreen<TableItemsPageModel>(launcher));
         var receipt = Assert.Single(server.State.Receipts);
         Assert.Equal(ReceiptIssueStatus.Completed, receipt.Status);
         Assert.Equal(enumFREE.FREE, server.State.TableState(3));

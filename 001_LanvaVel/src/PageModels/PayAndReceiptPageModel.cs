@@ -547,13 +547,15 @@ namespace LanvaVel.PageModels
                                         vm.SetPaymentAppGateway(appPayment);
                                         await vm.WaitCardPaymentToComplete(queueId);
                                     });
-                                // Only a Completed status leaves Print without showing anything
-                                // further. Any other popup result falls through to the reply
-                                // handling at the end, which may close the page as well.
+                                // A Completed status closes the page at once. Any other popup
+                                // result falls through to the reply handling at the end.
                                 if (ret is ReceiptIssueStatus status)
                                 {
                                     if (status == ReceiptIssueStatus.Completed)
+                                    {
+                                        await PopPageModel(nameof(PayAndReceiptPageModel)).ConfigureAwait(false);
                                         return;
+                                    }
                                 }
                             }
                         }
@@ -586,7 +588,10 @@ namespace LanvaVel.PageModels
                             if (ret is ReceiptIssueStatus status)
                             {
                                 if (status == ReceiptIssueStatus.Completed)
+                                {
+                                    await PopPageModel(nameof(PayAndReceiptPageModel)).ConfigureAwait(false);
                                     return;
+                                }
                             }
                         }
                     }
@@ -607,7 +612,10 @@ namespace LanvaVel.PageModels
                         if (ret is ReceiptIssueStatus status)
                         {
                             if (status == ReceiptIssueStatus.Completed)
+                            {
+                                await PopPageModel(nameof(PayAndReceiptPageModel)).ConfigureAwait(false);
                                 return;
+                            }
                         }
                     }
                 }
