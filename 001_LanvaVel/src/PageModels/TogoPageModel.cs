@@ -141,8 +141,8 @@ public partial class TogoPageModel : FreshBasePageModel
                 Qnt = x.posot,
                 IdTransTr = (int)x.Id,
                 VatPercent = x.fpa100,
-                DiscountAmount = x.ekpt,
                 UnitPriceVated = x.posot > 0 ? (x.telaxia + x.ekpt) / x.posot : 0,
+                DiscountAmount = x.ekpt,
             });
         await PushPageModel<PayAndReceiptPageModel>(new PayAndReceiptPageModel.InitData()
         {
