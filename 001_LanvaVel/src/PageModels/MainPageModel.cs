@@ -571,7 +571,9 @@ namespace LanvaVel.PageModels
 
                 L10n.Localize("ShiftCheckout"),
 
-                L10n.Localize("Logout")
+                L10n.Localize("Logout"),
+
+                "Take Away"
         };
 
             string? action = await this.DisplayActionSheet(L10n.Localize("MainPage_Select"), L10n.Localize("Cancel"), null, options.ToArray());

@@ -1822,6 +1822,8 @@ namespace LanvaVel.PageModels
         [RelayCommand]
         public async Task ProductQuickAddAsync(ProductViewModel item)
         {
+            if (CurrentPricelistColumn == null)
+                CurrentPricelistColumn = await pricelistService.GetCurrentPricelistAsync(ProgramType, Table);
             CurrentSelectedProduct = item;
 
             // The same price lookup as in ProductSelectCommandExecute, but no extras panel is
