@@ -14,12 +14,12 @@ namespace LanvaVel.Tests;
 public class LocalPrintTests
 {
     // The app's own test-print template (CloudPrintHelper.PrintText).
-    const string Template = "<?xml version=\"1.0\" encoding=\"UTF-8\"?> <Stack>    <Label Text=\"{Text}\" HAlign=\"Center\" FontSize=\"10\" Margin=\"0,15,0,0\" Wrap=\"CharacterWrap\"/></Stack>";
-    static Dictionary<string, object> Bindings() => new() { ["Text"] = "Test print" };
+    internal const string Template = "<?xml version=\"1.0\" encoding=\"UTF-8\"?> <Stack>    <Label Text=\"{Text}\" HAlign=\"Center\" FontSize=\"10\" Margin=\"0,15,0,0\" Wrap=\"CharacterWrap\"/></Stack>";
+    internal static Dictionary<string, object> Bindings() => new() { ["Text"] = "Test print" };
     static PrintJob Job() => new() { Type = "text", Data = System.Text.Encoding.UTF8.GetBytes(Template), BindingData = Bindings() };
 
     /// <summary>The GS v 0 raster in <paramref name="data"/> shows exactly the black pixels of <paramref name="expected"/>; returns the index after it.</summary>
-    static int AssertRaster(byte[] data, SKBitmap expected)
+    internal static int AssertRaster(byte[] data, SKBitmap expected)
     {
         var at = data.AsSpan().IndexOf(new byte[] { 0x1D, 0x76, 0x30, 0x00 });
         Assert.True(at >= 0, "no GS v 0 raster image");

@@ -12,7 +12,7 @@ namespace LanvaVel.Tests;
 // stand-in on free loopback ports.
 public class WaiterJobTests
 {
-    internal static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> Start(bool keepsShifts = true)
+    internal static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> Start(bool keepsShifts = true, Action<AndroidDevice.Facts> describe = null)
     {
         var server = await FenleViaServerHost.StartAsync("--HttpPort=0", "--NotifyPort=0", "--DiscoveryPort=0");
         if (!keepsShifts)
@@ -21,7 +21,7 @@ public class WaiterJobTests
         AppModel.NotificationsPort = server.Hub.Port;
         FenleViasDiscovery.SearchAddress = "127.0.0.1";
         FenleViasDiscovery.SearchPort = server.DiscoveryPort;
-        var launcher = AndroidSystem.Start(Directory.CreateTempSubdirectory("lanvavel-").FullName);
+        var launcher = Device.Start(describe ?? (_ => { }));
         App.Model.AppSettings.ServerSetting = "127.0.0.1";
         return (server, launcher);
     }

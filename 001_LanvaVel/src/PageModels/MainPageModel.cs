@@ -573,7 +573,9 @@ namespace LanvaVel.PageModels
 
                 L10n.Localize("Logout"),
 
-                "Take Away"
+                "Take Away",
+
+                "Σύνδεση άλλης συσκευής"
         };
 
             string? action = await this.DisplayActionSheet(L10n.Localize("MainPage_Select"), L10n.Localize("Cancel"), null, options.ToArray());

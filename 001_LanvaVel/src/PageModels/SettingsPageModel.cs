@@ -261,7 +261,10 @@ namespace LanvaVel.PageModels
         /// </summary>
         public async Task<List<BluetoothDevice>> GetConnectedDevicesAsync(CancellationToken cancellation)
         {
+#if ANDROID
+            // MAUI implements runtime permissions only in its platform builds.
             var status = await Permissions.CheckStatusAsync<Permissions.Bluetooth>();
+#endif
 
             List<BluetoothDevice> paired = new();
 

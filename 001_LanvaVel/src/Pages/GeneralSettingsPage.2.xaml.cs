@@ -84,6 +84,7 @@ public partial class GeneralSettingsPage : ContentPage
         tenantKeyGrid.SetBinding(VisualElement.IsVisibleProperty, "IsCloud");
         var tenantKeyEntry = new Entry();
         tenantKeyEntry.SetBinding(Entry.TextProperty, "Settings.TenantKeySetting");
+        tenantKeyEntry.TextChanged += Entry_TextChanged;
         tenantKeyGrid.Add(tenantKeyEntry);
         var scanKeyButton = new Button
         {
@@ -103,6 +104,7 @@ public partial class GeneralSettingsPage : ContentPage
 
         var stationEntry = new Entry { Keyboard = Keyboard.Numeric };
         stationEntry.SetBinding(Entry.TextProperty, "Settings.StationSetting");
+        stationEntry.TextChanged += Entry_TextChanged;
         content.Children.Add(stationEntry);
 
         // Running
