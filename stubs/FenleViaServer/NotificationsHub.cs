@@ -34,6 +34,9 @@ public class NotificationsHub : IDisposable
     /// <summary>Clients whose handshake was read: station and subscribed types.</summary>
     public int ClientCount { get { lock (clients) return clients.Count; } }
 
+    /// <summary>Clients whose handshake subscribed to <paramref name="type"/>.</summary>
+    public int Watching(NotifyTypes type) { lock (clients) return clients.Count(c => c.Types.Contains((byte)type)); }
+
     public NotificationsHub(int port)
     {
         listener = new TcpListener(IPAddress.Loopback, port);
