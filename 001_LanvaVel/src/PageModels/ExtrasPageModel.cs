@@ -352,9 +352,9 @@ public partial class ExtrasPageModel : FreshBasePageModel
                 foreach (var item in selectedModifier)
                     extra.AddModifier(item);
 
-            // Any newly ticked extra starts at a quantity of 0.1, and each PlusExtra tap adds 0.1,
-            // so three taps after the first tick give 0.4.
-            extra.Qnt = 0.1m;
+            // Any newly ticked extra starts at a quantity of 1, and each PlusExtra tap adds 1, so
+            // three taps after the first tick give 4.
+            extra.Qnt = 1;
             extra.IsChecked = true;
             // "Free of charge" and "without" both zero the unit price of the extra being ticked.
             // The price is not put back if the extra is unticked later.
@@ -377,7 +377,7 @@ public partial class ExtrasPageModel : FreshBasePageModel
                 if (extra.Modif?.Length == 0)
                 {
                     extra.ResetModifiers();
-                    extra.Qnt = 0.1m;
+                    extra.Qnt = 1;
                     // With no modifier chosen, tapping an unmodified default extra records it as
                     // "without". Extras.Add has no duplicate check here.
                     extra.AddModifier(L10n.Localize("Without")); // {LocAdd:Without}
@@ -386,13 +386,13 @@ public partial class ExtrasPageModel : FreshBasePageModel
                 else
                 {
                     extra.ResetModifiers();
-                    extra.Qnt = 0.1m;
+                    extra.Qnt = 1;
                 }
             }
             else
             {
                 extra.ResetModifiers();
-                extra.Qnt = 0.1m;
+                extra.Qnt = 1;
                 foreach (var item in selectedModifier)
                     extra.AddModifier(item);
                 selectedModifier.Clear();
@@ -425,7 +425,7 @@ public partial class ExtrasPageModel : FreshBasePageModel
         if (!extra.IsChecked)
             ExtraCommand.Execute(extra);
         else
-            extra.Qnt += 0.1m;
+            extra.Qnt += 1;
 
         extra.OnPropertyChanged(nameof(extra.DescriptionWithQuantityAndPrice));
         extra.OnPropertyChanged(nameof(extra.DescrWithQnt));
