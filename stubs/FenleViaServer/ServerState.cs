@@ -478,6 +478,13 @@ public class ServerState
     }
 
     /// <summary>
+    /// An order line's own unit price: the order page sends TIMHM as the line's total over its quantity,
+    /// its extras and discount already in it (a whole discount leaves nothing to take them from).
+    /// </summary>
+    static decimal UnitBeforeExtrasAndDiscount(ParagItemModel i) => i.EKPTOSH_100 >= 100 ? i.TIMHM
+        : Math.Round(i.TIMHM / (1 - i.EKPTOSH_100 / 100) - (i.Extras?.Sum(e => e.FPrice) ?? 0), 4);
+
+    /// <summary>
     /// Sends an order to a table: opens its check if none is open, adds the lines, takes the stock
     /// (refusing with $555 when it is short and the sender asks), prints the slips and tells the
     /// table's new state. An order sent again with the same OrderGuid is not added twice.
@@ -499,7 +506,7 @@ public class ServerState
 
         bool opened = l == null;
         l ??= NewCheck(tableId, ServiceTypes.Restaurant, (short)extra.OpenIfClosedAtoma, extra.OrderGuid, extra.OrderComments, c);
-        var lines = items.Select(i => AddLine(l, i.idAPOTH, i.PERIG, i.sngPOSOT, i.TIMHM, i.Extras, i.EKPTOSH_100, i.KERASMA,
+        var lines = items.Select(i => AddLine(l, i.idAPOTH, i.PERIG, i.sngPOSOT, UnitBeforeExtrasAndDiscount(i), i.Extras, i.EKPTOSH_100, i.KERASMA,
             i.PIATO, i.bYPO, i.guid, i.idDiscount, c)).ToList();
         if (!string.IsNullOrEmpty(extra.OrderGuid))
             appliedOrders.Add(extra.OrderGuid);
