@@ -2400,6 +2400,7 @@ namespace LanvaVel.PageModels
                         OrderItem = o as IExtraItemViewModel,
                         CanChangePrices = (App.Model.LoggedInUser.Access.ALLAGH_AXIAS && (o as OrderItemViewModel)?.AxiaEkpt <= 0),
                         DefaultEditPart = OrderItemEditPageModel.EditingPart.Qnt,
+                        PriceList = byte.Parse(CurrentPricelistColumn.Replace("timhm", "")),
                     };
 
 
