@@ -313,7 +313,8 @@ namespace LanvaVel.Services
                     if (element.GetProperty("perig").GetString()?.Contains(searchTerm, StringComparison.OrdinalIgnoreCase) == true)
                     {
                         var product = JsonSerializer.Deserialize<ProductModel>(element);
-                        if (product != null)
+                        // A product stands once in each language's copy of its category file.
+                        if (product != null && !results.Any(r => r.id == product.id))
                         {
                             results.Add(product);
                             if (results.Count == limit)
