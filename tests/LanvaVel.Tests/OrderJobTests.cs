@@ -1,0 +1,200 @@
+using Android.Launcher;
+using Android.StandIn;
+using FenteTia.Models;
+using LanvaVel.Models;
+using LanvaVel.PageModels;
+using LanvaVel.Pages;
+using LanvaVel.ViewModels;
+using static LanvaVel.Tests.WaiterJobTests;
+
+namespace LanvaVel.Tests;
+
+// Taking and sending an order, through the order page's models as the app pushes them, against the
+// server stand-in on free loopback ports.
+public class OrderJobTests
+{
+    [Fact]
+    public async Task OrderTaken_CatalogueExtrasPluQntPareaCommentsDiscount_SentAsTaken()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+
+        // Table 21 is on the yard floor, whose price list is the second column; four orangeades are left.
+        var order = OpenOrder(launcher, main, 21, 2);
+        Assert.Equal("timhm2", order.CurrentPricelistColumn);
+        Assert.Equal((ProductStockStatuses.InStock, ProductStockStatuses.NearEnd), (order.CurrentItems.Single(p => p.id == 10).StockStatus, order.CurrentItems.Single(p => p.id == 11).StockStatus));
+
+        order.SelectCategoryCommand.Execute(order.Categories.First(c => c.Id == 1));
+        Device.WaitFor(() => order.CurrentItems?.Count > 0 && order.CurrentItems[0].idomades == 1);
+        order.ProductSelectCommand.Execute(order.CurrentItems.First(p => p.id == 1));
+        Device.WaitFor(() => order.Extras.CurrentExtras.Count == 2);
+        order.Extras.MuchModifierCommand.Execute(null);
+        order.Extras.ExtraCommand.Execute(order.Extras.CurrentExtras.First(e => e.Id == 2));
+
+        order.KeyboardText = "301";
+        order.PLUCommand.Execute(null);
+        Device.WaitFor(() => order.OrderItems.Count == 2);
+        order.QntItemCommand.Execute(null);
+        order.PareaItemCommand.Execute(null);
+
+        var commented = order.SetOrderCommentsCommand.ExecuteAsync(null);
+        var comments = OnScreen<PopUpPageModel>(launcher);
+        comments.InputValue = "χωρίς αλάτι";
+        comments.OkCommand.Execute(null);
+        await commented;
+
+        Dialogs.Answer("Φοιτητική 10%");
+        await order.EkptosiCommand.ExecuteAsync(null);
+
+        order.SendOrderCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        var check = server.State.Orders.Single(o => o.IdTRAP == 21 && o.timeclose == null);
+        Assert.Equal("χωρίς αλάτι", check.SXOLIA);
+        var lines = check.TRANS.OrderBy(t => t.idAPOTH).ToArray();
+        Assert.Equal(2, lines.Length);
+        Assert.Equal((1, 1m, 3.0m, 0), (lines[0].idAPOTH, lines[0].posot, lines[0].timhm, (int)lines[0].ypologar));
+        Assert.Equal((20, 2m, 4.0m, 1, 2), (lines[1].idAPOTH, lines[1].posot, lines[1].timhm, (int)lines[1].ypologar, (int)lines[1].piato));
+        var milk = ((TranstrExtendedModel)lines[0]).Extras.Single();
+        Assert.Equal((L10n.Localize("Mutch"), 0.3m), (milk.Modif, milk.FPrice));
+        Assert.Equal(Math.Round(3.3m * 0.9m, 2), lines[0].telaxia);
+        Assert.Equal(8m * 0.9m, lines[1].telaxia);
+    }
+
+    /// <summary>The order page for the table, its categories loaded and the category's products on show.</summary>
+    static OrderPageModel OpenOrder(AndroidSystem launcher, MainPageModel main, int table, int category)
+    {
+        // A tap within a second of the last one is dropped: the waiter taps again until the page opens.
+        Device.WaitFor(() => { main.TableCommand.Execute(table); return launcher.CurrentPage.BindingContext is OrderPageModel; });
+        var order = (OrderPageModel)launcher.CurrentPage.BindingContext;
+        Device.WaitFor(() => order.Categories?.Count > 0 && order.CurrentPricelistColumn != null);
+        order.SelectCategoryCommand.Execute(order.Categories.First(c => c.Id == category));
+        Device.WaitFor(() => order.CurrentItems?.Count > 0 && order.CurrentItems[0].idomades == category);
+        return order;
+    }
+
+    [Fact]
+    public async Task StockShort_ServerAsks_ConfirmedOrderResent()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        var order = OpenOrder(launcher, main, 4, 3);
+        order.QntItemCommand.Execute(null);
+        order.QntItemCommand.Execute(null);
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 21));
+
+        order.SendOrderCommand.Execute(null);
+        Device.WaitFor(() => Dialogs.Showing.Count == 1);
+        Assert.Contains("Μουσακάς 2", Dialogs.Showing[0].Message);
+        // Not sent when the waiter says no: the order stays on the page and nothing is kept for later.
+        Dialogs.Answer("Cancel");
+        Device.WaitFor(() => !order.IsWorking);
+        Assert.Same(order, launcher.CurrentPage.BindingContext);
+        Assert.Equal(0, App.Model.NumberFailedOrders);
+        Assert.Empty(server.State.Orders);
+
+        Dialogs.Answer("OK");
+        order.SendOrderCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        Assert.Equal(3m, server.State.Orders.Single(o => o.IdTRAP == 4).TRANS.Single().posot);
+        Assert.Equal(-1m, server.State.Seed.Products.Single(p => p.id == 21).Stock);
+    }
+
+    [Fact]
+    public async Task RefusedOrder_SavedOnTheDevice_ThenRetriedOrDeleted()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        // The tables map finishes appearing (and counts the failed orders) once the screen has given it its size.
+        ((View)main.tablesView).Layout(new Rect(0, 50, 1280, 750));
+        // The cappuccino leaves the server's catalogue after the device downloaded it: orders for it are refused.
+        var cappuccino = server.State.Seed.Products.Single(p => p.id == 3);
+        server.State.Seed.Products.Remove(cappuccino);
+        foreach (var table in new[] { 3, 4 })
+        {
+            var order = OpenOrder(launcher, main, table, 1);
+            await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 3));
+            Dialogs.Answer(L10n.Localize("OK"));
+            order.SendOrderCommand.Execute(null);
+            OnScreen<MainPageModel>(launcher);
+        }
+        Assert.Equal(2, App.Model.NumberFailedOrders);
+        Device.WaitFor(() => main.NumberFailedOrders == 2);
+        Assert.Empty(server.State.Orders);
+
+        main.btnPendingOrdersCommand.Execute(null);
+        var failed = OnScreen<FailedOrderPageModel>(launcher);
+        Device.WaitFor(() => failed.FailedOrders.Count == 2);
+        // Retried while the server still refuses it: kept, and no longer checked.
+        failed.FailedOrders.Single(o => o.idTRAP == 3).IsChecked = true;
+        Dialogs.Answer(L10n.Localize("OK"));
+        Dialogs.Answer(L10n.Localize("OK"));
+        failed.SendOrdersCommand.Execute(null);
+        Device.WaitFor(() => !failed.IsWorking && Dialogs.Shown.Any(d => d.Message == L10n.Localize("FailedOrders_OrdersFailed")));
+        Assert.Equal((2, false), (failed.FailedOrders.Count, failed.FailedOrders.Any(o => o.IsChecked)));
+
+        server.State.Seed.Products.Add(cappuccino);
+        failed.FailedOrders.Single(o => o.idTRAP == 3).IsChecked = true;
+        Dialogs.Answer(L10n.Localize("OK"));
+        failed.SendOrdersCommand.Execute(null);
+        Device.WaitFor(() => failed.FailedOrders.Count == 1 && !failed.IsWorking);
+        Assert.Equal(3, server.State.Orders.Single().IdTRAP);
+
+        failed.isChecked = true;
+        failed.DeleteOrdersCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        Device.WaitFor(() => main.NumberFailedOrders == 0);
+        Assert.Equal(3, server.State.Orders.Single().IdTRAP);
+    }
+
+    [Fact]
+    public async Task OrderLineEdited_ProductSavedWithItsNewPrice()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        var order = OpenOrder(launcher, main, 21, 1);
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 2));
+
+        order.ReviewItemChangeQntCommand.Execute(order.OrderItems.Single());
+        var edit = OnScreen<OrderItemEditPageModel>(launcher);
+        edit.EditItem.Description = "Freddo";
+        edit.SelectPart("UnitPrice");
+        edit.PartText = "4";
+        Dialogs.Answer("OK");
+        var save = launcher.CurrentPage.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "Save");
+        save.Command.Execute(null);
+        Device.WaitFor(() => Dialogs.Shown.Any(d => d.Message == FenteTia.MultiLang.ActionCompleted));
+
+        var product = server.State.Seed.Products.Single(p => p.id == 2);
+        Assert.Equal(("Freddo", 4m, 3.0m), (product.perig, product.timhm2, product.timhm1));
+        await edit.OkCommand.ExecuteAsync(null);
+        Assert.Equal((4m, 4m), (order.OrderItems.Single().UPrice, order.OrderSum));
+    }
+
+    [Fact]
+    public async Task ProductSearchedFromTheCatalogue_PickedIntoTheOrder()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        var order = OpenOrder(launcher, main, 3, 1);
+        var page = launcher.CurrentPage;
+        page.Layout(new Rect(0, 0, 1280, 800));
+
+        page.GetVisualTreeDescendants().OfType<OrderMaster>().First().ShowProductSearchCommand.Execute(null);
+        var search = OnScreen<ProductSearchPageModel>(launcher);
+        search.SearchTerm = "σο";
+        await search.SearchProductCommand.ExecuteAsync(null);
+        Assert.Empty(search.SearchResults);
+        search.SearchTerm = "σουβ";
+        await search.SearchProductCommand.ExecuteAsync(null);
+
+        search.ResultSelectedCommand.Execute(search.SearchResults.Single());
+        OnScreen<OrderPageModel>(launcher);
+        Device.WaitFor(() => order.OrderItems.Count == 1);
+        Assert.Equal((20, 3.5m, (byte)2), (order.OrderItems[0].idAPOTH, order.OrderItems[0].UPrice, order.OrderItems[0].PIATO));
+    }
+}
