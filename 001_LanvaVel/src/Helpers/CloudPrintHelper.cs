@@ -33,19 +33,18 @@ public class CloudPrintHelper
             return;
         }
 
-        // Replies are ignored entirely when local printing is off, so the stock signature is not
-        // tracked in that case either.
-        if (!App.Model.UseLocalPrinter)
-        {
-            return;
-        }
-
         if (reply.StockRemainingSignature != OrderRuntimeSettings.StockRemainingSignature)
         {
             // Storing the new signature right away means a later reply with the same signature
             // raises no second refresh request.
             MustRefreshStocks = true; // do not update but signal to refresh
             OrderRuntimeSettings.StockRemainingSignature = reply.StockRemainingSignature;
+        }
+
+        // The print jobs are left alone when local printing is off.
+        if (!App.Model.UseLocalPrinter)
+        {
+            return;
         }
 
         if (reply.PrintJobs?.Length > 0)
