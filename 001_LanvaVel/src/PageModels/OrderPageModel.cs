@@ -1460,6 +1460,7 @@ namespace LanvaVel.PageModels
 
                             //Send again order.
                             resp = await App.Model.Proxy.DoParag2Async(Table.Id, orderItemModels.ToList(), extrainfo);
+                            await CloudPrintHelper.HandleKReply(resp);
 
                             if (resp?.IsReplyOK == true)
                             {
