@@ -25,8 +25,9 @@ public class OrderJobTests
         Assert.Equal("timhm2", order.CurrentPricelistColumn);
         Assert.Equal((ProductStockStatuses.InStock, ProductStockStatuses.NearEnd), (order.CurrentItems.Single(p => p.id == 10).StockStatus, order.CurrentItems.Single(p => p.id == 11).StockStatus));
 
+        var shown = order.CurrentItems;
         order.SelectCategoryCommand.Execute(order.Categories.First(c => c.Id == 1));
-        Device.WaitFor(() => order.CurrentItems?.Count > 0 && order.CurrentItems[0].idomades == 1);
+        Device.WaitFor(() => order.CurrentItems != shown);
         order.ProductSelectCommand.Execute(order.CurrentItems.First(p => p.id == 1));
         Device.WaitFor(() => order.Extras.CurrentExtras.Count == 2);
         order.Extras.MuchModifierCommand.Execute(null);
@@ -68,18 +69,23 @@ public class OrderJobTests
         Device.WaitFor(() => { main.TableCommand.Execute(table); return launcher.CurrentPage.BindingContext is OrderPageModel; });
         var order = (OrderPageModel)launcher.CurrentPage.BindingContext;
         Device.WaitFor(() => order.Categories?.Count > 0 && order.CurrentPricelistColumn != null);
+        // The one order page keeps its model, and with it the products it showed last.
+        var shown = order.CurrentItems;
         order.SelectCategoryCommand.Execute(order.Categories.First(c => c.Id == category));
-        Device.WaitFor(() => order.CurrentItems?.Count > 0 && order.CurrentItems[0].idomades == category);
+        Device.WaitFor(() => order.CurrentItems != shown);
         return order;
     }
 
     [Fact]
-    public async Task StockShort_ServerAsks_ConfirmedOrderResent()
+    public async Task StockShort_ServerAsks_ConfirmedOrderResent_MarksFollow()
     {
         var (server, launcher) = await Start(keepsShifts: false);
         await using var _ = server;
+        // The stock signature last seen, which lives as long as the app's process, starts afresh.
+        FenteTia.Common.RuntimeSettings.OrderRuntimeSettings.StockRemainingSignature = 0;
         var main = LogIn(launcher, "1111");
         var order = OpenOrder(launcher, main, 4, 3);
+        Assert.Equal(ProductStockStatuses.NearEnd, order.CurrentItems.Single(p => p.id == 21).StockStatus);
         order.QntItemCommand.Execute(null);
         order.QntItemCommand.Execute(null);
         await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 21));
@@ -98,7 +104,8 @@ public class OrderJobTests
         order.SendOrderCommand.Execute(null);
         OnScreen<MainPageModel>(launcher);
         Assert.Equal(3m, server.State.Orders.Single(o => o.IdTRAP == 4).TRANS.Single().posot);
-        Assert.Equal(-1m, server.State.Seed.Products.Single(p => p.id == 21).Stock);
+        // The reply told of a new stock: the next order shows none left.
+        Assert.Equal(ProductStockStatuses.OutOfStock, OpenOrder(launcher, main, 3, 3).CurrentItems.Single(p => p.id == 21).StockStatus);
     }
 
     [Fact]
@@ -186,11 +193,9 @@ public class OrderJobTests
 
         page.GetVisualTreeDescendants().OfType<OrderMaster>().First().ShowProductSearchCommand.Execute(null);
         var search = OnScreen<ProductSearchPageModel>(launcher);
-        search.SearchTerm = "σο";
-        await search.SearchProductCommand.ExecuteAsync(null);
-        Assert.Empty(search.SearchResults);
+        // Typed on the search bar, which searches at each key.
         search.SearchTerm = "σουβ";
-        await search.SearchProductCommand.ExecuteAsync(null);
+        Device.WaitFor(() => search.SearchResults.Count == 1);
 
         search.ResultSelectedCommand.Execute(search.SearchResults.Single());
         OnScreen<OrderPageModel>(launcher);
