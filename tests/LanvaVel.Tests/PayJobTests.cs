@@ -18,7 +18,7 @@ public class PayJobTests
     {
         var (server, launcher) = await Start(keepsShifts: false);
         using (var other = new FenleViaProxy(server.BaseUrl, "other-device", "test", TimeSpan.FromSeconds(10)) { IdUser = "2" })
-            Assert.True((await other.DoParag2Async(3, [new ParagItemModel { idAPOTH = 21, sngPOSOT = 2, TIMHM = 9m, EKPTOSH_100 = 10, guid = Guid.NewGuid().ToString() }],
+            Assert.True((await other.DoParag2Async(3, [new ParagItemModel { idAPOTH = 21, sngPOSOT = 2, TIMHM = 8.1m, EKPTOSH_100 = 10, guid = Guid.NewGuid().ToString() }],
                 new ParagExtraField { OrderGuid = Guid.NewGuid().ToString() })).IsReplyOK);
         LogIn(launcher, "3333").TableCommand.Execute(3);
         var items = OnScreen<TableItemsPageModel>(launcher);

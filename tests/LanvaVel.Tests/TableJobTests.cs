@@ -14,11 +14,12 @@ namespace LanvaVel.Tests;
 // start, against the server stand-in on free loopback ports. The pay-off itself is WaiterJobTests'.
 public class TableJobTests
 {
-    /// <summary>Another waiter's device sends these lines (product, quantity, unit price, discount %) to the table.</summary>
+    /// <summary>Another waiter's device sends these lines (product, quantity, unit price, discount %) to the table, each priced
+    /// as the order page sends it: the unit price after the discount.</summary>
     static async Task OtherWaiterOrders(FenleViaServerHost server, int tableId, params (int Product, decimal Qnt, decimal Price, decimal Discount)[] lines)
     {
         using var other = new FenleViaProxy(server.BaseUrl, "other-device", "test", TimeSpan.FromSeconds(10)) { IdUser = "2" };
-        var items = lines.Select(l => new ParagItemModel { idAPOTH = l.Product, sngPOSOT = l.Qnt, TIMHM = l.Price, EKPTOSH_100 = l.Discount, guid = Guid.NewGuid().ToString() }).ToList();
+        var items = lines.Select(l => new ParagItemModel { idAPOTH = l.Product, sngPOSOT = l.Qnt, TIMHM = l.Price * (1 - l.Discount / 100), EKPTOSH_100 = l.Discount, guid = Guid.NewGuid().ToString() }).ToList();
         Assert.True((await other.DoParag2Async(tableId, items, new ParagExtraField { OrderGuid = Guid.NewGuid().ToString() })).IsReplyOK);
     }
 
@@ -147,19 +148,19 @@ public class TableJobTests
         await Type(launcher, items.EkptosiCommand.ExecuteAsync(null), "10");
         Assert.Equal(8.1m, Sent(21).telaxia);
 
-        // Extras added to a line already sent: Patates (1.50 each, ticked at 0.1) keep the line's 10% off.
+        // Extras added to a line already sent: Patates (1.50, ticked once) keep the line's 10% off.
         await items.EditItemCommand.ExecuteAsync(Line(21));
         Assert.True(items.IsExtrasVisible);
         items.Extras.ExtraCommand.Execute(items.Extras.CurrentExtras.Single(e => e.Id == 3));
         await items.OkExtraCommand.ExecuteAsync(null);
-        Assert.Equal((3, 8.24m), (Assert.Single(((TranstrExtendedModel)Sent(21)).Extras).Id, Sent(21).telaxia));
+        Assert.Equal((3, 9.45m), (Assert.Single(((TranstrExtendedModel)Sent(21)).Extras).Id, Sent(21).telaxia));
         Assert.False(items.IsExtrasVisible);
 
         items.SelectedItems.Add(Line(10));
         Dialogs.Answer(L10n.Localize("Yes"));
         await items.DeleteCommand.ExecuteAsync(null);
         Assert.DoesNotContain(check.TRANS, t => t.idAPOTH == 10);
-        Assert.Equal((3, 6m + 8.24m), (items.Items.Count, items.TotalSum));
+        Assert.Equal((3, 6m + 9.45m), (items.Items.Count, items.TotalSum));
     }
 
     [Fact]
