@@ -25,5 +25,13 @@ namespace FenteTia.Models
             get;
             set;
         }
+        /// <summary>
+        /// The company the floor belongs to (sales per table are asked for by floor and company).
+        /// </summary>
+        public int CompanyID
+        {
+            get;
+            set;
+        }
     }
 }

@@ -19,6 +19,6 @@ public class AppUpdateTests
         update.ExecuteFile(apk);
 
         var staged = Path.Combine(AndroidDevice.DataFolder, "installer", "LanvaVelX.apk");
-        Device.WaitFor(() => File.Exists(staged) && File.ReadAllBytes(staged).SequenceEqual(content));
+        Device.WaitFor(() => Device.HasFile(staged, content));
     }
 }

@@ -16,6 +16,13 @@ static class Device
         return AndroidSystem.Start(folder);
     }
 
+    /// <summary>The file holds <paramref name="content"/>; not while another thread still writes it.</summary>
+    public static bool HasFile(string path, byte[] content)
+    {
+        try { return File.ReadAllBytes(path).SequenceEqual(content); }
+        catch (IOException) { return false; }
+    }
+
     /// <summary>Waits (bounded) until <paramref name="done"/> holds, as activities start after the call that started them.</summary>
     public static void WaitFor(Func<bool> done)
     {

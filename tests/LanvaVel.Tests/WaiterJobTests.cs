@@ -34,7 +34,7 @@ public class WaiterJobTests
     }
 
     /// <summary>The page on screen is the only one left: the one before it was taken away.</summary>
-    static void AloneOnTheStack(AndroidSystem launcher) =>
+    internal static void AloneOnTheStack(AndroidSystem launcher) =>
         Device.WaitFor(() => launcher.Window.Page.Navigation.NavigationStack.Count == 1);
 
     internal static MainPageModel LogIn(AndroidSystem launcher, string password)

@@ -45,6 +45,8 @@ public partial class AppUpdatePageModel : FreshBasePageModel
                 if (AutoInstallIfNewerAvailable)
                     await UpdateAsync();
             }
+            else
+                State = "NoUpdates";
         }
         catch (Exception e)
         {

@@ -1,4 +1,5 @@
 using FreshMvvm.Maui;
+using LanvaVel.Utilities;
 using LanvaVel.ViewModels;
 using FenteTia;
 using FenteTia.Models;
@@ -48,24 +49,22 @@ namespace LanvaVel.PageModels
         }
         protected override async void ViewIsAppearing()
         {
-            CurrentFlat = App.Model.CurrentFlat;
+            // The keypad view chooses no floor; the first is shown then, as ChangeFlatCommand does.
+            CurrentFlat = App.Model.CurrentFlat ?? (await dataStorageService.GetFlatsAsync()).FirstOrDefault();
             await downloadSummaryTables();
         }
 
         public async Task downloadSummaryTables()
         {
-#if ANDROID
-
             var url = new Urls();
 
-            TableSummaryModel[] data = await App.Model.Proxy.GetCumulativeSalesPerTable(CurrentFlat.id, CurrentFlat.CompanyID, url.mopos_server(true), App.Model.loggedUser.name);
+            TableSummaryModel[] data = await App.Model.Proxy.GetCumulativeSalesPerTable(CurrentFlat.Id, CurrentFlat.CompanyID, url.mopos_server(true), App.Model.LoggedInUser.FullName);
             tables.Clear();
-            foreach (var table in data.OrderBy( t => t.TableNo))
+            foreach (var table in Mapper.MapTableSummary(data.OrderBy( t => t.TableNo).ToArray()))
             {
-                tables.Add(TableSummaryViewModel.FromTableSummaryModel(table, false));
+                tables.Add(table);
             }
             RaisePropertyChanged("tables");
-#endif
         }
 
 

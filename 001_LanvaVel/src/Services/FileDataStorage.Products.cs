@@ -343,7 +343,7 @@ namespace LanvaVel.Services
         /// <summary>
         /// Αποθηκεύει την απαντηση των κατηγοριών με το filtro IdLanguage για περεταίρω χρήση
         /// </summary>
-        public async Task SaveCategoriesAsync(IEnumerable<CategoryModel> categories, int? idLanguage)
+        public virtual async Task SaveCategoriesAsync(IEnumerable<CategoryModel> categories, int? idLanguage)
         {
             string filename = idLanguage.HasValue ? $"categories-{idLanguage.Value}.json" : $"categories.json";
             await SaveModelLocaly(typeof(CategoryModel[]), filename, DATA_FOLDER, categories);
@@ -352,7 +352,7 @@ namespace LanvaVel.Services
         /// <summary>
         /// Αποθηκεύει την απαντηση των πινακαδικών για περεταίρω χρήση
         /// </summary>
-        public async Task SaveFlatsAsync(IEnumerable<FLATS> flats)
+        public virtual async Task SaveFlatsAsync(IEnumerable<FLATS> flats)
         {
             await SaveModelLocaly(typeof(FLATS[]), FlatsFilename, DATA_FOLDER, flats);
         }

@@ -95,6 +95,22 @@ namespace LanvaVel.Services
             return cachedProduct;
         }
 
+        /// <summary>
+        /// Downloaded categories and flats replace the cached ones, as a purge does.
+        /// </summary>
+        public override async Task SaveCategoriesAsync(IEnumerable<CategoryModel> categories, int? idLanguage)
+        {
+            await base.SaveCategoriesAsync(categories, idLanguage);
+            _cachedCategories = null;
+            _cachedCategoriesLanguage = null;
+        }
+
+        public override async Task SaveFlatsAsync(IEnumerable<FLATS> flats)
+        {
+            await base.SaveFlatsAsync(flats);
+            _cachedFlats = null;
+        }
+
         public override Task PurgeAllAsync() 
         {
             // Clears the category and flat caches before the stored data is purged, so later reads
