@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.Launcher;
 using Android.StandIn;
 using FenleViaServer;
@@ -45,12 +46,16 @@ public class ShiftJobTests
             LayOut(child, child.Frame);
     }
 
-    /// <summary>Logs in and waits until the tables of the first floor are on a tablet-sized screen.</summary>
+    /// <summary>
+    /// Logs in and waits until the tables of the first floor are on a tablet-sized screen and the main
+    /// page's first appearance has run to its end (its notifications subscribed).
+    /// </summary>
     static MainPageModel ShowTables(AndroidSystem launcher, string password)
     {
         var main = LogIn(launcher, password);
         LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
-        Device.WaitFor(() => !main.IsBusy && App.Model.CurrentFlat != null);
+        var firstAppearance = typeof(MainPageModel).GetField("isFirstApear", BindingFlags.NonPublic | BindingFlags.Instance);
+        Device.WaitFor(() => !main.IsBusy && App.Model.CurrentFlat != null && firstAppearance.GetValue(main) is false);
         return main;
     }
 
@@ -118,8 +123,7 @@ public class ShiftJobTests
         await using var _ = server;
         await OrderFromAnotherDevice(server, 3, paid: true);
         var main = ShowTables(launcher, "3333");
-        // The action sheet does not offer it; the page is opened as the sheet's branch for it would.
-        await main.PushPageModel<CloseDayPageModel>();
+        FromSettingsSheet(main, "CloseDay");
         var day = OnScreen<CloseDayPageModel>(launcher);
 
         day.SelectedReport = day.Reports.Single(r => r.PrintType == SelectedPrint.PARAGELIES_ANA_WAITER);
@@ -156,8 +160,8 @@ public class ShiftJobTests
         Assert.Equal(18m, sales.tables.Single(t => t.TableId == 3).UnpaidTotal);
 
         sales.ChangeFlatCommand.Execute(null);
-        Device.WaitFor(() => sales.tables.FirstOrDefault()?.TableId is int id && server.State.Seed.Tables.Single(t => t.Id == id).iFlat == 2);
-        Assert.Equal(2, App.Model.CurrentFlat.Id);
+        Device.WaitFor(() => App.Model.CurrentFlat.Id == 2);
+        Assert.Equal(server.State.Seed.Tables.Where(t => t.iFlat == 2).Select(t => t.Id), sales.tables.Select(t => t.TableId));
     }
 
     [Fact]

@@ -573,6 +573,8 @@ namespace LanvaVel.PageModels
 
                 L10n.Localize("Logout"),
 
+                L10n.Localize("CloseDay"),
+
                 "Take Away",
 
                 "Σύνδεση άλλης συσκευής"
