@@ -196,6 +196,7 @@ public class OrderJobTests
         // Typed on the search bar, which searches at each key.
         search.SearchTerm = "σουβ";
         Device.WaitFor(() => search.SearchResults.Count == 1);
+        Assert.Equal("Φαγητά", search.SearchResults[0].CategoryDescription);
 
         search.ResultSelectedCommand.Execute(search.SearchResults.Single());
         OnScreen<OrderPageModel>(launcher);

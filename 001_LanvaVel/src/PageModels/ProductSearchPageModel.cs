@@ -71,6 +71,9 @@ internal partial class ProductSearchPageModel : FreshBasePageModel
         {
             // Results are capped at 10 per query.
             List<ProductSearchResult> products = Mapper.MapProductToSearchResults(await dataStorageService!.SearchProductsByDescriptionAsync(SearchTerm, 10));
+            // The page shows each result under the name of its category.
+            foreach (var product in products)
+                product.CategoryDescription = (await dataStorageService.GetCategoryByIdAsync(product.idomades))?.perig;
             // The existing collection is cleared and refilled rather than replaced, so the bound
             // list keeps the same instance.
             SearchResults.Clear();
