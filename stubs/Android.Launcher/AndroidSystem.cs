@@ -38,13 +38,28 @@ public sealed class AndroidSystem
     public Microsoft.Maui.Controls.Window Window => Microsoft.Maui.Controls.Application.Current.Windows[0];
 
     /// <summary>The page on screen: the top of the modal stack, else the top of the navigation stack.</summary>
-    public Page CurrentPage
+    public Page CurrentPage => ReadStacks(root =>
+        root.Navigation.ModalStack.LastOrDefault() ?? root.Navigation.NavigationStack.LastOrDefault() ?? root);
+
+    /// <summary>The pages of the window's navigation stack, bottom first.</summary>
+    public IReadOnlyList<Page> NavigationStack => ReadStacks(root => root.Navigation.NavigationStack.ToList());
+
+    /// <summary>
+    /// Reads the window's page stacks. The app changes them from whichever thread its awaits resume on (the
+    /// stand-in's looper runs work at once), so a read that meets a change halfway is read again.
+    /// </summary>
+    T ReadStacks<T>(Func<Page, T> read)
     {
-        get
+        for (var tries = 1; ; tries++)
         {
-            var root = Window.Page;
-            var modal = root.Navigation.ModalStack.LastOrDefault();
-            return modal ?? root.Navigation.NavigationStack.LastOrDefault() ?? root;
+            try
+            {
+                return read(Window.Page);
+            }
+            catch (Exception e) when (tries < 20 && e is InvalidOperationException or ArgumentException or NullReferenceException)
+            {
+                Thread.Sleep(5);
+            }
         }
     }
 

@@ -26,7 +26,7 @@ public class KioskJobTests
         App.Model.AppSettings.LoginPassword = "1111";
         var launcher = AndroidSystem.Start(AndroidDevice.DataFolder);
         // It logs in by itself; the mode's page takes the login page's place.
-        Device.WaitFor(() => launcher.Window.Page.Navigation.NavigationStack is [{ BindingContext: not LoginPageModel }]);
+        Device.WaitFor(() => launcher.NavigationStack is [{ BindingContext: not LoginPageModel }]);
         return (server, launcher);
     }
 

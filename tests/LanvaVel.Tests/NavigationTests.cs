@@ -79,8 +79,6 @@ public class NavigationTests
             // The model has loaded what its page shows once it is no longer busy (the kiosk's catalogue, payment types...).
             var busy = model.GetProperty("IsBusy") ?? model.GetProperty("IsWorking");
             await WaitFor(launcher, () => busy?.GetValue(page.BindingContext) is not true);
-            // The screen gives the page a landscape tablet's size: the layouts its code picks by resource key are built now.
-            page.Layout(new Rect(0, 0, 1280, 800));
             while (Dialogs.Showing.Count > 0)
                 Dialogs.Answer(null);
             while (launcher.CurrentPage != main)

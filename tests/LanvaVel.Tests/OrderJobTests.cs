@@ -114,8 +114,6 @@ public class OrderJobTests
         var (server, launcher) = await Start(keepsShifts: false);
         await using var _ = server;
         var main = LogIn(launcher, "1111");
-        // The tables map finishes appearing (and counts the failed orders) once the screen has given it its size.
-        ((View)main.tablesView).Layout(new Rect(0, 50, 1280, 750));
         // The cappuccino leaves the server's catalogue after the device downloaded it: orders for it are refused.
         var cappuccino = server.State.Seed.Products.Single(p => p.id == 3);
         server.State.Seed.Products.Remove(cappuccino);
@@ -188,10 +186,8 @@ public class OrderJobTests
         await using var _ = server;
         var main = LogIn(launcher, "1111");
         var order = OpenOrder(launcher, main, 3, 1);
-        var page = launcher.CurrentPage;
-        page.Layout(new Rect(0, 0, 1280, 800));
 
-        page.GetVisualTreeDescendants().OfType<OrderMaster>().First().ShowProductSearchCommand.Execute(null);
+        launcher.CurrentPage.GetVisualTreeDescendants().OfType<OrderMaster>().First().ShowProductSearchCommand.Execute(null);
         var search = OnScreen<ProductSearchPageModel>(launcher);
         // Typed on the search bar, which searches at each key.
         search.SearchTerm = "σουβ";

@@ -33,19 +33,6 @@ public class ShiftJobTests
         main.btnSettingsCommand.Execute(null);
     }
 
-    /// <summary>Lays the page out at a landscape tablet's size, as a device's screen does with the page it shows.</summary>
-    static void LayOut(IView view, Rect frame)
-    {
-        view.Arrange(frame);
-        if (view is ICrossPlatformLayout layout)
-        {
-            layout.CrossPlatformMeasure(frame.Width, frame.Height);
-            layout.CrossPlatformArrange(new Rect(Point.Zero, frame.Size));
-        }
-        foreach (var child in ((IVisualTreeElement)view).GetVisualChildren().OfType<IView>())
-            LayOut(child, child.Frame);
-    }
-
     /// <summary>
     /// Logs in and waits until the tables of the first floor are on a tablet-sized screen and the main
     /// page's first appearance has run to its end (its notifications subscribed).
@@ -53,7 +40,6 @@ public class ShiftJobTests
     static MainPageModel ShowTables(AndroidSystem launcher, string password)
     {
         var main = LogIn(launcher, password);
-        LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
         var firstAppearance = typeof(MainPageModel).GetField("isFirstApear", BindingFlags.NonPublic | BindingFlags.Instance);
         Device.WaitFor(() => !main.IsBusy && App.Model.CurrentFlat != null && firstAppearance.GetValue(main) is false);
         return main;

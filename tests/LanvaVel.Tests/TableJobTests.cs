@@ -23,25 +23,10 @@ public class TableJobTests
         Assert.True((await other.DoParag2Async(tableId, items, new ParagExtraField { OrderGuid = Guid.NewGuid().ToString() })).IsReplyOK);
     }
 
-    /// <summary>The screen lays the page out at a landscape tablet's size, down to every view in it.</summary>
-    static void LayOut(IView view, Rect bounds)
-    {
-        view.Measure(bounds.Width, bounds.Height);
-        view.Arrange(bounds);
-        if (view is ICrossPlatformLayout layout)
-        {
-            layout.CrossPlatformMeasure(bounds.Width, bounds.Height);
-            layout.CrossPlatformArrange(new Rect(Point.Zero, bounds.Size));
-        }
-        foreach (var child in ((IVisualTreeElement)view).GetVisualChildren().OfType<IView>())
-            LayOut(child, child.Frame);
-    }
-
-    /// <summary>Logs in, lays the tables page out and opens the busy table's lines.</summary>
+    /// <summary>Logs in and opens the busy table's lines.</summary>
     static TableItemsPageModel OpenTable(AndroidSystem launcher, string password, int tableId)
     {
         var main = LogIn(launcher, password);
-        LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
         // The main page drops a tap within a second of the last one (or of its start): tap until the table opens.
         for (var until = DateTime.UtcNow.AddSeconds(5); launcher.CurrentPage.BindingContext == main && DateTime.UtcNow < until; Thread.Sleep(300))
             main.TableCommand.Execute(tableId);
@@ -85,7 +70,6 @@ public class TableJobTests
         var (server, launcher) = await Start(keepsShifts: false);
         await using var _ = server;
         var main = LogIn(launcher, "1111");
-        LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
         Device.WaitFor(() => main.CurrentFlat?.Id == 1 && main.tablesView.GetCurrentFlat() == 1);
         Assert.IsType<pTablesGraphics>(main.tablesView);
 
@@ -110,7 +94,6 @@ public class TableJobTests
         await OtherWaiterOrders(server, 3, (1, 2, 2.5m, 0));
         App.Model.AppSettings.ShowTablesOnKeyboardSetting = true;
         var main = LogIn(launcher, "1111");
-        LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
         var keypad = Assert.IsType<TablesOnKeyboardView>(main.tablesView);
         var keys = keypad.GetVisualTreeDescendants().OfType<Button>().ToList();
         void Press(string key) => ((IButtonController)keys.First(b => b.Text == key)).SendClicked();
@@ -231,7 +214,6 @@ public class TableJobTests
         await OtherWaiterOrders(server, 21, (21, 1, 9m, 0));
         UsePrinter();
         var main = LogIn(launcher, "3333");
-        LayOut(launcher.CurrentPage, new Rect(0, 0, 1280, 800));
         Device.WaitFor(() => App.Model.Tables[3].State == enumFREE.Green);
 
         Dialogs.Answer(L10n.Localize("PrintReceiptAll"));

@@ -35,7 +35,7 @@ public class WaiterJobTests
 
     /// <summary>The page on screen is the only one left: the one before it was taken away.</summary>
     internal static void AloneOnTheStack(AndroidSystem launcher) =>
-        Device.WaitFor(() => launcher.Window.Page.Navigation.NavigationStack.Count == 1);
+        Device.WaitFor(() => launcher.NavigationStack.Count == 1);
 
     internal static MainPageModel LogIn(AndroidSystem launcher, string password)
     {

@@ -22,6 +22,7 @@ namespace LanvaVel.PageModels
         private byte? pareaFilter;
         private TransItemViewModel extrasItem;
         private List<ExtraViewModel> extrasBefore;
+        private readonly SemaphoreSlim loading = new(1, 1);
 
         public TableItemsPageModel(IDataStorageService dataStorageService)
         {
@@ -115,10 +116,13 @@ namespace LanvaVel.PageModels
         }
 
         /// <summary>
-        /// Reads the table's lines from the server and shows those of the chosen party (parea).
+        /// Reads the table's lines from the server and shows those of the chosen party (parea). The reload
+        /// on appearing (back from a pop-up) and a command's reload after its change overlap: they run one
+        /// after the other, so the lines shown are those the last one read.
         /// </summary>
         private async Task LoadAsync()
         {
+            await loading.WaitAsync();
             IsWorking = true;
             try
             {
@@ -136,6 +140,7 @@ namespace LanvaVel.PageModels
             finally
             {
                 IsWorking = false;
+                loading.Release();
             }
         }
 

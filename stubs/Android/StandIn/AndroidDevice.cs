@@ -1,5 +1,5 @@
 // Stands in for the Android device itself: its data folder and the device facts Android reports
-// (model, manufacturer, name, OS version and API level, Android id, bonded Bluetooth devices, USB
+// (model, manufacturer, name, OS version and API level, screen size, Android id, bonded Bluetooth devices, USB
 // devices, the vendor thermal printer, installed payment apps, the app's granted permissions), kept
 // in device.json inside that folder. What the device's peripherals receive is written to capture
 // files under capture/ there.
@@ -17,6 +17,9 @@ public static class AndroidDevice
         public string VersionString { get; set; } = "13";
         /// <summary>The Android API level (Build.VERSION.SdkInt) of <see cref="VersionString"/>.</summary>
         public int SdkInt { get; set; } = 33;
+        /// <summary>The screen's size in device-independent units (a landscape tablet's).</summary>
+        public int ScreenWidth { get; set; } = 1280;
+        public int ScreenHeight { get; set; } = 800;
         public string AndroidId { get; set; }
         public List<BluetoothPeer> BondedBluetoothDevices { get; set; } = new();
         public List<UsbPeer> UsbDevices { get; set; } = new();

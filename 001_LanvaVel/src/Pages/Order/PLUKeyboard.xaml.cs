@@ -163,9 +163,9 @@ public partial class PLUKeyboard
     protected override void OnSizeAllocated(double width, double height)
     {
         base.OnSizeAllocated(width, height);
-        // Layout passes can report zero or negative sizes before measuring; skipping them avoids a
-        // zero-height row.
-        if (height > 0 && width > 0)
+        // Layout passes can report zero or negative sizes before measuring (the keyboard's own is
+        // -1 until it is first laid out, after this view); skipping them avoids a zero-height row.
+        if (height > 0 && width > 0 && keyboard.Height > 0)
         {
             // The bottom button row takes one row's share of the keypad height, for example 300 /
             // 3 rows = 100, so its buttons line up with the keys above.
