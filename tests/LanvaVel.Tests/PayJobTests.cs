@@ -157,8 +157,8 @@ public class PayJobTests
         var saved = server.State.Seed.Customers.Single(c => c.afm == "094019245");
         Assert.Equal(("Πανεπιστημίου 5", "2109999999"), (saved.address, saved.phone1));
         Assert.Equal(saved.id, Assert.Single(customers.Customers).id);
-        // The tap comes after the half second the list lets pass once the save cleared its selection.
-        await Task.Delay(600);
+        // The tap comes well after the half second the list lets pass once the save cleared its selection.
+        await Task.Delay(1500);
         customers.SelectedCustomer = customers.Customers[0];
         Assert.Same(pay, OnScreen<PayAndReceiptPageModel>(launcher));
         Device.WaitFor(() => pay.SelectedCustomer.id == saved.id);
