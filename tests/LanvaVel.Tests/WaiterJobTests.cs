@@ -72,6 +72,27 @@ public class WaiterJobTests
     }
 
     [Fact]
+    public async Task LoginKeypad_TypesThePassword_BackspaceDropsADigit()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var login = OnScreen<LoginPageModel>(launcher);
+        var buttons = launcher.CurrentPage.GetVisualTreeDescendants().OfType<Button>().ToList();
+        var keys = launcher.CurrentPage.GetVisualTreeDescendants().OfType<CustomControls.KeyboardView>().Single()
+            .GetVisualTreeDescendants().OfType<Button>().ToList();
+        void Tap(Button button) => button.Command.Execute(button.CommandParameter);
+
+        foreach (var key in "12")
+            Tap(keys.Single(k => k.Text == key.ToString()));
+        Tap(keys.Last());
+        Assert.Equal("1", login.Password);
+        foreach (var key in "111")
+            Tap(keys.Single(k => k.Text == key.ToString()));
+        Tap(buttons.Single(b => b.Command == login.LoginCommand));
+        OnScreen<MainPageModel>(launcher);
+    }
+
+    [Fact]
     public async Task OrderTakenForAFreeTable_IsSentToIt()
     {
         var (server, launcher) = await Start(keepsShifts: false);

@@ -84,6 +84,16 @@ namespace LanvaVel.PageModels
         /// <summary>Opens the update download (the button shown when IsNewUpdateAvailable).</summary>
         public ICommand DownloadUpdateCommand { get; protected set; }
 
+        /// <summary>The keypad's digit and separator keys append to Password.</summary>
+        public ICommand NumberCommand => new Command(num => Password += num.ToString());
+
+        /// <summary>The keypad's backspace drops Password's last character.</summary>
+        public ICommand BackspaceCommand => new Command(() =>
+        {
+            if (Password?.Length > 0)
+                Password = Password.Remove(Password.Length - 1);
+        });
+
         public LoginPageModel()
         {
             LoginCommand = new Command(async () => await LoginAsync(Password));
