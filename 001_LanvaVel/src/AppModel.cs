@@ -130,12 +130,15 @@ public class AppModel
     /// Builds Proxy for the server in the settings: "cloud" (CloudServerUrl with the tenant key), an
     /// IP address, or a server name that discovery turns into an address (looked up again once
     /// CurrentConnectedServer.IpExpiresAt has passed). On failure Proxy stays as it was and
-    /// ConnectionError is set. The user's credentials carry over to the new proxy.
+    /// ConnectionError is set. The user's credentials carry over to the new proxy. A call made while
+    /// one is in progress waits for that one.
     /// </summary>
-    public async Task InitProxyAsync()
+    public Task InitProxyAsync() => proxyInitialization is { IsCompleted: false } ? proxyInitialization : proxyInitialization = InitializeProxyAsync();
+
+    Task proxyInitialization;
+
+    async Task InitializeProxyAsync()
     {
-        if (IsProxyInitializing)
-            return;
         IsProxyInitializing = true;
         try
         {

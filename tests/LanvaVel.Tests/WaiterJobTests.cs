@@ -93,6 +93,17 @@ public class WaiterJobTests
     }
 
     [Fact]
+    public async Task LoginTappedAtOnce_WithAServerName_WaitsForTheConnectionCheckInProgress()
+    {
+        var (server, _) = await Start(keepsShifts: false);
+        await using var _ = server;
+        App.Model.AppSettings.ServerSetting = server.State.Seed.ServerName;
+        var launcher = AndroidSystem.Start(AndroidDevice.DataFolder);
+        Device.WaitFor(() => App.Model.IsProxyInitializing);
+        LogIn(launcher, "1111");
+    }
+
+    [Fact]
     public async Task OrderTakenForAFreeTable_IsSentToIt()
     {
         var (server, launcher) = await Start(keepsShifts: false);
