@@ -337,7 +337,8 @@ public class ServerState
     {
         var copy = JsonSerializer.Deserialize<ProductModel>(JsonSerializer.Serialize<ProductModel>(p, Json), Json);
         copy.perig = p.Descriptions?.FirstOrDefault(d => d.IdLang == idLang)?.Descr ?? p.perig;
-        // The app reads a product's price for a price list from its UnitPrices ("timhm" + column).
+        // The app reads a product's price for a price list from its UnitPrices ("timhm" + column), its plain price (kiosk tiles) from price.
+        if (copy.price == 0) copy.price = (double)p.timhm1;
         copy.UnitPrices ??= [.. new[] { p.timhm1, p.timhm2, p.timhm3, p.timhm4 }.Select((price, i) => new ProductPriceListModel { Column = $"timhm{i + 1}", Price = price, idFpa = p.idfpa })];
         return copy;
     }).ToArray();

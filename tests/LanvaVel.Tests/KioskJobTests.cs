@@ -64,6 +64,7 @@ public class KioskJobTests
         await using var _ = server;
         var catalogue = await OpenCatalogue(launcher, "takeout", "en-US");
         await catalogue.CategorySelectedCommand.ExecuteAsync(1);
+        Assert.Equal(2.5m, catalogue.Items.Single(i => i.GetId() == 1).Price);
         await catalogue.ProductSelectCommand.ExecuteAsync(1);
 
         // The take-away price list's column gives the price; milk (0.30) is ticked, two pieces.
