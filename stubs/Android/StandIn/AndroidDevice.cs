@@ -1,8 +1,9 @@
 // Stands in for the Android device itself: its data folder and the device facts Android reports
-// (model, manufacturer, name, OS version and API level, screen size, Android id, bonded Bluetooth devices, USB
-// devices, the vendor thermal printer, installed payment apps, the app's granted permissions), kept
+// (model, manufacturer, name, OS version and API level, screen size, locale, Android id, bonded Bluetooth
+// devices, USB devices, the vendor thermal printer, installed payment apps, the app's granted permissions), kept
 // in device.json inside that folder. What the device's peripherals receive is written to capture
 // files under capture/ there.
+using System.Globalization;
 using System.Text.Json;
 
 namespace Android.StandIn;
@@ -20,6 +21,8 @@ public static class AndroidDevice
         /// <summary>The screen's size in device-independent units (a landscape tablet's).</summary>
         public int ScreenWidth { get; set; } = 1280;
         public int ScreenHeight { get; set; } = 800;
+        /// <summary>The device's locale (a Greek tablet's), which Android gives the app as its culture.</summary>
+        public string Locale { get; set; } = "el-GR";
         public string AndroidId { get; set; }
         public List<BluetoothPeer> BondedBluetoothDevices { get; set; } = new();
         public List<UsbPeer> UsbDevices { get; set; } = new();
@@ -83,8 +86,8 @@ public static class AndroidDevice
 
     /// <summary>
     /// Opens the device whose state lives in <paramref name="dataFolder"/>, creating device.json on first
-    /// use. The app's files folder (LocalApplicationData) moves into the data folder, as on Android it is
-    /// the app's private files folder.
+    /// use, and gives the app the device's locale as its culture. The app's files folder
+    /// (LocalApplicationData) moves into the data folder, as on Android it is the app's private files folder.
     /// </summary>
     public static void Open(string dataFolder)
     {
@@ -97,6 +100,9 @@ public static class AndroidDevice
             Info.AndroidId = Convert.ToHexString(Guid.NewGuid().ToByteArray(), 0, 8).ToLowerInvariant();
             Save();
         }
+        var culture = new CultureInfo(Info.Locale);
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
         var files = Path.Combine(DataFolder, "files");
         Directory.CreateDirectory(files);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", files);
