@@ -9,22 +9,27 @@ using FenteTia.Proxy;
 using LanvaVel.PageModels;
 using LanvaVel.PageModels.Kiosk;
 using LanvaVel.Pages.Kiosk;
+using static LanvaVel.Tests.SettingsJobTests;
 using static LanvaVel.Tests.WaiterJobTests;
 
 namespace LanvaVel.Tests;
 
 // The self-service jobs: the kiosk, the customer queue monitor, the order status setter and the kitchen
-// display, through the page models the app pushes, against the server stand-in on loopback.
+// display, each a device's mode, through the page models the app pushes, against the server stand-in on loopback.
 public class KioskJobTests
 {
-    /// <summary>The device set up in a mode with its login password (as the settings page stores them), then started again.</summary>
-    static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> StartIn(string mode, Action<Seed> seed = null)
+    /// <summary>
+    /// The device set in the settings page's mode picker to row <paramref name="mode"/> with its login password, once
+    /// <paramref name="before"/> has run, then started again.
+    /// </summary>
+    static async Task<(FenleViaServerHost Server, AndroidSystem Launcher)> StartIn(int mode, Func<FenleViaServerHost, Task> before = null)
     {
-        var (server, _) = await Start(keepsShifts: false);
-        seed?.Invoke(server.State.Seed);
-        App.Model.AppSettings.Mode = mode;
-        App.Model.AppSettings.LoginPassword = "1111";
-        var launcher = AndroidSystem.Start(AndroidDevice.DataFolder);
+        var (server, launcher) = await Start(keepsShifts: false);
+        await (before?.Invoke(server) ?? Task.CompletedTask);
+        var (_, tabs) = OpenSettings(launcher, LogIn(launcher, "1111"));
+        Controls<Picker>(tabs[0])[2].SelectedIndex = mode;
+        Controls<Entry>(tabs[0])[4].Text = "1111";
+        launcher = AndroidSystem.Start(AndroidDevice.DataFolder);
         // It logs in by itself; the mode's page takes the login page's place.
         Device.WaitFor(() => launcher.NavigationStack is [{ BindingContext: not LoginPageModel }]);
         return (server, launcher);
@@ -60,7 +65,7 @@ public class KioskJobTests
     [Fact]
     public async Task KioskOrderPaidByCard_ReachesTheServer_AndTheKioskStartsOver()
     {
-        var (server, launcher) = await StartIn("kiosk");
+        var (server, launcher) = await StartIn(1);
         await using var _ = server;
         var catalogue = await OpenCatalogue(launcher, "takeout", "en-US");
         await catalogue.CategorySelectedCommand.ExecuteAsync(1);
@@ -98,7 +103,7 @@ public class KioskJobTests
     [Fact]
     public async Task KioskWithCashOnly_SendsTheOrderWithoutAskingHowToPay()
     {
-        var (server, launcher) = await StartIn("kiosk", seed => seed.Setup[264] = seed.Setup[264].Replace("[1, 2]", "[1]"));
+        var (server, launcher) = await StartIn(1, s => Task.FromResult(s.State.Seed.Setup[264] = s.State.Seed.Setup[264].Replace("[1, 2]", "[1]")));
         await using var _ = server;
         var catalogue = await OpenCatalogue(launcher, "eatin");
         catalogue.KioskService.Cart.AddItem(server.State.Seed.Products.Single(p => p.id == 21), 1, 9m, []);
@@ -117,7 +122,7 @@ public class KioskJobTests
     [Fact]
     public async Task QueueMonitor_ShowsOrdersAsTheirStatusChanges()
     {
-        var (server, launcher) = await StartIn("customer-queue");
+        var (server, launcher) = await StartIn(2);
         await using var _ = server;
         var monitor = OnScreen<CustomerQueueMonitorPageModel>(launcher);
         Device.WaitFor(() => monitor.BackgroundImages != null && server.Hub.Watching(NotifyTypes.CUSTOMER_QUEUE_MONITOR) == 1);
@@ -138,10 +143,9 @@ public class KioskJobTests
     [Fact]
     public async Task OrderStatusSetter_SetsAnOrderReady_AndCallsAWaiterToItsTable()
     {
-        var (server, launcher) = await Start(keepsShifts: false);
+        var (server, launcher) = await StartIn(5);
         await using var _ = server;
         var orderNo = await OrderFromAnotherDevice(server);
-        var main = LogIn(launcher, "1111");
         // A waiter's device listening for calls.
         var calls = new List<CallWaiterNotification>();
         var waiterDevice = new FenleViaNotifications { Port = server.Hub.Port };
@@ -149,8 +153,6 @@ public class KioskJobTests
         Assert.True(await waiterDevice.Start("127.0.0.1", 2, "", [NotifyTypes.CALL_WAITER]));
         Device.WaitFor(() => server.Hub.Watching(NotifyTypes.CALL_WAITER) == 1);
 
-        // No page of the app opens the setter: it is pushed here as a page pushes it.
-        await main.PushPageModel<OrderStatusSetterPageModel>("kitchen");
         var setter = OnScreen<OrderStatusSetterPageModel>(launcher);
         setter.KeyboardValue = orderNo.ToString();
         await setter.SetStatusCommand.ExecuteAsync(null);
@@ -166,18 +168,41 @@ public class KioskJobTests
         waiterDevice.Shutdown();
     }
 
-    /// <summary>The kitchen display opened, its department "Κουζίνα" picked and confirmed: the list is asked for.</summary>
-    static async Task<KitchenPageModel> OpenKitchen(FenleViaServerHost server, AndroidSystem launcher)
+    [Fact]
+    public async Task OrderStatusSetterForTheQueue_AddsAnOrderToTheQueueMonitor()
     {
-        var main = LogIn(launcher, "1111");
-        // No page of the app opens the kitchen display: it is pushed here as a page pushes it.
-        await main.PushPageModel<KitchenPageModel>();
+        var (server, launcher) = await StartIn(4);
+        await using var _ = server;
+        var orderNo = await OrderFromAnotherDevice(server);
+        // The queue monitor's device listening.
+        var notices = new List<string>();
+        var monitor = new FenleViaNotifications { Port = server.Hub.Port };
+        monitor.FenleViaNotificationReceived += (_, e) => { lock (notices) notices.Add(System.Text.Encoding.UTF8.GetString(e.NotificationBuffer)); };
+        Assert.True(await monitor.Start("127.0.0.1", 3, "", [NotifyTypes.CUSTOMER_QUEUE_MONITOR]));
+        Device.WaitFor(() => server.Hub.Watching(NotifyTypes.CUSTOMER_QUEUE_MONITOR) == 1);
+
+        var setter = OnScreen<OrderStatusSetterPageModel>(launcher);
+        setter.KeyboardValue = orderNo.ToString();
+        await setter.SetStatusCommand.ExecuteAsync(null);
+        Assert.Equal("", setter.KeyboardValue);
+        Device.WaitFor(() => { lock (notices) return notices.SingleOrDefault()?.Contains("\"Preparing\"") == true; });
+        Assert.Equal(0m, server.State.Orders.Single().TRANS.Single().kitchenready);
+        monitor.Shutdown();
+    }
+
+    /// <summary>
+    /// A device in the kitchen mode started after another device's order: its kitchen display's department "Κουζίνα"
+    /// picked and confirmed, the list is asked for.
+    /// </summary>
+    static async Task<(FenleViaServerHost Server, KitchenPageModel Kitchen)> OpenKitchen()
+    {
+        var (server, launcher) = await StartIn(3, OrderFromAnotherDevice);
         var kitchen = OnScreen<KitchenPageModel>(launcher);
         Device.WaitFor(() => kitchen.IsSettingsVisible && server.Hub.Watching(NotifyTypes.KITCHEN) == 1);
         var departments = launcher.CurrentPage.GetVisualTreeDescendants().OfType<CollectionView>().Single(c => c.SelectionMode == SelectionMode.Multiple);
         departments.SelectedItems.Add(kitchen.Departments.Single(d => d.Perig == "Κουζίνα"));
         kitchen.SettingsOkCommand.Execute(null);
-        return kitchen;
+        return (server, kitchen);
     }
 
     static void LicencesRefused() =>
@@ -186,11 +211,8 @@ public class KioskJobTests
     [Fact]
     public async Task KitchenList_IsRefusedForWantOfLicences()
     {
-        var (server, launcher) = await Start(keepsShifts: false);
+        var (server, kitchen) = await OpenKitchen();
         await using var _ = server;
-        await OrderFromAnotherDevice(server);
-
-        var kitchen = await OpenKitchen(server, launcher);
 
         LicencesRefused();
         Assert.Equal([2], kitchen.SelectedDepartments);
@@ -201,10 +223,8 @@ public class KioskJobTests
     [Fact]
     public async Task KitchenBehindItsLicenceCheck_MarksItemsReady_AndDropsAnOrderSetReady()
     {
-        var (server, launcher) = await Start(keepsShifts: false);
+        var (server, kitchen) = await OpenKitchen();
         await using var _ = server;
-        var orderNo = await OrderFromAnotherDevice(server);
-        var kitchen = await OpenKitchen(server, launcher);
         LicencesRefused();
         Dialogs.Answer("OK");
 
@@ -224,7 +244,7 @@ public class KioskJobTests
         LicencesRefused();
         Dialogs.Answer("OK");
         using var counter = new FenleViaProxy(server.BaseUrl, "counter", "test", TimeSpan.FromSeconds(10));
-        Assert.Equal("", await counter.SetOrderKitchenReadyAsync(orderNo));
+        Assert.Equal("", await counter.SetOrderKitchenReadyAsync(check.OrderNo));
         Device.WaitFor(() => kitchen.Orders.Count == 0);
     }
 }

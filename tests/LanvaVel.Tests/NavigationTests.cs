@@ -14,7 +14,8 @@ namespace LanvaVel.Tests;
 // the layout templates the pages pick by resource key). The push graph: login → main; main → order, table items,
 // settings, failed orders, sales per table, chat, checkout, login, close day, take-away, connect device; order →
 // pop-ups, line edit, product search; settings → server search, update; take-away → payment → customers;
-// login → check-in, kiosk, queue monitor; kiosk welcome → languages → catalogue → product, cart.
+// login → check-in, kiosk, queue monitor (the kitchen display and the order-status setter, which it opens too, in
+// KioskJobTests through their modes); kiosk welcome → languages → catalogue → product, cart.
 public class NavigationTests
 {
     static IEnumerable<(Type Model, object Init)> Pushes() =>

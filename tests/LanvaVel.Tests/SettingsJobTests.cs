@@ -13,7 +13,7 @@ namespace LanvaVel.Tests;
 // Payments tabs, the local printer) through the controls the pages show, against the server stand-in.
 public class SettingsJobTests
 {
-    static (SettingsPageModel Model, IList<Page> Tabs) OpenSettings(AndroidSystem launcher, MainPageModel main)
+    internal static (SettingsPageModel Model, IList<Page> Tabs) OpenSettings(AndroidSystem launcher, MainPageModel main)
     {
         Dialogs.Answer(L10n.Localize("Settings"));
         main.btnSettingsCommand.Execute(null);
@@ -32,7 +32,7 @@ public class SettingsJobTests
     }
 
     /// <summary>The controls of type <typeparamref name="T"/> under <paramref name="element"/>, in the order shown.</summary>
-    static List<T> Controls<T>(Element element) where T : Element =>
+    internal static List<T> Controls<T>(Element element) where T : Element =>
         element is T t ? [t] : ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>().SelectMany(Controls<T>).ToList();
 
     /// <summary>What the device's preferences file holds.</summary>

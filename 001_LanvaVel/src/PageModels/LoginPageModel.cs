@@ -102,15 +102,16 @@ namespace LanvaVel.PageModels
         }
 
         /// <summary>
-        /// Shows whether the server answers and has a newer version. The kiosk and the customer
-        /// queue monitor log in by themselves with the password kept in the settings.
+        /// Shows whether the server answers and has a newer version. The kiosk, the customer queue
+        /// monitor, the kitchen display and the order-status setters log in by themselves with the
+        /// password kept in the settings.
         /// </summary>
         protected override async void ViewIsAppearing()
         {
             await TestConnectionAsync();
 
             var settings = App.Model.AppSettings;
-            if ((settings.Mode == "kiosk" || settings.Mode == "customer-queue") && !string.IsNullOrEmpty(settings.LoginPassword))
+            if (settings.Mode is "kiosk" or "customer-queue" or "kitchen" or "order-status-queue" or "order-status-kitchen" && !string.IsNullOrEmpty(settings.LoginPassword))
                 await LoginAsync(settings.LoginPassword);
         }
 
@@ -143,7 +144,8 @@ namespace LanvaVel.PageModels
 
         /// <summary>
         /// Logs the user in through the server, then opens the page of the app's mode in place of
-        /// this one: the tables (normal), the kiosk or the customer queue monitor.
+        /// this one: the tables (normal), the kiosk, the customer queue monitor, the kitchen display or
+        /// the order-status setter (for the queue monitor, or marking orders kitchen-ready).
         /// </summary>
         async Task LoginAsync(string password)
         {
@@ -201,6 +203,15 @@ namespace LanvaVel.PageModels
                         break;
                     case "customer-queue":
                         await PushPageModel<CustomerQueueMonitorPageModel>();
+                        break;
+                    case "kitchen":
+                        await PushPageModel<KitchenPageModel>();
+                        break;
+                    case "order-status-queue":
+                        await PushPageModel<OrderStatusSetterPageModel>();
+                        break;
+                    case "order-status-kitchen":
+                        await PushPageModel<OrderStatusSetterPageModel>("kitchen");
                         break;
                     default:
                         await PushPageModel<MainPageModel>();

@@ -195,6 +195,9 @@ public partial class GeneralSettingsPage : ContentPage
         modePicker.Items.Add("-");
         modePicker.Items.Add("Kiosk");
         modePicker.Items.Add("Customer Queue");
+        modePicker.Items.Add("Kitchen");
+        modePicker.Items.Add("Order Status (Customer Queue)");
+        modePicker.Items.Add("Order Status (Kitchen)");
         modeGrid.Children.Add(modePicker);
         content.Children.Add(modeGrid);
 

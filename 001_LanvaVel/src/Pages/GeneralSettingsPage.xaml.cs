@@ -90,10 +90,13 @@ public partial class GeneralSettingsPage : ContentPage
         {
             "kiosk" => 1,
             "customer-queue" => 2,
+            "kitchen" => 3,
+            "order-status-queue" => 4,
+            "order-status-kitchen" => 5,
             _ => 0, // normal
         };
 
-        // The password is needed only for kiosk and customer-queue, rows 1 and 2.
+        // The password is needed by every mode but normal, rows 1 on.
         loginPassword.IsVisible = modePicker.SelectedIndex > 0;
 
         // Set last, so the toggle and radio handlers ignore the changes made above and do not
@@ -190,6 +193,9 @@ public partial class GeneralSettingsPage : ContentPage
         {
             1 => "kiosk",
             2 => "customer-queue",
+            3 => "kitchen",
+            4 => "order-status-queue",
+            5 => "order-status-kitchen",
             _ => "normal",
         };
 
