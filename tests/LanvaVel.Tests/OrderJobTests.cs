@@ -155,6 +155,23 @@ public class OrderJobTests
     }
 
     [Fact]
+    public async Task ServerDown_OneSendKeepsOneFailedOrder_AndSaysSo()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        var order = OpenOrder(launcher, main, 3, 1);
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 1));
+        await server.App.StopAsync();
+
+        Dialogs.Answer(L10n.Localize("OK"));
+        order.SendOrderCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        Assert.Equal(1, App.Model.NumberFailedOrders);
+        Assert.EndsWith(L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", Dialogs.Shown[0].Message);
+    }
+
+    [Fact]
     public async Task OrderLineEdited_ProductSavedWithItsNewPrice()
     {
         var (server, launcher) = await Start(keepsShifts: false);

@@ -1415,8 +1415,7 @@ namespace LanvaVel.PageModels
 
 
                     // A null response is not OK and does not match "$555", so it falls to the
-                    // final else. There resp.Err throws on null and the user gets the retry prompt
-                    // instead.
+                    // final else.
                     if (resp?.IsReplyOK == true)
                     {
                         if (App.Model.UseLocalPrinter && App.Model.AppSettings.ReceiptOnOrderMode == 2 && App.Model.AppSettings.DEPALocalPrinter)
@@ -1472,7 +1471,7 @@ namespace LanvaVel.PageModels
                                 Vibration.Vibrate(2000);
                                 await PushFailedOrder(ord);
 
-                                await DisplayAlert("QUATETRO", resp.Err + "." + L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", L10n.Localize("OK"));
+                                await DisplayAlert("QUATETRO", resp?.Err + "." + L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", L10n.Localize("OK"));
                                 await PopToRoot(false);
 
                             }
@@ -1485,7 +1484,7 @@ namespace LanvaVel.PageModels
                         Vibration.Vibrate(2000);
                         await PushFailedOrder(ord);
 
-                        await DisplayAlert("QUATETRO", resp.Err + "." + L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", L10n.Localize("OK"));
+                        await DisplayAlert("QUATETRO", resp?.Err + "." + L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", L10n.Localize("OK"));
 
                         await PopToRoot(false);
 
