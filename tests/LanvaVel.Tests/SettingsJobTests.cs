@@ -120,6 +120,26 @@ public class SettingsJobTests
     }
 
     [Fact]
+    public async Task DepaToggle_TheTablesLinesShowDepaInPlaceOfSplit()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        await TableJobTests.OtherWaiterOrders(server, 3, (1, 1, 2.5m, 0));
+        var main = LogIn(launcher, "1111");
+        var (_, tabs) = OpenSettings(launcher, main);
+
+        var depa = Controls<Switch>(tabs[0])[4];
+        Assert.Equal(L10n.Localize("Settings_ShowDepaButton"), Controls<Label>(depa.Parent).Single().Text);
+        depa.IsToggled = true;
+        Assert.Equal("True", PreferencesFile()["ShowDepaButton_key"]);
+        await Back(launcher);
+
+        Device.WaitFor(() => { main.TableCommand.Execute(3); return launcher.CurrentPage.BindingContext is TableItemsPageModel; });
+        Device.WaitFor(() => AndroidSystem.VisibleTexts(launcher.CurrentPage).Contains("Button: " + L10n.Localize("TableOrderState_DEPA")));
+        Assert.DoesNotContain("Button: " + L10n.Localize("TableOrderState_SplitItems"), AndroidSystem.VisibleTexts(launcher.CurrentPage));
+    }
+
+    [Fact]
     public async Task EmbeddedPrinterChosen_TestPrintReachesIt()
     {
         var (server, launcher) = await Start(keepsShifts: false, d => { d.Model = "M1"; d.Manufacturer = "Telpo"; d.ThermalPrinter = new(); });
@@ -127,7 +147,7 @@ public class SettingsJobTests
         var main = LogIn(launcher, "1111");
         var (settings, tabs) = OpenSettings(launcher, main);
 
-        Controls<Switch>(tabs[0])[4].IsToggled = true;
+        Controls<Switch>(tabs[0])[5].IsToggled = true;
         var embedded = Controls<RadioButton>(tabs[0])[0];
         Assert.True(embedded.IsEnabled);
         embedded.IsChecked = true;
@@ -148,7 +168,7 @@ public class SettingsJobTests
         var main = LogIn(launcher, "1111");
         var (settings, tabs) = OpenSettings(launcher, main);
 
-        Controls<Switch>(tabs[0])[4].IsToggled = true;
+        Controls<Switch>(tabs[0])[5].IsToggled = true;
         Assert.False(Controls<RadioButton>(tabs[0])[0].IsEnabled);
         Controls<RadioButton>(tabs[0])[1].IsChecked = true;
         Dialogs.Answer("BT printer");

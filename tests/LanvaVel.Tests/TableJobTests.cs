@@ -16,7 +16,7 @@ public class TableJobTests
 {
     /// <summary>Another waiter's device sends these lines (product, quantity, unit price, discount %) to the table, each priced
     /// as the order page sends it: the unit price after the discount.</summary>
-    static async Task OtherWaiterOrders(FenleViaServerHost server, int tableId, params (int Product, decimal Qnt, decimal Price, decimal Discount)[] lines)
+    internal static async Task OtherWaiterOrders(FenleViaServerHost server, int tableId, params (int Product, decimal Qnt, decimal Price, decimal Discount)[] lines)
     {
         using var other = new FenleViaProxy(server.BaseUrl, "other-device", "test", TimeSpan.FromSeconds(10)) { IdUser = "2" };
         var items = lines.Select(l => new ParagItemModel { idAPOTH = l.Product, sngPOSOT = l.Qnt, TIMHM = l.Price * (1 - l.Discount / 100), EKPTOSH_100 = l.Discount, guid = Guid.NewGuid().ToString() }).ToList();

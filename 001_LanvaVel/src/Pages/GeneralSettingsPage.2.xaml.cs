@@ -130,6 +130,8 @@ public partial class GeneralSettingsPage : ContentPage
         content.Children.Add(CreateSeparator());
         content.Children.Add(CreateToggleRow("Settings_ShowPluToggleButton", "Settings.ShowPluToggleSetting"));
         content.Children.Add(CreateSeparator());
+        content.Children.Add(CreateToggleRow("Settings_ShowDepaButton", "Settings.ShowDepaButtonSetting"));
+        content.Children.Add(CreateSeparator());
 
         // Printing
         content.Children.Add(new Label { Text = "Printing", Style = sectionLabel });
