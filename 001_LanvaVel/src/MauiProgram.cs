@@ -82,6 +82,7 @@ public static class MauiProgram
         builder.Services.AddTransient<CumulativeTablesPage>();
         builder.Services.AddTransient<CustomerQueueMonitorPage>();
         builder.Services.AddTransient<CustomersPage>();
+        builder.Services.AddTransient<DisplayChangePage>();
         builder.Services.AddTransient<FailedOrderPage>();
         builder.Services.AddTransient<KitchenPage>();
         builder.Services.AddTransient<MainPage>();

@@ -55,9 +55,20 @@ public class PayJobTests
         pay.NumberCommand.Execute("5");
         pay.NumberCommand.Execute("0");
         Assert.Equal((16.20m, -33.80m, 33.80m), (Math.Round(pay.Total, 2), Math.Round(pay.Balance, 2), Math.Round(pay.Changes, 2)));
-        await pay.PrintCommand.ExecuteAsync(null);
+        var printing = pay.PrintCommand.ExecuteAsync(null);
 
-        OnScreen<TableItemsPageModel>(launcher);
+        // The change window (on by default) opens on the cash paid; the amount given is typed on its keypad.
+        OnScreen<DisplayChangePageModel>(launcher);
+        var keys = launcher.CurrentPage.GetVisualTreeDescendants().OfType<Button>().ToList();
+        void Press(string key) => ((IButtonController)keys.First(b => b.Text == key)).SendClicked();
+        Press("5");
+        Press("0");
+        Assert.Contains("Label: " + 16.20m.ToString("C2"), AndroidSystem.VisibleTexts(launcher.CurrentPage));
+        Assert.Contains("Label: " + 33.80m.ToString("C2"), AndroidSystem.VisibleTexts(launcher.CurrentPage));
+        Press("OK");
+        await printing;
+
+        OnScreen<MainPageModel>(launcher);
         var receipt = Assert.Single(server.State.Receipts);
         Assert.Equal(ReceiptIssueStatus.Completed, receipt.Status);
         Assert.Equal((2, "ΤΠΥ", 33.80m), (receipt.Doc.customer.id, receipt.Doc.InvoiceNo.Type, Math.Round(receipt.Doc.ChangesAmount, 2)));
@@ -82,7 +93,6 @@ public class PayJobTests
         Device.WaitFor(() => launcher.CurrentPage is ContentPage { Content: LanvaVel.Views.PosPaymentWaitPopup });
         await printing;
 
-        var items = OnScreen<TableItemsPageModel>(launcher);
         var receipt = Assert.Single(server.State.Receipts);
         var terminal = PaymentApps.Load();
         if (paid)
@@ -92,12 +102,14 @@ public class PayJobTests
             Assert.Equal((16.20m, receipt.Id.ToString("N").ToUpperInvariant()), (tx.Amount, tx.Reference));
             Assert.True(receipt.PosResult.Success);
             Assert.Equal(enumFREE.FREE, server.State.TableState(3));
+            OnScreen<MainPageModel>(launcher);
         }
         else
         {
             Assert.Equal(ReceiptIssueStatus.Failed, receipt.Status);
             Assert.Empty(terminal.Transactions);
             Assert.Contains("insufficient funds", receipt.PosResult.Error);
+            var items = OnScreen<TableItemsPageModel>(launcher);
             Device.WaitFor(() => items.RemainingSum == 16.20m);
         }
     }
@@ -107,6 +119,7 @@ public class PayJobTests
     {
         var (server, launcher) = await Start(keepsShifts: false);
         await using var _ = server;
+        App.Model.AppSettings.ShowChangeSetting = false;
         var main = LogIn(launcher, "3333");
 
         Dialogs.Answer("Take Away");

@@ -64,6 +64,14 @@ public class TableJobTests
         return count;
     }
 
+    /// <summary>The height in dots of the last raster image the local printer has printed.</summary>
+    static int LastPrintedHeight()
+    {
+        var data = File.ReadAllBytes(AndroidDevice.CaptureFile("bluetooth-" + PrinterMac));
+        var at = data.AsSpan().LastIndexOf(new byte[] { 0x1D, 0x76, 0x30, 0x00 });
+        return data[at + 6] | data[at + 7] << 8;
+    }
+
     [Fact]
     public async Task TablesMap_ShowsEachFloorsTables_InTheStatesTheServerPushes()
     {
@@ -203,6 +211,47 @@ public class TableJobTests
         var receipt = Assert.Single(server.State.Receipts);
         Assert.Equal((ReceiptIssueStatus.Completed, 14m), (receipt.Status, receipt.Doc.Total));
         Assert.Empty(Dialogs.Shown);
+    }
+
+    [Fact]
+    public async Task TablePaidOff_ConfirmCloseOn_AsksThenBackToTheTables()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        await OtherWaiterOrders(server, 3, (1, 2, 2.5m, 0));
+        App.Model.AppSettings.ConfirmCloseOnPayoffSetting = true;
+        var items = OpenTable(launcher, "3333", 3);
+
+        Dialogs.Answer(L10n.Localize("Yes"));
+        await items.ReceiptCommand.ExecuteAsync(null);
+        Assert.Equal(L10n.Localize("TableOrderState_PaidOffClose"), Assert.Single(Dialogs.Shown).Message);
+        OnScreen<MainPageModel>(launcher);
+    }
+
+    [Fact]
+    public async Task DraftAfterAPartialPayment_ListsOnlyTheUnpaidLines()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        await OtherWaiterOrders(server, 3, (1, 2, 2.5m, 0), (21, 1, 9m, 0));
+        UsePrinter();
+        App.Model.AppSettings.ShowChangeSetting = false;
+        var items = OpenTable(launcher, "3333", 3);
+        items.SelectedItems.Add(items.Items.Single(i => i.idAPOTH == 21));
+        await items.MerikiEksoflisiCommand.ExecuteAsync(null);
+        var pay = OnScreen<PayAndReceiptPageModel>(launcher);
+        Device.WaitFor(() => !pay.IsBusy && pay.SelectedInvoiceType != null);
+        await pay.PrintCommand.ExecuteAsync(null);
+        Assert.Same(items, OnScreen<TableItemsPageModel>(launcher));
+        Device.WaitFor(() => items.Items.Count(i => i.IsEKSOFLIMENO) == 1 && !items.IsWorking);
+
+        // The whole table's draft is the unpaid line's alone.
+        items.SelectedItems.Add(items.Items.Single(i => i.idAPOTH == 1));
+        await items.DraftPrintCommand.ExecuteAsync(null);
+        var unpaidLine = LastPrintedHeight();
+        items.SelectedItems.Clear();
+        await items.DraftPrintCommand.ExecuteAsync(null);
+        Assert.Equal(unpaidLine, LastPrintedHeight());
     }
 
     [Fact]

@@ -134,6 +134,7 @@ public class WaiterJobTests
         using (var other = new FenleViaProxy(server.BaseUrl, "other-device", "test", TimeSpan.FromSeconds(10)) { IdUser = "2" })
             Assert.True((await other.DoParag2Async(3, [new ParagItemModel { idAPOTH = 21, sngPOSOT = 2, TIMHM = 9m, guid = Guid.NewGuid().ToString() }],
                 new ParagExtraField { OrderGuid = Guid.NewGuid().ToString() })).IsReplyOK);
+        App.Model.AppSettings.ShowChangeSetting = false;
         var main = LogIn(launcher, "3333");
 
         main.TableCommand.Execute(3);
@@ -148,7 +149,8 @@ public class WaiterJobTests
         // Print returns once the wait popup has seen the receipt completed and the page is closed.
         await pay.PrintCommand.ExecuteAsync(null);
 
-        Assert.Same(items, OnScreen<TableItemsPageModel>(launcher));
+        // Nothing is left to pay: back to the tables.
+        Assert.Same(main, OnScreen<MainPageModel>(launcher));
         var receipt = Assert.Single(server.State.Receipts);
         Assert.Equal(ReceiptIssueStatus.Completed, receipt.Status);
         Assert.Equal(enumFREE.FREE, server.State.TableState(3));

@@ -268,6 +268,7 @@ namespace LanvaVel.PageModels
 
         protected async override void ViewIsAppearing()
         {
+            changeClosed?.TrySetResult();
             if (initLoad)
             {
                 IsBusy = true;
@@ -613,6 +614,7 @@ namespace LanvaVel.PageModels
                         {
                             if (status == ReceiptIssueStatus.Completed)
                             {
+                                await ShowChangeAsync();
                                 await PopPageModel(nameof(PayAndReceiptPageModel)).ConfigureAwait(false);
                                 return;
                             }
@@ -631,6 +633,7 @@ namespace LanvaVel.PageModels
                     await CloudPrintHelper.HandleKReply(result);
 
                     await Task.Delay(2000);
+                    await ShowChangeAsync();
                     await PopPageModel(nameof(PayAndReceiptPageModel)).ConfigureAwait(false);
                 }
                 else
@@ -643,6 +646,22 @@ namespace LanvaVel.PageModels
             {
                 IsBusy = false;
             }
+        }
+
+        TaskCompletionSource changeClosed;
+
+        /// <summary>
+        /// With the setting on, shows the change owed on the amount paid in cash and waits until it is
+        /// closed (this page appears again).
+        /// </summary>
+        async Task ShowChangeAsync()
+        {
+            var cash = PaymentTypes.Where(p => p.tropEisprType == CreditCard.CreditPaymentType.Cash && p.Amount >= 0.01M).Sum(p => p.Amount);
+            if (!App.Model.AppSettings.ShowChangeSetting || cash == 0)
+                return;
+            changeClosed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            await PushPageModel<DisplayChangePageModel>(cash, true);
+            await changeClosed.Task;
         }
 
         Parastatiko CreateInvoice()

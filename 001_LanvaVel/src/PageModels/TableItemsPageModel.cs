@@ -118,7 +118,8 @@ namespace LanvaVel.PageModels
         /// <summary>
         /// Reads the table's lines from the server and shows those of the chosen party (parea). The reload
         /// on appearing (back from a pop-up) and a command's reload after its change overlap: they run one
-        /// after the other, so the lines shown are those the last one read.
+        /// after the other, so the lines shown are those the last one read. A table whose lines were left
+        /// to pay and are all paid now (or gone) goes back to the tables.
         /// </summary>
         private async Task LoadAsync()
         {
@@ -127,12 +128,17 @@ namespace LanvaVel.PageModels
             try
             {
                 var lines = await App.Model.Proxy.GetKATAST_TRAPAsync(tableId, ProgramType.Restaurant) ?? [];
+                var hadToPay = allItems.Any(x => !x.IsEKSOFLIMENO);
                 allItems = Mapper.TransItemsToViewModel(lines);
                 var parees = allItems.Select(x => x.ypologar).Distinct().ToList();
                 HasParees = parees.Count > 1;
                 if (pareaFilter != null && !parees.Contains(pareaFilter.Value))
                     pareaFilter = null;
                 ShowItems();
+                // Once the table has nothing left to pay, back to the tables (asked first when the setting says so).
+                if (hadToPay && allItems.All(x => x.IsEKSOFLIMENO) && (!App.Model.AppSettings.ConfirmCloseOnPayoffSetting
+                    || await DisplayAlert(TableName, L10n.Localize("TableOrderState_PaidOffClose"), L10n.Localize("Yes"), L10n.Localize("No"))))
+                    await PopPageModel();
             }
             catch (Exception)
             {
@@ -160,11 +166,11 @@ namespace LanvaVel.PageModels
             RaisePropertyChanged(nameof(AreAllSelected));
         }
 
-        /// <summary>The selected lines, or every line shown when none is selected.</summary>
+        /// <summary>The selected lines, or every line shown when none is selected, less those already paid.</summary>
         private List<TransItemViewModel> Chosen()
         {
             var selected = SelectedItems.OfType<TransItemViewModel>().ToList();
-            return selected.Count > 0 ? selected : Items.ToList();
+            return (selected.Count > 0 ? selected : Items.ToList()).Where(x => !x.IsEKSOFLIMENO).ToList();
         }
 
         /// <summary>
