@@ -8,6 +8,7 @@ using LanvaVel.Services;
 using FenteTia;
 using FenteTia.Storage;
 using LanvaVel.Helpers;
+using PrisaRix.Hardware;
 using PrisaRix.Services.Payments.AppGateway.Nbg;
 using PrisaRix.Services.Payments.AppGateway.Viva;
 
@@ -47,6 +48,7 @@ public static class MauiProgram
         builder.Services.AddTransient<KitchenPageModel>();
         builder.Services.AddTransient<MainPageModel>();
         builder.Services.AddTransient<MenuSelectionPageModel>();
+        builder.Services.AddTransient<NetworkTestPageModel>();
         builder.Services.AddTransient<OrderItemEditPageModel>();
         builder.Services.AddTransient<OrderPageModel>();
         builder.Services.AddTransient<OrderSettingsPageModel>();
@@ -57,6 +59,7 @@ public static class MauiProgram
         builder.Services.AddTransient<ProductsPageModel>();
         builder.Services.AddTransient<ServerSearchPageModel>();
         builder.Services.AddTransient<SettingsPageModel>();
+        builder.Services.AddTransient<SetupDevicePageModel>();
         builder.Services.AddTransient<TableItemsPageModel>();
         builder.Services.AddTransient<TablesPageModel>();
         builder.Services.AddTransient<TablesSettingsPageModel>();
@@ -86,6 +89,7 @@ public static class MauiProgram
         builder.Services.AddTransient<FailedOrderPage>();
         builder.Services.AddTransient<KitchenPage>();
         builder.Services.AddTransient<MainPage>();
+        builder.Services.AddTransient<NetworkTestPage>();
         builder.Services.AddTransient<OrderItemEditPage>();
         builder.Services.AddTransient<OrderStatusSetterPage>();
         builder.Services.AddTransient<PayAndReceiptPage>();
@@ -93,6 +97,7 @@ public static class MauiProgram
         builder.Services.AddTransient<ProductSearchPage>();
         builder.Services.AddTransient<ServerSearchPage>();
         builder.Services.AddTransient<SettingsPage>();
+        builder.Services.AddTransient<SetupDevicePage>();
         builder.Services.AddTransient<TableItemsPage>();
         builder.Services.AddTransient<TablesPage>();
         builder.Services.AddTransient<TogoPage>();
@@ -116,6 +121,9 @@ public static class MauiProgram
         builder.Services.AddSingleton<IAppPaymentGatewayResolver, AppPaymentGatewayResolver>();
         builder.Services.AddSingleton<VivaPaymentService>();
         builder.Services.AddSingleton<NbgAppPaymentService>();
+        // Android: the Wi-Fi and the ARP table (the network test and the setup wizard).
+        builder.Services.AddSingleton<IConnectionManager, ConnectionManager>();
+        builder.Services.AddSingleton<IARPHandler, AndroidARPHandler>();
 
         // FenteTia's CacheManager resolves its caches from its own container.
         IoC.Kernel = new LightInject.ServiceContainer();

@@ -14,8 +14,8 @@ namespace LanvaVel.Tests;
 // the layout templates the pages pick by resource key). The push graph: login → main; main → order, table items,
 // settings, failed orders, sales per table, chat, checkout, login, close day, take-away, connect device; order →
 // pop-ups, line edit, product search; settings → server search, update; take-away → payment → customers;
-// login → check-in, kiosk, queue monitor (the kitchen display and the order-status setter, which it opens too, in
-// KioskJobTests through their modes); kiosk welcome → languages → catalogue → product, cart.
+// login → check-in, kiosk, queue monitor, setup wizard, network test (the kitchen display and the order-status
+// setter, which it opens too, in KioskJobTests through their modes); kiosk welcome → languages → catalogue → product, cart.
 public class NavigationTests
 {
     static IEnumerable<(Type Model, object Init)> Pushes() =>
@@ -40,6 +40,8 @@ public class NavigationTests
         (typeof(PayAndReceiptPageModel), new PayAndReceiptPageModel.InitData { IdLogar = 1, InvoiceItems = [], ProgramType = ProgramType.FastRetail }),
         (typeof(CustomersPageModel), null),
         (typeof(CustomerQueueMonitorPageModel), null),
+        (typeof(SetupDevicePageModel), null),
+        (typeof(NetworkTestPageModel), null),
         (typeof(KioskWelcomePageModel), null),
         (typeof(KioskLanguagesPageModel), null),
         (typeof(KioskOrderPageModel), "eatin"),
@@ -55,8 +57,7 @@ public class NavigationTests
         AppModel.NotificationsPort = server.Hub.Port;
         FenleViasDiscovery.SearchAddress = "127.0.0.1";
         FenleViasDiscovery.SearchPort = server.DiscoveryPort;
-        var launcher = AndroidSystem.Start(Directory.CreateTempSubdirectory("lanvavel-").FullName);
-        App.Model.AppSettings.ServerSetting = "127.0.0.1";
+        var launcher = Device.Start(_ => { }, "127.0.0.1");
         var login = (LoginPageModel)launcher.CurrentPage.BindingContext;
         login.Password = server.State.Seed.Users[0].Password;
         login.LoginCommand.Execute(null);

@@ -10,11 +10,12 @@ namespace LanvaVel.Tests;
 public class StartTests
 {
     [Fact]
-    public void Start_ShowsLoginPageWithItsModel()
+    public void Start_ShowsLoginPageWithItsModel_AndOnANewDeviceTheSetupWizardOverIt()
     {
         var launcher = AndroidSystem.Start(Directory.CreateTempSubdirectory("lanvavel-").FullName);
 
-        var page = Assert.IsType<LoginPage>(launcher.CurrentPage);
+        Assert.IsType<SetupDevicePageModel>(launcher.CurrentPage.BindingContext);
+        var page = Assert.IsType<LoginPage>(launcher.NavigationStack[0]);
         Assert.IsType<LoginPageModel>(page.BindingContext);
         Assert.Contains("Entry:  (placeholder: Password)", AndroidSystem.VisibleTexts(page));
         Assert.Contains("Button: Login", AndroidSystem.VisibleTexts(page));

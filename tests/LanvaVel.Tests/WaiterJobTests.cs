@@ -21,8 +21,7 @@ public class WaiterJobTests
         AppModel.NotificationsPort = server.Hub.Port;
         FenleViasDiscovery.SearchAddress = "127.0.0.1";
         FenleViasDiscovery.SearchPort = server.DiscoveryPort;
-        var launcher = Device.Start(describe ?? (_ => { }));
-        App.Model.AppSettings.ServerSetting = "127.0.0.1";
+        var launcher = Device.Start(describe ?? (_ => { }), "127.0.0.1");
         return (server, launcher);
     }
 

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using FreshMvvm.Maui;
 using LanvaVel.Models;
 using LanvaVel.PageModels.Kiosk;
+using LanvaVel.Services;
 using FenteTia.Models;
 
 namespace LanvaVel.PageModels
@@ -78,7 +79,7 @@ namespace LanvaVel.PageModels
         /// <summary>Logs in with Password (the return key of the password entry and the Login button).</summary>
         public ICommand LoginCommand { get; protected set; }
 
-        /// <summary>Checks the connection to the server (tapping the network line).</summary>
+        /// <summary>Checks the connection to the server, then opens the network test (tapping the network line).</summary>
         public ICommand TestConnectionCommand { get; protected set; }
 
         /// <summary>Opens the update download (the button shown when IsNewUpdateAvailable).</summary>
@@ -97,17 +98,22 @@ namespace LanvaVel.PageModels
         public LoginPageModel()
         {
             LoginCommand = new Command(async () => await LoginAsync(Password));
-            TestConnectionCommand = new Command(async () => await TestConnectionAsync());
+            TestConnectionCommand = new Command(async () => { await TestConnectionAsync(); await PushPageModel<NetworkTestPageModel>(); });
             DownloadUpdateCommand = new Command(async () => await PushPageModel<AppUpdatePageModel>());
         }
 
         /// <summary>
         /// Shows whether the server answers and has a newer version. The kiosk, the customer queue
         /// monitor, the kitchen display and the order-status setters log in by themselves with the
-        /// password kept in the settings.
+        /// password kept in the settings. A device with no server set opens the setup wizard.
         /// </summary>
         protected override async void ViewIsAppearing()
         {
+            if (string.IsNullOrEmpty(App.Model.AppSettings.ServerSetting))
+            {
+                await PushPageModel<SetupDevicePageModel>();
+                return;
+            }
             await TestConnectionAsync();
 
             var settings = App.Model.AppSettings;
@@ -129,6 +135,7 @@ namespace LanvaVel.PageModels
         {
             try
             {
+                NetworkInfo = IPlatformApplication.Current.Services.GetRequiredService<IConnectionManager>().GetCurrentWifiInfo();
                 if (App.Model.Proxy == null && !string.IsNullOrEmpty(App.Model.AppSettings.ServerSetting))
                     await App.Model.InitProxyAsync();
 

@@ -1,6 +1,7 @@
 // Stands in for the Android device itself: its data folder and the device facts Android reports
 // (model, manufacturer, name, OS version and API level, screen size, locale, Android id, bonded Bluetooth
-// devices, USB devices, the vendor thermal printer, installed payment apps, the app's granted permissions), kept
+// devices, USB devices, the vendor thermal printer, installed payment apps, the app's granted permissions, Wi-Fi
+// networks), kept
 // in device.json inside that folder. What the device's peripherals receive is written to capture
 // files under capture/ there.
 using System.Globalization;
@@ -34,6 +35,20 @@ public static class AndroidDevice
         public List<string> GrantedPermissions { get; set; } = new();
         /// <summary>"Install unknown apps" is allowed for the app (PackageManager.CanRequestPackageInstalls).</summary>
         public bool CanRequestPackageInstalls { get; set; }
+        /// <summary>Wi-Fi networks in range.</summary>
+        public List<WifiNetwork> WifiNetworks { get; set; } = new() { new() { Ssid = "Restaurant" } };
+        /// <summary>The SSID of the Wi-Fi network the device has joined; null for none (a new device).</summary>
+        public string ConnectedWifi { get; set; }
+        /// <summary>The device's address on its Wi-Fi network: loopback here, so the network's /24 is 127.0.0.x.</summary>
+        public string IpAddress { get; set; } = "127.0.0.1";
+        public bool WifiEnabled { get; set; } = true;
+    }
+
+    /// <summary>A Wi-Fi network in range: its SSID and WPA key (null for an open network).</summary>
+    public sealed class WifiNetwork
+    {
+        public string Ssid { get; set; }
+        public string Password { get; set; }
     }
 
     /// <summary>A bonded (paired) Bluetooth device and the service UUIDs it offers.</summary>

@@ -13,6 +13,7 @@ static class SystemServices
         Context.BluetoothService => new BluetoothManager(),
         Context.UsbService => new UsbManager(),
         Context.AudioService => new AudioManager(),
+        Context.WifiService => new Android.Net.Wifi.WifiManager(),
         ThermalPrinterService.Name => AndroidDevice.Info.ThermalPrinter == null ? null : new ThermalPrinterService(),
         _ => null,
     };

@@ -9,6 +9,7 @@ public abstract class Context : Java.Lang.Object
     public const string AudioService = "audio";
     public const string BluetoothService = "bluetooth";
     public const string UsbService = "usb";
+    public const string WifiService = "wifi";
 
     /// <summary>The system service registered under <paramref name="name"/>, or null.</summary>
     public Java.Lang.Object GetSystemService(string name) => StandIn.SystemServices.Get(name);
