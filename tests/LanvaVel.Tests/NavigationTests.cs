@@ -58,6 +58,7 @@ public class NavigationTests
         FenleViasDiscovery.SearchAddress = "127.0.0.1";
         FenleViasDiscovery.SearchPort = server.DiscoveryPort;
         var launcher = Device.Start(_ => { }, "127.0.0.1");
+        await WaitFor(launcher, () => launcher.CurrentPage.BindingContext is LoginPageModel { IsConnected: true });
         var login = (LoginPageModel)launcher.CurrentPage.BindingContext;
         login.Password = server.State.Seed.Users[0].Password;
         login.LoginCommand.Execute(null);

@@ -22,6 +22,8 @@ public class WaiterJobTests
         FenleViasDiscovery.SearchAddress = "127.0.0.1";
         FenleViasDiscovery.SearchPort = server.DiscoveryPort;
         var launcher = Device.Start(describe ?? (_ => { }), "127.0.0.1");
+        // The login page checks the connection as it appears; a login is made once that check has ended.
+        Device.WaitFor(() => launcher.CurrentPage.BindingContext is LoginPageModel { IsConnected: true });
         return (server, launcher);
     }
 
