@@ -63,7 +63,7 @@ public sealed class AndroidSystem
         }
     }
 
-    /// <summary>What the screen shows: the page's type, title, binding context, visible texts and open dialogs.</summary>
+    /// <summary>What the screen shows: the page's type, title, binding context, visible texts, toolbar and open dialogs.</summary>
     public string DescribeScreen()
     {
         var page = CurrentPage;
@@ -74,6 +74,8 @@ public sealed class AndroidSystem
         text.AppendLine("Texts:");
         foreach (var line in VisibleTexts(page))
             text.AppendLine("  " + line);
+        foreach (var item in page.ToolbarItems)
+            text.AppendLine($"  Toolbar: {Shown(item.Text)}{(item.IsEnabled ? "" : " (disabled)")}");
         foreach (var dialog in StandIn.Dialogs.Showing)
             text.AppendLine($"Dialog: {dialog}");
         return text.ToString();
