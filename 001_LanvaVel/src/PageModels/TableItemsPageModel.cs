@@ -346,9 +346,11 @@ namespace LanvaVel.PageModels
         [RelayCommand]
         private async Task Ekptosi()
         {
+            // Chosen before the pop-up: the reload on coming back from it clears the selection.
+            var lines = Chosen();
             var percent = await AskNumberAsync(L10n.Localize("TableOrderState_PressPercentDiscount"), PopUpModel.InputType.Decimal);
             if (percent >= 0 && percent <= 100)
-                await ChangeLinesAsync(Chosen().Where(x => !x.IsEKSOFLIMENO), x => x.EKPTOSH_100 = percent.Value);
+                await ChangeLinesAsync(lines, x => x.EKPTOSH_100 = percent.Value);
         }
 
         /// <summary>The selected lines become a party (parea) of their own, to be paid apart.</summary>
