@@ -54,7 +54,7 @@ public class AppModel
     public Settings AppSettings { get; set; } = new Settings();
 
     public FenleViaProxy Proxy { get; set; }
-    public bool IsProxyInitializing { get; private set; }
+    public bool IsProxyInitializing => proxyInitialization is { IsCompleted: false };
     public bool ConnectionError { get; set; }
     public ServerInfo CurrentConnectedServer { get; private set; } = new ServerInfo();
     public FenleViaNotifications Notifications { get; set; }
@@ -139,7 +139,6 @@ public class AppModel
 
     async Task InitializeProxyAsync()
     {
-        IsProxyInitializing = true;
         try
         {
             string server = AppSettings.ServerSetting?.Trim();
@@ -203,10 +202,6 @@ public class AppModel
         catch (Exception)
         {
             ConnectionError = true;
-        }
-        finally
-        {
-            IsProxyInitializing = false;
         }
     }
 
