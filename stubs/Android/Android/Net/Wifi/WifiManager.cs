@@ -8,7 +8,6 @@ namespace Android.Net.Wifi;
 
 public enum WifiMode
 {
-    Full = 1,
     FullHighPerf = 3,
 }
 
@@ -69,12 +68,10 @@ public sealed class WifiManager : Java.Lang.Object
 
     public WifiLock CreateWifiLock(WifiMode lockType, string tag) => new();
 
-    /// <summary>Keeps Wi-Fi from sleeping while held.</summary>
+    /// <summary>Keeps Wi-Fi from sleeping while held; the stand-in's Wi-Fi never sleeps.</summary>
     public sealed class WifiLock : Java.Lang.Object
     {
-        internal bool IsHeld { get; private set; }
-
-        public void Acquire() => IsHeld = true;
+        public void Acquire() { }
     }
 }
 
