@@ -123,6 +123,7 @@ internal class BlinkLabel : Label
     void StopBlinking()
     {
         this.AbortAnimation(BlinkAnimationName);
+        Opacity = 1;
     }
 
     private static void isAnimatedChanged(BindableObject bindable, object oldValue, object newValue)
