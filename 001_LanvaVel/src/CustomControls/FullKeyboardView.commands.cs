@@ -31,12 +31,13 @@ partial class FullKeyboardView
 		if (lastT9Command == null) lastT9Command = c;
 		var isDifferentKey = c != lastT9Command;
 
-		if (isDifferentKey) t9CharIndex = 0;
+		var isQuickRepeat = !isDifferentKey && DateTime.Now.Subtract(lastKeyCommand).TotalMilliseconds < 1000;
+		if (!isQuickRepeat) t9CharIndex = 0;
 
         // The same key again within 1000 ms replaces the last character with the next letter, so
         // "ABC" tapped three times quickly yields "C". lastKeyCommand starts at DateTime's
         // default, so the first tap always appends.
-        if (!isDifferentKey && DateTime.Now.Subtract(lastKeyCommand).TotalMilliseconds < 1000)
+        if (isQuickRepeat)
 		{
 			if (Text.Length > 0)
 			{
@@ -89,8 +90,7 @@ partial class FullKeyboardView
 
 		if (Content == quertyView)
 		{
-			// Bounded by both lengths because the Greek string has 31 characters and the English
-			// 30.
+			// Bounded by both lengths; the Greek and the English string both have 30 characters.
 			for (int i = 0; i < LanguageLetters.Length && i < QuertyButtons.Count; i++)
 			{
 				QuertyButtons[i].Text = LanguageLetters[i].ToString();
