@@ -18,7 +18,7 @@ partial class FullKeyboardView : ContentView
 	/// Same placement rule as the English string: index i lands at row i / 10, column i % 10 + 1,
 	/// so the order of this string decides which cell each Greek letter takes.
 	/// </summary>
-	const string QuertyLETTERS_GR = ";ςΕΡΤΥΘΙΟΠΑΣΔΦΓΗΞΚΛΖΧΨΩΒΝΜ,./!?";
+	const string QuertyLETTERS_GR = ";ςΕΡΤΥΘΙΟΠΑΣΔΦΓΗΞΚΛ?ΖΧΨΩΒΝΜ,./";
 	Microsoft.Maui.Controls.View numericView;
 	Microsoft.Maui.Controls.View quertyView;
 	Microsoft.Maui.Controls.View T9View;
