@@ -147,7 +147,7 @@ public partial class NumKeyboardView : ContentView
         if (newValue is View newView)
         {
             thisKeyboard.StyleId = "extraColumnView";
-            thisKeyboard.rootGrid.Add(newView);
+            thisKeyboard.rootGrid.Add(newView, column: thisKeyboard.rootGrid.ColumnDefinitions.Count - 1, row: 0);
             // Spans every row currently defined (five in the XAML).
             Grid.SetRowSpan(newView, thisKeyboard.rootGrid.RowDefinitions.Count);
         }
