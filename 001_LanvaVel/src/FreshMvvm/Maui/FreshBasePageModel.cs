@@ -272,7 +272,7 @@ public class FreshBasePageModel:INotifyPropertyChanged
     {
         var pageTypeName = typeof(T).Name.Replace("PageModel", "Page");
 
-        var pageType = Type.GetType("LanvaVel.Pages." + pageTypeName);
+        var pageType = GetPageTypeFromPageModel<T>();
         
 
         var page = (Page) ((IServiceProvider) IPlatformApplication.Current.Services).GetRequiredService(pageType);
