@@ -89,7 +89,11 @@ public partial class AppUpdatePageModel : FreshBasePageModel
                     } while (buff == null && ++retry < 2);
 
                     if (buff == null)
+                    {
+                        IsDownloading = false;
+                        State = "FailedToCheck";
                         return;
+                    }
                     await f.WriteAsync(buff, 0, buff.Length);
                     seed += buff.Length;
 
