@@ -156,7 +156,10 @@ namespace LanvaVel.PageModels
                     await DisplayAlert(string.Empty, repl?.Err, "OK");
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                await DisplayAlert(string.Empty, ex.Message, "OK");
+            }
         }
 
         [RelayCommand]
