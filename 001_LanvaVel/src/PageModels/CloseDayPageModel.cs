@@ -278,15 +278,19 @@ namespace LanvaVel.PageModels
                             }
                         } while (DateTime.Now.Subtract(startWhen).TotalSeconds < 30);
 
-                        // If every poll returned null, repl is null here and the exception is
-                        // swallowed by the catch. State still returns to INITIAL_STATE in finally.
+                        // If every poll returned null, the error is shown to the user by the catch.
+                        // State still returns to INITIAL_STATE in finally.
+                        if (repl is null)
+                            throw new TimeoutException();
                         if(repl!.Jobs != null)
                         {
                             await CloudPrintHelper.HandleKReply(repl.Jobs);
                         }
                     }
                     catch (Exception ex)
-                    { }
+                    {
+                        await DisplayAlert(string.Empty, ex.Message, "OK");
+                    }
                     finally
                     {
                         IsBusy = false;
@@ -351,31 +355,38 @@ namespace LanvaVel.PageModels
             {
                 return new Command(async () =>
                 {
-                    await FetchAndCacheDepartments();
-                    var departments = departmentsCache!;
-
-                    var selectedDepDescr = await DisplayActionSheet(
-                        string.Empty, L10n.Localize("Cancel"), "", departments.Select(d => d.perig).ToArray()
-                    );
-
-                    // A dismissed sheet returns null rather than Cancel, and it then fails the
-                    // department lookup below.
-                    if (selectedDepDescr == L10n.Localize("Cancel"))
+                    try
                     {
-                        return;
-                    }
-                    var selectedDep = departments.Where(d => d.perig == selectedDepDescr).FirstOrDefault();
-                    if (selectedDep == null)
-                    {
-                        return;
-                    }
+                        await FetchAndCacheDepartments();
+                        var departments = departmentsCache!;
 
-                    // The X-day report is sent the id of the chosen department as its single extra
-                    // argument.
-                    var extra = new[] { selectedDep.ID.ToString() };
-                    var txt = await ((FenleViaProxy)App.Model.Proxy).ExecuteExtraCommandAsync("printxday", extra);
-                    TextReport = txt;
-                    State = TEXTREPORT_STATE;
+                        var selectedDepDescr = await DisplayActionSheet(
+                            string.Empty, L10n.Localize("Cancel"), "", departments.Select(d => d.perig).ToArray()
+                        );
+
+                        // A dismissed sheet returns null rather than Cancel, and it then fails the
+                        // department lookup below.
+                        if (selectedDepDescr == L10n.Localize("Cancel"))
+                        {
+                            return;
+                        }
+                        var selectedDep = departments.Where(d => d.perig == selectedDepDescr).FirstOrDefault();
+                        if (selectedDep == null)
+                        {
+                            return;
+                        }
+
+                        // The X-day report is sent the id of the chosen department as its single extra
+                        // argument.
+                        var extra = new[] { selectedDep.ID.ToString() };
+                        var txt = await ((FenleViaProxy)App.Model.Proxy).ExecuteExtraCommandAsync("printxday", extra);
+                        TextReport = txt;
+                        State = TEXTREPORT_STATE;
+                    }
+                    catch (Exception ex)
+                    {
+                        await DisplayAlert(string.Empty, ex.Message, "OK");
+                    }
 
                 });
             }
