@@ -51,7 +51,8 @@ namespace LanvaVel.PageModels
         {
             // The keypad view chooses no floor; the first is shown then, as ChangeFlatCommand does.
             CurrentFlat = App.Model.CurrentFlat ?? (await dataStorageService.GetFlatsAsync()).FirstOrDefault();
-            await downloadSummaryTables();
+            if (CurrentFlat is not null)
+                await downloadSummaryTables();
         }
 
         public async Task downloadSummaryTables()
@@ -90,7 +91,8 @@ namespace LanvaVel.PageModels
                     if (CurrentFlat is null)
                     {
                         CurrentFlat = allFlats.FirstOrDefault();
-						await downloadSummaryTables();
+                        if (CurrentFlat is not null)
+						    await downloadSummaryTables();
 					}
                     else
                     {
