@@ -177,13 +177,13 @@ namespace LanvaVel.PageModels
 
         /// <summary>
         /// This runs on a timer thread every 5 seconds. Orders completed more than 4 minutes ago
-        /// are removed on the main thread.
+        /// are looked up and removed on the main thread.
         /// </summary>
         private void RefreshData(object state)
         {
             ClockTime = DateTime.Now;
 
-            var orderToDelete = QueuedOrders.Where(x => 
+            var orderToDelete = MainThread.InvokeOnMainThreadAsync(() => QueuedOrders.Where(x => 
             {
                 if(x.Completed.HasValue)
                 {
@@ -193,10 +193,10 @@ namespace LanvaVel.PageModels
 
                 return false;
             })
-            .ToArray();
+            .ToArray()).GetAwaiter().GetResult();
 
-            // Skipping the main-thread hop when there is nothing to remove avoids needless
-            // UI-thread work on most ticks.
+            // Skipping the removal's main-thread hop when there is nothing to remove avoids
+            // needless UI-thread work on most ticks.
             if (orderToDelete.Length == 0)
                 return;
 
