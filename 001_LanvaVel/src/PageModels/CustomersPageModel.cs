@@ -153,10 +153,14 @@ namespace LanvaVel.PageModels
 			{
 				var fetchedCustomers = await ((FenleViaProxy)App.Model.Proxy).GetAllPelatsAsync(offset, limit, Filter);
 
+				int fetchedCount = 0;
 				if (fetchedCustomers is not null)
 				{
 					foreach (var customer in fetchedCustomers)
+					{
 						Customers.Add(customer);
+						fetchedCount++;
+					}
 				}
 
 				// EmptyText is set to "no results" only when nothing at all is loaded. Otherwise
@@ -164,9 +168,9 @@ namespace LanvaVel.PageModels
 				if (Customers.Count == 0)
 					EmptyText = L10n.Localize("NoResults");
 
-				// This compares the total loaded count with the page size. It is true only while
-				// exactly one full page is loaded; after a second page (200), load more is hidden.
-				IsLoadMoreVisible = Customers.Count == limit;
+				// This compares the count of the page just fetched with the page size. A full page
+				// means more customers may follow, so load more stays visible.
+				IsLoadMoreVisible = fetchedCount == limit;
 			}
 			catch (Exception)
 			{
