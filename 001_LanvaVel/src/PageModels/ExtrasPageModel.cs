@@ -221,6 +221,7 @@ public partial class ExtrasPageModel : FreshBasePageModel
     public void ResetState()
     {
         EditingItem = null;
+        SelectedExtraCateg = null;
         ClearModifiers();
         ExtraCategs.Clear();
     }
@@ -250,8 +251,8 @@ public partial class ExtrasPageModel : FreshBasePageModel
 
             var allExtras = await GetAllExtrasForItem(editingItem);
 
-            // SelectedExtraCateg survives ResetState, so reopening the page keeps the last
-            // category filter. The category bar is then built from that filtered list only.
+            // ResetState clears SelectedExtraCateg, so reopening the page starts with no
+            // category filter and the category bar is built from the full list.
             if (SelectedExtraCateg is not null)
                 allExtras = allExtras.Where(x => x.ExtraCategId == SelectedExtraCateg.Id).ToList();
 
@@ -379,9 +380,9 @@ public partial class ExtrasPageModel : FreshBasePageModel
                     extra.ResetModifiers();
                     extra.Qnt = 1;
                     // With no modifier chosen, tapping an unmodified default extra records it as
-                    // "without". Extras.Add has no duplicate check here.
+                    // "without". It is added only if it is not already on the order.
                     extra.AddModifier(L10n.Localize("Without")); // {LocAdd:Without}
-                    EditingItem?.Extras.Add(extra);
+                    if (EditingItem?.Extras.Contains(extra) == false) EditingItem?.Extras.Add(extra);
                 }
                 else
                 {
@@ -397,11 +398,11 @@ public partial class ExtrasPageModel : FreshBasePageModel
                     extra.AddModifier(item);
                 selectedModifier.Clear();
                 ClearModifiers();
-                // This branch leaves the extra unchecked even though it is added to
+                // This branch keeps the extra checked and puts it on
                 // EditingItem.Extras with the chosen modifiers.
-                extra.IsChecked = false;
+                extra.IsChecked = true;
 
-                EditingItem?.Extras.Add(extra);
+                if (EditingItem?.Extras.Contains(extra) == false) EditingItem?.Extras.Add(extra);
             }
         }
         else
@@ -480,9 +481,9 @@ public partial class ExtrasPageModel : FreshBasePageModel
         }
 
         EditingItem?.Extras.Add(extra);
-        // This adds to the existing list in place, so the CurrentExtras setter does not run and no
-        // change notification is raised for it.
-        CurrentExtras.Add(extra);
+        // This assigns a new list, so the CurrentExtras setter runs and a change notification is
+        // raised for it.
+        CurrentExtras = new List<ExtraViewModel>(CurrentExtras) { extra };
 
         IsNewModifierVisible = false;
     }
