@@ -82,24 +82,20 @@ namespace LanvaVel.PageModels
         }
 
         /// <summary>
-        /// Loading runs on a worker thread, so the collection is filled off the main thread.
+        /// Loading starts on the main thread, so the collection is filled on the main thread.
         /// </summary>
         protected override void ViewIsAppearing()
         {
-            _ = Task.Run(async () =>
-            {
-                await ShowFailedOrdersAsync();
-            });
+            _ = ShowFailedOrdersAsync();
         }
 
         async Task ShowFailedOrdersAsync()
         {
             var failedOrders = await dataStorageService.GetFailedOrderAsync();
-            // An empty store leaves the current list as it is instead of clearing it.
+            FailedOrders.Clear();
+            // An empty store leaves the list empty.
             if (failedOrders.Length == 0)
                 return;
-
-            FailedOrders.Clear();
 
             foreach (FailedOrderModel order in failedOrders)
             {
