@@ -120,13 +120,13 @@ namespace LanvaVel.PageModels.Kiosk
             {
                 Guid queueIdToWait;
 
-                // Without a chooser, the first configured payment type is selected by its enum
-                // name; this sets Payment only if that name equals "card" or "cash".
+                // Without a chooser, the first configured payment type is selected by its lowercased
+                // enum name; this sets Payment only if that name equals "card" or "cash".
                 if (KioskService.Payment is null && !ShowPayments)
                 {
                     if (App.Model.PaymentTypes is { } && App.Model.PaymentTypes.Any())
                     {
-                        SelectedPaymentMethod = App.Model.PaymentTypes.First().tropEisprType.ToString();
+                        SelectedPaymentMethod = App.Model.PaymentTypes.First().tropEisprType.ToString().ToLowerInvariant();
                     }
                 }
 
