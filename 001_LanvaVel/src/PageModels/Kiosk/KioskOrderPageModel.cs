@@ -60,8 +60,9 @@ internal partial class KioskOrderPageModel : FreshBasePageModel
 
         // Hidden categories are removed after sorting, so the list holds only entries with
         // ShowonClient true, in their order.
-        RootCategories = roots.OrderBy(x => x.order).ToList();
-        RootCategories.RemoveAll(x => x.ShowonClient != true);
+        var sortedRoots = roots.OrderBy(x => x.order).ToList();
+        sortedRoots.RemoveAll(x => x.ShowonClient != true);
+        RootCategories = sortedRoots;
 
         // Any value other than "eatin" falls back to takeout, including an unexpected string;
         // non-string data leaves the delivery type as it was.
