@@ -99,13 +99,12 @@ internal partial class KioskProductOrderPageModel : FreshBasePageModel
                                                                      App.Model.AppSettings.StationSetting,
                                                                      ProgramType.Takeaway, null, null);
             // The price column name is built from the active takeaway price list, e.g. column
-            // value 2 selects "timhm2"; a product without that column throws when the price is
-            // read.
+            // value 2 selects "timhm2"; a product without that column gets a unit price of zero.
             string pricelistColumn = $"timhm{activePriceList.ColumnValue}";
             var activePricelist = product.UnitPrices.FirstOrDefault(x => x.Column == pricelistColumn);
             // UnitPrice skips notification for an equal value, so Total is raised explicitly after
             // loading.
-            UnitPrice = activePricelist.Price;
+            UnitPrice = activePricelist?.Price ?? decimal.Zero;
             RaisePropertyChanged("Total");
         }
     }
