@@ -48,12 +48,14 @@ public partial class KioskWelcomePageModel : FreshBasePageModel
         if (App.Model.Proxy == null && App.Model.IsProxyInitializing == false)
             await App.Model.InitProxyAsync();
 
-        // Files are downloaded before the proxy check, so the call runs even when the proxy could
-        // not be set up.
-        await DownloadFiles();
-
+        // Without a proxy nothing can be downloaded, so the page is released at once.
         if (App.Model.Proxy == null)
+        {
+            IsBusy = false;
             return;
+        }
+
+        await DownloadFiles();
 
         // Setting 264 is read as JSON and deserialized into the kiosk settings.
         var settings = await ((FenleViaProxy)App.Model.Proxy).GetSetupAsync([264]);
