@@ -423,7 +423,7 @@ namespace LanvaVel.PageModels
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        orderItem.Ready += decimal.One; //we add 1 from the response, because AddOrUpdate and receiving notifications will cause incorrect addition
+                        orderItem.Ready = newReady; //we set the absolute amount the server stored, so merged taps are all counted
                     });
                 }
             });
