@@ -315,6 +315,7 @@ namespace LanvaVel.PageModels
             }
             catch (Exception ex)
             {
+                await this.DisplayAlert("KALYPSO", ex.Message, L10n.Localize("OK"));
             }
 
             finally
@@ -460,6 +461,7 @@ namespace LanvaVel.PageModels
             this.IsBusy = true;
             this.IsEnabled = false;
             WorkingIndicatorMain = true;
+            bool downloaded = false;
 
             try
             {
@@ -470,7 +472,7 @@ namespace LanvaVel.PageModels
                 await App.Model.DownloadFilesFromServerAsync(App.Model.LoggedInUser?.IdLang);
                 await tablesView.Load();
                 var flats = await dataStorageService.GetFlatsAsync();
-                // This throws if no flats come back, and the catch below swallows it. The map is
+                // This throws if no flats come back, and the catch below reports it. The map is
                 // then left empty.
                 await tablesView.ChangeFlatAsync(flats.First().Id);
 
@@ -479,9 +481,11 @@ namespace LanvaVel.PageModels
                 App.Model.PaymentTypes = null;
                 App.Model.RetailCustomer = null;
                 App.Model.InvoiceTypes = null;
+                downloaded = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await this.DisplayAlert("KALYPSO", ex.Message, L10n.Localize("OK"));
             }
             finally
             {
@@ -493,8 +497,9 @@ namespace LanvaVel.PageModels
                 if (App.Model.NumberOfUnreadMessages > 0)
                     App.Model.NumberOfUnreadMessages--;
 
-                // The must-download flag is cleared even when the download failed.
-                App.Model.YouMustDownloadFiles = false;
+                // The must-download flag is cleared only when the download succeeded.
+                if (downloaded)
+                    App.Model.YouMustDownloadFiles = false;
 
                 RaisePropertyChanged(nameof(WorkingIndicatorMain));
                 RaisePropertyChanged(nameof(NumberOfUnreadMessages));
@@ -675,6 +680,7 @@ namespace LanvaVel.PageModels
             }
             catch
             {
+                await this.DisplayAlert("KALYPSO", L10n.Localize("MainPage_ErrorPrintReceiptAll"), L10n.Localize("OK"));
             }
         }
 
