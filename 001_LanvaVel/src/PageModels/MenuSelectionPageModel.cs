@@ -51,7 +51,7 @@ namespace LanvaVel.PageModels
             var g = menuGroups.Where(x => x.IdGroup == groupId).First();
             foreach (var c in g.Items.Where(c => c.IdOmada.HasValue))
             {
-                await base.LoadItemsByGroup(c.Id);
+                await base.LoadItemsByGroup(c.IdOmada.Value);
             }
             // Exclusions run after every included category has loaded, so a negated product is
             // removed even when an earlier category added it.
