@@ -203,7 +203,7 @@ namespace LanvaVel.PageModels
                 // A line total cannot be turned back into a quantity without a positive unit
                 // price, so the input is dropped and the unit price field is selected instead.
                 // This also keeps the division below away from zero.
-                if (this.EditItem.UPrice <= 0m)
+                if ((this.EditItem.UPrice - this.EditItem.DiscountAmount) <= 0m)
                 {
                     this.editPart = EditingPart.UnitPrice;
 
@@ -222,9 +222,9 @@ namespace LanvaVel.PageModels
                 // Text that does not parse stays on display but leaves EditItem unchanged.
                 if (decimal.TryParse(this._finalPrice, out decimal dValue))
                 {
-                    // Quantity is derived from the total. For example, a total of 30 with UPrice
-                    // 12 gives Qnt 2.5.
-                    this.EditItem.Qnt = dValue / this.EditItem.UPrice;
+                    // Quantity is derived from the total. For example, a total of 30 with a net
+                    // unit price of 12 gives Qnt 2.5.
+                    this.EditItem.Qnt = dValue / (this.EditItem.UPrice - this.EditItem.DiscountAmount);
                     // Writes the backing field rather than the Qnt property, so that the Qnt
                     // setter does not recompute FinalPrice and overwrite the text the user is
                     // typing.
@@ -278,9 +278,9 @@ namespace LanvaVel.PageModels
 
                 if (decimal.TryParse(value, out decimal dValue))
                 {
-                    this.EditItem.UPrice = dValue;
+                    this.EditItem.UPrice = dValue + this.EditItem.DiscountAmount;
 
-                    this._finalPrice = (this.EditItem.UPrice * this.EditItem.Qnt).ToString();
+                    this._finalPrice = ((this.EditItem.UPrice - this.EditItem.DiscountAmount) * this.EditItem.Qnt).ToString("N2");
 
                     this.RaisePropertyChanged(nameof(this.FinalPrice));
                 }
