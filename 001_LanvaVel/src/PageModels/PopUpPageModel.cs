@@ -143,7 +143,7 @@ namespace LanvaVel.PageModels
             // Cancel closes the page first and then completes any awaiting caller with null, which
             // marks a cancelled entry.
             await PopPageModel(false, false, false);
-            BindingModel.WaitResult?.SetResult(null);
+            BindingModel.WaitResult?.TrySetResult(null);
         });
 
         /// <summary>
@@ -171,13 +171,12 @@ namespace LanvaVel.PageModels
                 }
 
                 // Completed after the optional pop, so a waiting caller resumes with the entered
-                // text. If a step above throws, the empty catch swallows it and WaitResult is not
-                // completed.
+                // text. If a step above throws, the catch passes the error on to WaitResult.
                 BindingModel.WaitResult?.SetResult(InputValue);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                BindingModel.WaitResult?.TrySetException(ex);
             }
         });
 
