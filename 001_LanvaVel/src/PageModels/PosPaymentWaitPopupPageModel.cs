@@ -41,15 +41,17 @@ public partial class PosPaymentWaitPopupPageModel : ObservableObject
         // A gateway set through SetPaymentAppGateway picks the loop that starts the terminal
         // payment itself. Without one, the loop only polls. The await only covers starting the
         // loop, because StartNew returns the outer task while the async loop keeps running.
+        Task loop;
         if (paymentAppGateway == null)
-            await Task.Factory.StartNew(() => LoopWait(), TaskCreationOptions.LongRunning);
+            loop = await Task.Factory.StartNew(() => LoopWait(), TaskCreationOptions.LongRunning);
         else
-            await Task.Factory.StartNew(() => LoopWaitAsRemotePos1155(), TaskCreationOptions.LongRunning);
+            loop = await Task.Factory.StartNew(() => LoopWaitAsRemotePos1155(), TaskCreationOptions.LongRunning);
+        _ = loop.ContinueWith(t => { _ = t.Exception; cancelPosPayment.Cancel(); }, TaskContinuationOptions.OnlyOnFaulted);
 
         var tcs = new TaskCompletionSource<bool>();
 
-        // Completion is signalled by the token rather than the loop task, so an exception in the
-        // loop leaves this waiting until cancelPosPayment is cancelled.
+        // Completion is signalled by the token rather than the loop task; an exception in the
+        // loop cancels cancelPosPayment through the continuation above.
         using (cancelPosPayment.Token.Register(() => tcs.TrySetResult(true)))
         {
             await tcs.Task;
