@@ -102,8 +102,9 @@ public partial class TogoOrderPageModel : OrderPageModel
             }
             return null;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await DisplayAlert(string.Empty, ex.Message, "OK");
             return null;
         }
         finally
