@@ -184,7 +184,7 @@ class KioskExtraButtonNoModif : Grid
 
     private static void SubTitleChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        (bindable as KioskExtraButtonNoModif).lblSubTitle.Text = newValue.ToString();
+        (bindable as KioskExtraButtonNoModif).lblSubTitle.Text = newValue?.ToString();
     }
 
     private static void IsCheckedChanged(BindableObject bindable, object oldValue, object newValue)
