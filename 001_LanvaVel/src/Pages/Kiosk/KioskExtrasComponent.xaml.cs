@@ -108,10 +108,18 @@ public partial class KioskExtrasComponent : ContentView {
         if (extras != null) {
             foreach (var ex in extras) {
                 // Only default extras without a Modif value start ticked. Pre-ticked extras are
-                // not added to SelectedExtras here.
-                if (ex.ChkDef && string.IsNullOrEmpty (ex.Modif))
+                // also added to SelectedExtras.
+                if (ex.ChkDef && string.IsNullOrEmpty (ex.Modif)) {
                     ex.IsChecked = true;
+                    if (SelectedExtras == null)
+                        SelectedExtras = new List<KioskExtra>();
+                    if (!SelectedExtras.Contains(ex)) {
+                        ex.Qnt = 1;
+                        SelectedExtras.Add(ex);
+                    }
+                }
             }
+            OnPropertyChanged(nameof(SelectedExtras));
 
             // The sort runs before grouping, so groups keep the order in which their first item
             // appears. Required categories come first because true sorts above false in a
