@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Views;
 using LanvaVel.Models;
 using LanvaVel.PageModels;
 using LanvaVel.Services;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -33,7 +34,7 @@ public partial class MainPage : ContentPage
             {
                 // The old view is found by its AutomationId; without removing it, two table views
                 // would stack in row 1.
-                rootGrid.Children.Remove(rootGrid.FindByName("tablesView") as View);
+                rootGrid.Children.Remove(rootGrid.Children.OfType<View>().FirstOrDefault(v => v.AutomationId == "tablesView"));
                 vm.tablesView.AutomationId = "tablesView";
                 rootGrid.Add(vm.tablesView, 0, 1);
             }
