@@ -54,6 +54,7 @@ public partial class OrderPage : ContentPage
 
     protected override void OnBindingContextChanged()
     {
+        base.OnBindingContextChanged();
         if (BindingContext != null)
         {
             vm = BindingContext as OrderPageModel;
