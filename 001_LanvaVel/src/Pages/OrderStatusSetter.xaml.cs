@@ -32,6 +32,15 @@ public partial class OrderStatusSetterPage : ContentPage
             numKeyboard.Value = vm.KeyboardValue;
         }
     }
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+		if (vm != null)
+		{
+			vm.PropertyChanged -= OrderStatusSetterPage_PropertyChanged;
+			vm.PropertyChanged += OrderStatusSetterPage_PropertyChanged;
+		}
+	}
 	protected override void OnDisappearing()	
 	{
 		base.OnDisappearing();
