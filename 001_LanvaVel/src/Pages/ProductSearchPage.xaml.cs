@@ -25,7 +25,7 @@ public partial class ProductSearchPage : ContentPage
         Task.Run(async () =>
         {
             await Task.Delay(400);
-            searchBox.Focus();
+            Dispatcher.Dispatch(() => searchBox.Focus());
         });
     }
 
