@@ -41,7 +41,7 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 		Grid.SetColumn(sums, 1);
 		grid.Children.Add(sums);
 
-		var leftOptions = new FlexLayout { Direction = FlexDirection.Row };
+		var leftOptions = new FlexLayout { Direction = FlexDirection.Column };
 		// No row or column is set, so this sits in row 0, column 0 and spans both rows, mirroring
 		// the right column.
 		Grid.SetRowSpan(leftOptions, 2);
@@ -64,7 +64,7 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 		leftOptions.Children.Add(CreateOptionButton("TableOrderState_Treat", "\uF0FC", "KerasmaCommand"));
 		grid.Children.Add(leftOptions);
 
-		var rightOptions = new FlexLayout { Direction = FlexDirection.Row };
+		var rightOptions = new FlexLayout { Direction = FlexDirection.Column };
 		Grid.SetRow(rightOptions, 0);
 		Grid.SetColumn(rightOptions, 2);
 		Grid.SetRowSpan(rightOptions, 2);
