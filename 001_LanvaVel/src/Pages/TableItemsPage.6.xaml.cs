@@ -47,7 +47,7 @@ public partial class TableItemsPage : ContentPage
 			Grid.SetRow(sumsView, 1);
 			grid.Children.Add(sumsView);
 
-			var optionsBar = new FlexLayout { Direction = FlexDirection.Column };
+			var optionsBar = new FlexLayout { Direction = FlexDirection.Row };
 			Grid.SetRow(optionsBar, 2);
 
 			var optionButtonStyle = new Style(typeof(Button))
