@@ -22,7 +22,15 @@ public partial class TogoPage : ContentPage
                 Margin = new Thickness(0),
                 BackgroundColor = Colors.Transparent
             };
-            var grid = new Grid();
+            var grid = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition(GridLength.Auto),
+                    new RowDefinition(GridLength.Auto),
+                    new RowDefinition(GridLength.Auto)
+                }
+            };
 
             var lblIcon = new Label
             {
@@ -73,13 +81,13 @@ public partial class TogoPage : ContentPage
             lblTotal.SetBinding(Label.TextProperty, new Binding("CurrentOrder.OrderSum", stringFormat: "{0:C2}"));
             grid.Children.Add(lblTotal);
 
-            // Total, description and accent bar all sit in row 1 and overlap; the bar stays at the
+            // Total sits in row 1, description and accent bar in row 2; the bar stays at the
             // bottom through VerticalOptions End.
-            Grid.SetRow(lblDescr, 1);
+            Grid.SetRow(lblDescr, 2);
             lblDescr.SetBinding(Label.TextProperty, new Binding("CurrentOrder.OrderDescr"));
             grid.Children.Add(lblDescr);
 
-            Grid.SetRow(selectionBox, 1);
+            Grid.SetRow(selectionBox, 2);
             // Throws if the application resources lack "DarkAccentColor" or it is not a Color.
             var accentColor = (Color)Application.Current!.Resources["DarkAccentColor"];
             // The same color is passed for light and dark theme, so the bar looks the same in
