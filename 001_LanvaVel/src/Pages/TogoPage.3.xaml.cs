@@ -15,5 +15,6 @@ public partial class TogoPage : ContentPage
 	{
 		// Builds the control template from XAML; run it before touching the page's visual tree.
 		InitializeComponent();
+		BindingContext = pageModel;
 	}
 }
