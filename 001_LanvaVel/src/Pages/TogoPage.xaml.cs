@@ -91,7 +91,7 @@ public partial class TogoPage : ContentPage
 
 		var menu = new FlexLayout
 		{
-			Direction = FlexDirection.Row,
+			Direction = FlexDirection.Column,
 			VerticalOptions = LayoutOptions.Center,
 			HeightRequest = 500
 		};
