@@ -193,6 +193,8 @@ public class TabbedView : ContentView
                 if (SelectedItem == null
                     && Tabs.Count > 0)
                     SelectedItem = Tabs[0];
+                else if (SelectedItem != null)
+                    currentView!.Content = SelectedItem.view;
             });
 
         }).Wait();
@@ -547,7 +549,7 @@ public class TabbedView : ContentView
 
             // With no previous item, as on the first selection, the page is shown without
             // animation.
-            if (oldIndex != null)
+            if (oldIndex != null && tabbedView.currentView != null)
             {
                 if (tabbedView.Tabs.IndexOf(newTabItem) > oldIndex)
                 {
@@ -583,7 +585,7 @@ public class TabbedView : ContentView
                     await tabbedView.currentView.TranslateTo(0, 0, 100);
                 }
             }
-            else
+            else if (tabbedView.currentView != null)
             {
                 tabbedView.currentView.Content = newTabItem.view;
             }
