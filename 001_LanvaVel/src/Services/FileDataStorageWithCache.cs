@@ -77,7 +77,7 @@ namespace LanvaVel.Services
         }
 
         /// <summary>
-        /// Products are cached by id in a list that only grows. Ids the base cannot find are not
+        /// Products are cached by id in a list that grows until a purge. Ids the base cannot find are not
         /// cached, so they are queried again on every call.
         /// </summary>
         public override async Task<ProductModel?> GetProductByIdAsync(int productId)
@@ -113,11 +113,12 @@ namespace LanvaVel.Services
 
         public override Task PurgeAllAsync() 
         {
-            // Clears the category and flat caches before the stored data is purged, so later reads
+            // Clears the category, flat and product caches before the stored data is purged, so later reads
             // go back to the base.
             _cachedCategories = null;
             _cachedCategoriesLanguage = null;
             _cachedFlats = null;
+            _cachedProducts.Clear();
 
             return base.PurgeAllAsync();
         }
