@@ -134,9 +134,8 @@ namespace LanvaVel.ViewModels
             new Command(async () =>
                         {
                             var paragItemModel = new ParagItemModel { idAPOTH = idAPOTH, sngPOSOT = posot, Extras = Extras.ToArray(), TIMHM = timhm, PERIG = perig, bYPO = ypologar, PIATO = piato, guid = guid, IdTRANS_TR = Id };
-                            // The reply's unit price is the line's unit price plus quantity times
-                            // the summed extra prices: 5 + 2 × (0.5 + 1) = 8.
-                            paragItemModel.TIMHM += paragItemModel.sngPOSOT * paragItemModel.Extras.Sum(x => x.FPrice);
+                            // TIMHM stays the line's own unit price; the server adds the extras, as
+                            // VirtualPrice does: (5 + 0.5 + 1) × 2 = 13.
                             var reply = await App.Model.Proxy.ChangeItemAsync(new[] { paragItemModel }, ProgramType.PARAGELIA);
                             await CloudPrintHelper.HandleKReply(reply);
                         });
