@@ -320,8 +320,7 @@ public partial class pTablesGraphics : ContentView, ITablesView, IDrawable
             var size = (float)Math.Min(rect.Width, rect.Height) * ChairToTableRatio;
             var offset = size / 2;
             rect = rect.Inflate(-offset, -offset);
-            var chairsPerSide = (int)(t.MaxATOMA / 2f);
-            DrawChairsLeftAndRigth(canvas, rect, size, chairsPerSide);
+            DrawChairsLeftAndRigth(canvas, rect, size, (int)t.MaxATOMA);
             return offset;
         }
 
@@ -334,7 +333,7 @@ public partial class pTablesGraphics : ContentView, ITablesView, IDrawable
             // Square tables split seats into four sides; 6 seats gives (int)(6 / 4) = 1 per side,
             // so the remainder is not drawn.
             var chairsPerSide = (int)(t.MaxATOMA / 4f);
-            DrawChairsLeftAndRigth(canvas, rect, size, chairsPerSide);
+            DrawChairsLeftAndRigth(canvas, rect, size, chairsPerSide * 2);
             DrawChairsTopAndBottom(canvas, rect, size, chairsPerSide);
             return offset;
         }
