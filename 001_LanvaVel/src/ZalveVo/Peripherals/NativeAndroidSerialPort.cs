@@ -9,8 +9,8 @@ class NativeAndroidSerialPort
 {
     #region speed constants
     // ---------- Baud 常量 ----------
-    public const nint B9600 = 10002;
-    public const nint B115200 = 10002;
+    public const nint B9600 = 13;      // 0000015 (octal)
+    public const nint B115200 = 4098;  // 0010002 (octal)
     #endregion
     #region Termios 结构体（需与 C 头文件布局对齐）
     /// <summary>
@@ -20,10 +20,11 @@ class NativeAndroidSerialPort
     [StructLayout(LayoutKind.Sequential)]
     public struct Termios
     {
-        public nuint c_iflag;
-        public nuint c_oflag;
-        public nuint c_cflag;
-        public nuint c_lflag;
+        public uint c_iflag;
+        public uint c_oflag;
+        public uint c_cflag;
+        public uint c_lflag;
+        public byte c_line;
 
         /// <summary>
         /// c_cc is marshalled as an inline array of exactly 20 bytes. The size is part of the
