@@ -39,7 +39,7 @@ namespace FenteTia.Models.Delivery
                 }
                 else
                 {
-                    return Addreses?.Where(a => a.address.Length > 0).FirstOrDefault();
+                    return Addreses?.Where(a => a.address?.Length > 0).FirstOrDefault();
                 }
             }
         }
