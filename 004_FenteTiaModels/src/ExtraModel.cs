@@ -68,7 +68,6 @@ namespace FenteTia.Models
         {
             var hashCode = -546921290;
             hashCode = hashCode * -1521134295 + Id.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Descr);
             return hashCode;
         }
     }
