@@ -182,6 +182,7 @@ namespace FenteTia.Notifications {
         }
 
         public void Dispose() {
+            _isWorking = false;
             SocketStream?.Dispose();
             sockChanges?.Dispose();
         }
