@@ -491,6 +491,7 @@ namespace FenteTia.Proxy
             try
             {
                 LastRequestFaild = false;
+                LastRequestErrorCode = 0;
                 if (apiurl.EndsWith("Async"))
                 {
                     apiurl = apiurl.Remove(apiurl.Length - 5);
@@ -503,7 +504,13 @@ namespace FenteTia.Proxy
                 // The stream is not disposed here and is read from its current position.
                 StreamContent sc = new(fileContent, 10000);
 
-                _ = await client.PostAsync(BaseUrl + apiurl + "/" + filename, sc);
+                var response = await client.PostAsync(BaseUrl + apiurl + "/" + filename, sc);
+                if (!response.IsSuccessStatusCode)
+                {
+                    LastRequestErrorCode = (int)response.StatusCode;
+                    LastRequestError = response.ReasonPhrase;
+                    LastRequestFaild = true;
+                }
 
             }
             catch (HttpRequestException)
