@@ -664,7 +664,7 @@ namespace FenteTia.Proxy
             }
             else if (MessageHandler != null)
             {
-                _client = new HttpClient(MessageHandler);
+                _client = new HttpClient(MessageHandler, false);
             }
             else
             {
