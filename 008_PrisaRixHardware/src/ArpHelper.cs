@@ -74,7 +74,7 @@ namespace PrisaRix.Hardware
                     var connTask = sock.ConnectAsync(ip, port);
                     // Task.WhenAny only races the connect against the delay; the losing connect is
                     // not cancelled, so the socket is closed to end it.
-                    if (await Task.WhenAny(connTask, Task.Delay(timeout)) == connTask)
+                    if (await Task.WhenAny(connTask, Task.Delay(timeout)) == connTask && connTask.IsCompletedSuccessfully)
                     {
                         return sock;
                     }
@@ -126,7 +126,7 @@ namespace PrisaRix.Hardware
                     // connect times out.
                     ARPCache.AddOrUpdate(mac, foundIP, (key, old) => { return foundIP; });
                     var connTask = sock.ConnectAsync(foundIP, port);
-                    if (await Task.WhenAny(connTask, Task.Delay(timeout)) == connTask)
+                    if (await Task.WhenAny(connTask, Task.Delay(timeout)) == connTask && connTask.IsCompletedSuccessfully)
                     {
                         return sock;
                     }
