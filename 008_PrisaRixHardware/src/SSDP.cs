@@ -42,6 +42,8 @@ namespace PrisaRix.Hardware
                 try
                 {
                     sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    if (cancellationTokenSource.IsCancellationRequested)
+                        sock.Dispose();
                     sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
                     string request = "M-SEARCH * HTTP/1.1\r\nHOST: 239.255.255.250:1900\r\nST:upnp:rootdevice\r\nMAN:\"ssdp:discover\"\r\nMX:3\r\n\r\n";
@@ -70,7 +72,7 @@ namespace PrisaRix.Hardware
                 catch (Exception)
                 {
                 }
-            }, cancellationTokenSource.Token);
+            });
             if (durationMilisec > 0)
             {
                 await Task.Delay(durationMilisec);
