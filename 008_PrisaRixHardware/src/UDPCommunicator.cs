@@ -220,6 +220,8 @@ public class UDPCommunicator : UdpClient, ICommunicator
 
         if (BytesToRead >= count)
         {
+            while (internal_buffer.Count < count && Available > 0)
+                await ReadAllSocketDataInBufferAsync();
             if (await ReadAsync(buff, bufferIndex, count) == count)
                 return true;
             else
