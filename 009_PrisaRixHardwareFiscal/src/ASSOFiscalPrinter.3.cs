@@ -178,16 +178,25 @@ namespace PrisaRix.Hardware.Fiscal
 
         public async Task<FiscalError> EndReceiptAsync()
         {
-            // assoReceip is not cleared after sending, so the next receipt keeps the old entries
-            // unless CancelAsync is called.
-            return await SendFisclCommand(assoReceip);
+            // assoReceip is cleared after a successful send, so the next item starts a new receipt.
+            FiscalError result = await SendFisclCommand(assoReceip);
+            if (result == FiscalError.None)
+            {
+                assoReceip = null;
+            }
+            return result;
         }
 
         private async Task<FiscalError> SendFisclCommand(AssoReceipt assoReceip)
         {
-            // A null response (HTTP failure) throws NullReferenceException; unlike
+            // A null response (HTTP failure) is reported as an unknown error; unlike
             // SendReceiptAsync, nothing here is caught.
             FiscalResponse resp = await PostAsync<AssoReceipt, FiscalResponse>("chk", assoReceip);
+
+            if (resp == null)
+            {
+                return FiscalError.UnknownError;
+            }
 
             if (resp.Err != null)
             {
