@@ -41,7 +41,7 @@ namespace PrisaRix.Hardware.Fiscal
             /// </summary>
             public void Add(object o)
             {
-                if (o is S)
+                if (o is S && !(o is R))
                 {
                     this.F.Add(new { S = o });
                 }
