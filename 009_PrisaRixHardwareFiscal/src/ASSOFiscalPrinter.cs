@@ -125,9 +125,10 @@ namespace PrisaRix.Hardware.Fiscal
 
         public void SetIP(IPAddress ip)
         {
-            // The disposed client is not set to null, so OpenIfClosed still treats it as open and
-            // later requests go to a disposed HttpClient.
+            // The disposed client is set to null, so OpenAsync builds a new one for the new
+            // address.
             this.http?.Dispose();
+            this.http = null;
             this.ip = ip;
         }
 
@@ -169,8 +170,8 @@ namespace PrisaRix.Hardware.Fiscal
         }
 
         /// <summary>
-        /// Builds the client only once, with digest credentials bound to the current ip; after
-        /// SetIP, CloseAsync is needed for the new address to be used.
+        /// Builds the client only once, with digest credentials bound to the current ip; SetIP
+        /// drops it, so the next call builds one for the new address.
         /// </summary>
         public async Task<bool> OpenAsync()
         {
