@@ -10,8 +10,8 @@ namespace PrisaRix.Hardware.Fiscal;
 
 /// <summary>
 /// Drives a printer over TCP with framed text commands; every command goes through
-/// SendCommandAsync, which returns an empty string on any failure, so callers only spot device
-/// errors that come back as "ERR" replies.
+/// SendCommandAsync, which returns an empty string on any failure; callers treat an empty reply
+/// as an error, just like an "ERR" reply.
 /// </summary>
 public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
 {
@@ -185,9 +185,9 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
         try
         {
             var reply = await SendCommandAsync(new StringBuilder("20021"));
-            // An empty reply (timeout or write failure) has no "ERR", so it counts as success here
-            // and in the other reply checks.
-            if (reply.Contains("ERR"))
+            // An empty reply (timeout or write failure) counts as an error here and in the other
+            // reply checks.
+            if (reply.Length == 0 || reply.Contains("ERR"))
             {
                 Logger?.LogEvent(GetType().Name + " ZReportAsync " + reply, LogType.Error, LogDirection.Output);
                 return GetFiscalError(reply);
@@ -203,7 +203,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
     public async Task<bool> ConfirmZReportAsync()
     {
         var reply = await SendCommandAsync(new StringBuilder("20071"));
-        if (reply.Contains("ERR"))
+        if (reply.Length == 0 || reply.Contains("ERR"))
         {
             return false;
         }
@@ -213,7 +213,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
     public async Task<bool> RefuseZReportAsync()
     {
         var reply = await SendCommandAsync(new StringBuilder("20070"));
-        if (reply.Contains("ERR"))
+        if (reply.Length == 0 || reply.Contains("ERR"))
         {
             return false;
         }
@@ -262,7 +262,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
             sendData.Append((receiptItem.Qnt * 1000).ToString("0000000"));
 
             var reply = await SendCommandAsync(sendData);
-            if (!reply.Contains("ERR"))
+            if (reply.Length > 0 && !reply.Contains("ERR"))
             {
                 return FiscalError.None;
             }
@@ -297,7 +297,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
             sendData.Append((amount * 100).ToString("000000000"));
 
             var reply = await SendCommandAsync(sendData);
-            if (!reply.Contains("ERR"))
+            if (reply.Length > 0 && !reply.Contains("ERR"))
             {
                 return FiscalError.None;
             }
@@ -375,7 +375,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
                 sendData.Append(item.Text.Length.ToString("00"));
                 sendData.Append(item.Text);
                 var reply = await SendCommandAsync(sendData);
-                if (reply.Contains("ERR"))
+                if (reply.Length == 0 || reply.Contains("ERR"))
                 {
                     return GetFiscalError(reply);
                 }
@@ -423,7 +423,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
             sendData.Append((payment.Amount * 100).ToString("000000000"));
 
             var reply = await SendCommandAsync(sendData);
-            if (reply.Contains("ERR"))
+            if (reply.Length == 0 || reply.Contains("ERR"))
             {
                 return false;
             }
@@ -451,7 +451,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
     }
 
     /// <summary>
-    /// Closing takes two steps, 011 and then 013; 013 is only sent if 011 got no "ERR" reply.
+    /// Closing takes two steps, 011 and then 013; 013 is only sent if 011 got a reply without "ERR".
     /// </summary>
     protected async Task<FiscalError> TerminateReceipt()
     {
@@ -460,7 +460,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
         data.Append("011"); //command
 
         var reply = await SendCommandAsync(data);
-        if (!reply.Contains("ERR"))
+        if (reply.Length > 0 && !reply.Contains("ERR"))
         {
             //step 2 terminate receipt
             data.Clear();
@@ -468,7 +468,7 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
             data.Append("013"); //command
 
             reply = await SendCommandAsync(data);
-            if (!reply.Contains("ERR"))
+            if (reply.Length > 0 && !reply.Contains("ERR"))
             {
                 return FiscalError.None;
             }
@@ -572,6 +572,10 @@ public class CustomBase : IFiscalPrinter, IDisposable, IRawFiscalPrinter
 
     protected FiscalError GetFiscalError(string reply)
     {
+        if (reply.Length == 0)
+        {
+            return FiscalError.InternalError;
+        }
         // Reads the two digits right after "ERR". Only code 16 is mapped, to PaperEnd; every other
         // code or unreadable value becomes UnknownError. If fewer than two characters follow
         // "ERR", Substring throws.
