@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -121,9 +122,9 @@ namespace PrisaRix.Hardware.Fiscal
         {
             var sb = new StringBuilder();
             sb.Append("%SALE");
-            // "N2" uses the current culture, so both the group and decimal separators depend on
-            // the machine's locale.
-            sb.Append(item.UnitPrice.ToString("N2"));
+            // "F2" with the invariant culture writes no group separators and always a "." decimal
+            // mark, whatever the machine's locale.
+            sb.Append(item.UnitPrice.ToString("F2", CultureInfo.InvariantCulture));
             return sb;
         }
 
