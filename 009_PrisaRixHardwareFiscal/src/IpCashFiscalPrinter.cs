@@ -15,8 +15,8 @@ public class IpCashFiscalPrinter : Filebase
 {
     /// <summary>
     /// A copy of the current thread's culture, taken once, with "." as decimal separator. Group
-    /// separators in the number format are still the copied culture's, so "N2" can add them to
-    /// amounts of 1000 or more.
+    /// separators in the number format are cleared, so "N2" writes amounts of 1000 or more
+    /// without them.
     /// </summary>
     private static readonly CultureInfo cult;
 
@@ -30,6 +30,7 @@ public class IpCashFiscalPrinter : Filebase
         cult = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
         cult.NumberFormat.NumberDecimalSeparator = ".";
         cult.NumberFormat.CurrencyGroupSeparator = "";
+        cult.NumberFormat.NumberGroupSeparator = "";
     }
 
     public IpCashFiscalPrinter(string filepath, Encoding encoding) : base(filepath, encoding)
@@ -100,9 +101,11 @@ public class IpCashFiscalPrinter : Filebase
     {
         try
         {
-            // Each "*" in the path is replaced by a random number from 1 to 9999, so two receipts
-            // can get the same file name; an existing file with that name is deleted and replaced.
+            // Each "*" in the path is replaced by a random number from 1 to 9999; a name already
+            // taken by a pending file is drawn again. Without "*" an existing file is deleted and replaced.
             string path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            while (sPath.Contains('*') && File.Exists(path))
+                path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
 
             if (File.Exists(path))
                 File.Delete(path);
