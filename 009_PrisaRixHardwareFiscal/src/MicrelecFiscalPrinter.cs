@@ -249,19 +249,30 @@ ERR -140 Invalid key for services’ activation or already activated ";
                 }
 
                 // When the receipt has no payments, a single cash payment is made up from the
-                // items. The results of the payment calls are not checked, so this method returns
-                // None once the frames have been sent.
+                // items. A rejected payment cancels the receipt, as a failed item does.
+                bool paymentOk = true;
                 if (receipt.Payments.Count > 0)
                 {
                     foreach (var p in receipt.Payments)
                     {
-                        await SendPaymentAsync(p);
+                        if (!await SendPaymentAsync(p))
+                        {
+                            paymentOk = false;
+                            break;
+                        }
                     }
                 }
                 else
                 {
-                    await SendPaymentAsync(CreateOnePaymentForReceipt(receipt));
+                    paymentOk = await SendPaymentAsync(CreateOnePaymentForReceipt(receipt));
 
+                }
+
+                if (!paymentOk)
+                {
+                    await this.CancelAsync();
+
+                    return communicationManager.Status1.PrinterPaperEnd ? FiscalError.PaperEnd : FiscalError.UnknownError;
                 }
 
                 return FiscalError.None;
