@@ -21,6 +21,7 @@ public class ProlinkFiscalPrinter : Filebase
         cult = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
         cult.NumberFormat.NumberDecimalSeparator = ".";
         cult.NumberFormat.CurrencyGroupSeparator = "";
+        cult.NumberFormat.NumberGroupSeparator = "";
     }
     public ProlinkFiscalPrinter(string filepath, Encoding encoding) : base(filepath, encoding)
     {
