@@ -260,10 +260,10 @@ public class Sam4sFiscalPrinter : IFiscalPrinter, IDisposable
             {
                 sum += buff[i];
             }
-            // The byte sum mod 100, written as decimal digits; e.g. a sum of 407 gives "7", and a
-            // sum of 400 gives an empty string because "##" drops zero.
+            // The byte sum mod 100, written as two decimal digits; e.g. a sum of 407 gives "07", and a
+            // sum of 400 gives "00".
             sum = (sum % 100);
-            return Encoding.ASCII.GetBytes(sum.ToString("##"));
+            return Encoding.ASCII.GetBytes(sum.ToString("00"));
         }
 
         public List<byte> ClosePacketAndGetBuffer()
@@ -311,7 +311,7 @@ public class Sam4sFiscalPrinter : IFiscalPrinter, IDisposable
                 sum += reply[i];
             }
             sum = (sum % 100);
-            return Encoding.ASCII.GetBytes(sum.ToString("##"));
+            return Encoding.ASCII.GetBytes(sum.ToString("00"));
         }
     }
 
