@@ -75,7 +75,7 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                         len = buffer.Length - lastindex;
                     }
 
-                    if (len > 0)
+                    if (len > 0 || index > -1)
                     {
                         byte[] r = new byte[len - 1 + 1];
                         Array.Copy(buffer, lastindex, r, 0, len);
