@@ -31,11 +31,12 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
         }
         public FrameDataField(decimal data)
         {
-            // Greek culture with '.' as the decimal point. The "N" format still adds the culture's
-            // group separators, so 1234.5 becomes "1,234.50" if the group separator is a comma.
+            // Greek culture with '.' as the decimal point. The group separator is cleared, so the
+            // "N" format writes 1234.5 as "1234.50".
             CultureInfo culture = new CultureInfo("el-GR");
             culture.NumberFormat.NumberDecimalDigits = 2;
             culture.NumberFormat.NumberDecimalSeparator = ".";
+            culture.NumberFormat.NumberGroupSeparator = "";
             buffer = Encoding.GetEncoding(28597).GetBytes(data.ToString("N2", culture));
         }
         public FrameDataField(decimal data, int decimalDigits)
@@ -43,6 +44,7 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
             CultureInfo culture = new CultureInfo("el-GR");
             culture.NumberFormat.NumberDecimalDigits = decimalDigits;
             culture.NumberFormat.NumberDecimalSeparator = ".";
+            culture.NumberFormat.NumberGroupSeparator = "";
             buffer = Encoding.GetEncoding(28597).GetBytes(data.ToString("N" + decimalDigits.ToString(), culture));
         }
         public FrameDataField(string data)
