@@ -18,6 +18,7 @@ namespace PrisaRix.Hardware.Printer.DiscoveryServices
         private const int SEND_PORT = 15000;
         private const int RECEIVE_PORT = 15001;
         private UdpClient udpClient;
+        private Task<UdpReceiveResult> pendingReceive;
 
         /// <summary>
         /// Where the query is sent: the broadcast address unless set.
@@ -48,12 +49,14 @@ namespace PrisaRix.Hardware.Printer.DiscoveryServices
                 {
                     try
                     {
-                        var recTask = udpClient.ReceiveAsync();
-                        // A receive still pending at the timeout is abandoned, and the loop starts
-                        // a new one.
+                        var recTask = pendingReceive ?? udpClient.ReceiveAsync();
+                        pendingReceive = recTask;
+                        // A receive still pending at the timeout is kept and awaited again by the
+                        // next loop or search.
                         await Task.WhenAny(recTask, Task.Delay(timeout));
                         if (recTask.IsCompleted)
                         {
+                            pendingReceive = null;
                             var tmp = recTask.Result;
                             // The MAC is taken from the last <...> field of the reply. A reply
                             // such as <x><AA:BB> gives AA-BB.
