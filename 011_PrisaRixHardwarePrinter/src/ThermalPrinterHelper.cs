@@ -19,8 +19,6 @@ public static class ThermalPrinterHelper
         // Column data is laid out as 8-row stripes, one byte per column in each stripe, with the
         // highest row in bit 0.
         byte[] cdata = ConvertRasterToColumnFormat(rasterImageData, width, height);
-        // Values at or below 180 count as dark; the test is done on the converted bytes.
-        byte th = 180;//阀值暂定180，不超过180 才算有色
 
         // Only the two low bytes of the width are sent, so widths above 65535 are truncated.
         byte[] btd = BitConverter.GetBytes(width);
@@ -50,13 +48,13 @@ public static class ThermalPrinterHelper
                     for (int p = 0; p < 8; p++)//p表示第几行，一列一列走,每一列8个点表示1个字节，下面算出有色像素点
                     {
                         //计算能否取到这个值
-                        int r = (k / 8 + j) * 8 * width + p * width + i;//(k / 8 + j)【某1行+列数】*(8 * width) 【每行数*(总行数/3)=第几行】 + p * width 【想要获取第二行的第一个点，肯定是width,}
+                        int r = (k / 8 + j) + ((height + 7) & ~0x07) * (i >> 3) + (i & 7) * ((height + 7) >> 3);
                         bool t = false;
                         // Indexes past the end of the data, in the last partial band, print as
                         // blank.
-                        if (r < cdata.Length)
+                        if (r < cdata.Length && (k / 8 + j) < ((height + 7) >> 3))
                         {
-                            t = cdata[r] <= th;
+                            t = ((cdata[r] >> (7 - p)) & 1) != 0;
                         }
                         b |= (byte)((t ? 1 : 0) << (7 - p));
                     }
