@@ -88,16 +88,19 @@ namespace PrisaRix.Services.Payments.AppGateway.EPay
 				intent.PutExtra("jsonPayload", jsonData);
 				Android.App.Application.Context.StartActivity(intent);
 
-				// Returns after three minutes even if SetResult never runs; the timeout result is
-				// ignored.
-				await completeWait.WaitAsync(TimeSpan.FromMinutes(3));
+				// Returns after three minutes even if SetResult never runs; a timeout is reported
+				// in the result's Error.
+				if (!await completeWait.WaitAsync(TimeSpan.FromMinutes(3)))
+				{
+					return new PaymentResult() { ProviderName = "Epay", Error = "No answer from the ePay app" };
+				}
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				return new PaymentResult() { ProviderName = "Epay", Error = ex.Message };
 			}
-			// Returned whether the wait completed, timed out or threw, so it does not indicate
-			// success.
+			// Returned only when the terminal screen signalled completion within the wait.
 			return new PaymentResult() { ProviderName = "Epay" };
 		}
 
