@@ -400,9 +400,11 @@ public class AttributeHelper
             // the string here, and we continue with the next binding.
             object? currentBindingValue = null;
 
-            // A '{' with no matching '}' makes bindingEndIndex -1, and the Substring call then
-            // throws.
+            // A '{' with no matching '}' makes bindingEndIndex -1. The loop then stops, and the
+            // rest of the text, brace included, is copied as literal text.
             var bindingEndIndex = textTemplate.IndexOf(bindingEnd, bindingStartIndex + 1);
+            if (bindingEndIndex < 0)
+                break;
             var bindingExpression = textTemplate.Substring(bindingStartIndex + 1, bindingEndIndex - bindingStartIndex - 1);
 
             object? context = bindings;
@@ -410,7 +412,7 @@ public class AttributeHelper
             // An inherited BindingContext overrides the root bindings for every placeholder. A
             // value like "List[2]" selects element 2 of bindings["List"], and a name that isn't a
             // key becomes a string context.
-            var BindingContextAttr = inheritedAttributes?.Where(x => x.Name == "BindingContext").FirstOrDefault();
+            var BindingContextAttr = inheritedAttributes?.Where(x => x.Name == "BindingContext").LastOrDefault();
 
             if (BindingContextAttr != null)
             {
@@ -463,7 +465,7 @@ public class AttributeHelper
                 var elementIndex = int.Parse(parts[1]);
                 if (containerArray != null && elementIndex < containerArray.Count)
                 {
-                    context = (IDictionary<string, object>)containerArray[elementIndex];
+                    context = containerArray[elementIndex];
                 }
                 
             }
