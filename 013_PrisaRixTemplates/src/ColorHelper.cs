@@ -29,6 +29,7 @@ internal static class ColorHelper
                 case "gold": return "#FFD700";
                 case "lightgray": return "#D3D3D3";
                 case "lime": return "#00FF00";
+                case "lavender":
                 case "levander": return "#E6E6FA";
                 case "silver": return "#C0C0C0";
                 case "maroon": return "#800000";
