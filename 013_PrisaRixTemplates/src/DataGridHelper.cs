@@ -277,11 +277,11 @@ namespace PrisaRix.Templates
             if (sortAttr != null && sortAttr.Value != null)
             {
                 // Sort syntax is a comma list of "Column [desc]", for example "Name,Age desc".
-                // Anything other than "desc" after the space sorts ascending. Entries are not
-                // trimmed, so a space after a comma yields an empty column name.
+                // Anything other than "desc" after the space sorts ascending. Entries are
+                // trimmed, so a space after a comma is ignored.
                 var sortingInfos = sortAttr.Value.Split(',').Select(x =>
                {
-                   var splitted = x.Split(' ');
+                   var splitted = x.Trim().Split(' ');
                    return new SortingInfo(splitted[0], splitted.Length < 2 || !splitted[1].Trim().Equals("desc", StringComparison.OrdinalIgnoreCase));
                }).ToArray();
                 data = SortData(data, sortingInfos);
@@ -340,17 +340,11 @@ namespace PrisaRix.Templates
 
                     if (subGridElem?.HasElements == true)
                     {
-                        // A sub-table is built only when the row itself is a collection. For any
-                        // other row the footer is skipped too, because of the continue.
-                        if (dataRow is not ICollection data2)
-                        {
-                            continue;
-                        }
-
-                        // The row collection is passed as the bindings, so Source in the Data
+                        // A sub-table is built for every row, and the footer still follows it.
+                        // The row is passed as the bindings, so Source in the Data
                         // element is resolved against it, which requires it to be a dictionary or
                         // to expose the named property.
-                        var subGridRows = GenerateDataGridElements(subGridElem, data2, inheritedAttributes, attributeHelper);
+                        var subGridRows = GenerateDataGridElements(subGridElem, dataRow, inheritedAttributes, attributeHelper);
                         var subGridRowsStackElement = new XElement("Stack", subGridRows);
                         var marginAttr = AttributeHelper.GetAttributeOrDefault("Margin", subGridElem, null, "");
 
