@@ -83,10 +83,10 @@ namespace PrisaRix.Templates
                 columnsList.Add("100*");
             }
 
-            // Fixed widths must be whole numbers here, since int.Parse uses the current culture,
-            // while the later parse allows decimals. Star columns share what remains as
+            // Fixed widths are parsed with the invariant culture and may have decimals, as in
+            // the later parse. Star columns share what remains as
             // percentages, for example width 300, "100,50*" gives 100 and 100.
-            float fixedWidth = columnsList.Where(c => !c.EndsWith('*')).Select(c => int.Parse(c)).Sum();
+            float fixedWidth = columnsList.Where(c => !c.EndsWith('*')).Select(c => float.Parse(c, CultureInfo.InvariantCulture)).Sum();
             fixedWidth *= scaleFactor;
 
             gridCellSizes.Capacity = columnsList.Count * rowsList.Count;
