@@ -127,9 +127,8 @@ namespace PrisaRix.Templates
                     lineIndex++;
                 }
                 // Width comes from the longest row written; the height counts rows. The counter
-                // was already raised before the break, so the break is undone here by clamping in
-                // effect to maxLines rows.
-                return new NSize(maxLengthWritten * CharWidth, totalLines * LineHeight);
+                // was already raised before the break, so the height is clamped to maxLines rows.
+                return new NSize(maxLengthWritten * CharWidth, Math.Min(totalLines, maxLines) * LineHeight);
             }
             else
             {
