@@ -71,7 +71,7 @@ namespace PrisaRix.Templates
                 else
                 {
                     maxNetWidth = Math.Min(parentRect.Width, maxNetWidth + size.Width); //wideness is increased by the sum
-                    maxNetHeight = Math.Min(parentRect.Height, Math.Max(maxNetHeight, size.Height));  //total block will have the max height among all
+                    maxNetHeight = parentRect.Height > 0 ? Math.Min(parentRect.Height, Math.Max(maxNetHeight, size.Height)) : Math.Max(maxNetHeight, size.Height);  //total block will have the max height among all
                     // Each child shifts the next one right and narrows the space left; the width
                     // can go negative when children overflow.
                     rectBound = new NRectangle(rectBound.Left + size.Width, rectBound.Top, rectBound.Width - size.Width, rectBound.Height);
