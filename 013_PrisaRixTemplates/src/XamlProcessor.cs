@@ -321,6 +321,7 @@ namespace PrisaRix.Templates
                 inheritedAttributes.Add(cultureAttribute);
             }
 
+            var previousCulture = CultureInfo.CurrentCulture;
             var culture = inheritedAttributes.FindLast(x => x.Name == "Culture");
             if (culture != null)
             {
@@ -401,6 +402,10 @@ namespace PrisaRix.Templates
             {
                 CultureInfo.CurrentCulture = new CultureInfo(culture.Value, false);
             }
+            else
+            {
+                CultureInfo.CurrentCulture = previousCulture;
+            }
 
             // The returned size includes the margins, so the caller advances past the margin as
             // well as the content.
@@ -408,7 +413,7 @@ namespace PrisaRix.Templates
             // During prerender each element records its layout box as "left,top,width,height" in
             // invariant culture; the paged render reads it back through GetPrerenderAreaAttribute,
             // so a comma decimal separator would break that parse.
-            if (processorParams.PreRender && element.Attribute("RenderArea") == null)
+            if (processorParams.PreRender)
             {
                 var renderAreaAttribute = element.Attribute("RenderArea");
                 var val = $"{rect.Left.ToString(CultureInfo.InvariantCulture)},{rect.Top.ToString(CultureInfo.InvariantCulture)},{size.Width.ToString(CultureInfo.InvariantCulture)},{size.Height.ToString(CultureInfo.InvariantCulture)}";
@@ -863,7 +868,7 @@ namespace PrisaRix.Templates
             {
                 return new NSize(0, 0);
             }
-            string format = AttributeHelper.ResolveTextBinding(null, textAttribute, bindings, null);
+            string format = AttributeHelper.ResolveTextBinding(null, textAttribute, bindings, inheritedAttributes);
 
             var barcodeType = AttributeHelper.GetAttributeOrDefault("Type", element, inheritedAttributes, "Code39");
             var width = AttributeHelper.GetAttributeOrDefault("Width", element, inheritedAttributes, rect.Width.ToString());
@@ -1195,7 +1200,7 @@ namespace PrisaRix.Templates
             // A Height that is not numeric gives zero height and nothing is drawn.
             if (float.TryParse(heightAttribute.Value, out var width))
             {
-                float thick = int.Parse(thickness.Value, CultureInfo.InvariantCulture);
+                float.TryParse(widthAttribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float thick);
                 if (thick == 0)
                 {
                     thick = rect.Width;
@@ -1504,7 +1509,7 @@ namespace PrisaRix.Templates
 
                 // The content is shifted by sectionHeight times page, so page 0 shows the first
                 // slice here.
-                g.Translate(0, sectionHeight * page);
+                g.Translate(0, -sectionHeight * page);
                 foreach (var c in content)
                 {
                     DrawXElement(c, g, new NRectangle(rectangle.Left, rectangle.Top, rectangle.Width, sectionHeight));
