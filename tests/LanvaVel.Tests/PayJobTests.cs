@@ -207,4 +207,23 @@ public class PayJobTests
         Assert.True(customers.IsEditing);
         Assert.Equal(2, server.State.Seed.Customers.Count);
     }
+
+    [Fact]
+    public async Task CustomerList_LoadMoreStaysWhileAFullPageComes_UntilTheLastCustomer()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        for (var i = 0; i < 250; i++)
+            server.State.Seed.Customers.Add(new Customer { id = 100 + i, lastname = $"Pelatis {i:000}", afm = $"8{i:00000000}" });
+        await LogIn(launcher, "3333").PushPageModel<CustomersPageModel>();
+        var customers = OnScreen<CustomersPageModel>(launcher);
+        Device.WaitFor(() => customers.Customers.Count == 100 && customers.IsLoadMoreVisible);
+
+        customers.LoadMoreCommand.Execute(null);
+        Device.WaitFor(() => customers.Customers.Count == 200 && !customers.IsBusy);
+        Assert.True(customers.IsLoadMoreVisible);
+        customers.LoadMoreCommand.Execute(null);
+        Device.WaitFor(() => customers.Customers.Count == 252 && !customers.IsBusy);
+        Assert.False(customers.IsLoadMoreVisible);
+    }
 }
