@@ -62,6 +62,26 @@ public class OrderJobTests
         Assert.Equal(8m * 0.9m, lines[1].telaxia);
     }
 
+    [Fact]
+    public async Task DefaultExtraTappedAgainWithAModifier_StaysOnceOnTheLineAndTicked()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        server.State.Seed.Categories.Single(c => c.Id == 1).Extras.Single(e => e.Id == 2).ChkDef = true;
+        var order = OpenOrder(launcher, LogIn(launcher, "1111"), 3, 1);
+        order.ProductSelectCommand.Execute(order.CurrentItems.First(p => p.id == 1));
+        Device.WaitFor(() => order.Extras.CurrentExtras.Count == 2);
+        var milk = order.Extras.CurrentExtras.Single(e => e.Id == 2);
+        Assert.True(milk.IsChecked);
+
+        // The default milk tapped goes on the line as "without"; tapped again with "much", it is that instead.
+        order.Extras.ExtraCommand.Execute(milk);
+        order.Extras.MuchModifierCommand.Execute(null);
+        order.Extras.ExtraCommand.Execute(milk);
+        Assert.Same(milk, Assert.Single(order.Extras.EditingItem.Extras));
+        Assert.Equal((L10n.Localize("Mutch"), true), (milk.Modif, milk.IsChecked));
+    }
+
     /// <summary>The order page for the table, its categories loaded and the category's products on show.</summary>
     static OrderPageModel OpenOrder(AndroidSystem launcher, MainPageModel main, int table, int category)
     {
