@@ -1828,12 +1828,12 @@ namespace LanvaVel.PageModels
 
             // The same price lookup as in ProductSelectCommandExecute, but no extras panel is
             // shown and SubItems are not set.
-            var priceModel = CurrentSelectedProduct.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault();
+            var priceModel = CurrentSelectedProduct.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault() ?? new ProductPriceListModel { Column = CurrentPricelistColumn };
 
             // A product not flagged ZeroPrice with a zero list price needs a price from the user.
             // The price is written into the shared price model itself, and an answer of 0 or no
-            // answer aborts. priceModel is null when there is no price for the current column, and
-            // that throws.
+            // answer aborts. With no price for the current column a new zero price model is used,
+            // so the price is asked for in the same way.
             if (!CurrentSelectedProduct.ZeroPrice && priceModel.Price == 0)
             {
                 priceModel.Price = (await RequestUserUnitPriceAsync()).GetValueOrDefault();
@@ -1869,7 +1869,7 @@ namespace LanvaVel.PageModels
 
             CurrentSelectedProduct = item;
 
-            var priceModel = CurrentSelectedProduct.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault();
+            var priceModel = CurrentSelectedProduct.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault() ?? new ProductPriceListModel { Column = CurrentPricelistColumn };
 
             if (!CurrentSelectedProduct.ZeroPrice && priceModel.Price == 0)
             {
@@ -2384,7 +2384,7 @@ namespace LanvaVel.PageModels
         {
             if (item != null)
             {
-                decimal price = item.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault().Price;
+                decimal price = item.UnitPrices.Where(x => x.Column == CurrentPricelistColumn).FirstOrDefault()?.Price ?? 0m;
                 await DisplayAlert(price.ToString("N2"), item.perig, "OK");
             }
         }
