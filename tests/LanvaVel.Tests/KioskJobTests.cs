@@ -247,4 +247,24 @@ public class KioskJobTests
         Assert.Equal("", await counter.SetOrderKitchenReadyAsync(check.OrderNo));
         Device.WaitFor(() => kitchen.Orders.Count == 0);
     }
+
+    [Fact]
+    public async Task KitchenTapsMergedIntoOneRequest_AllCountOnTheDisplay()
+    {
+        var (server, kitchen) = await OpenKitchen();
+        await using var _ = server;
+        LicencesRefused();
+        Dialogs.Answer("OK");
+        var check = server.State.Orders.Single();
+        var paper = Mapper.MapKitchenToViewModel([new KitchenLOGAR { Id = check.ID, OrderNo = check.OrderNo, Id_TRAPEZI = 3,
+            Items = [.. check.TRANS.Select(t => new KitchenTRANS { Id = t.Id, IdLOGAR = check.ID, IdAPOTH = t.idAPOTH, PERIG = t.perig, POSOT = t.posot })] }]).Single();
+        kitchen.Orders.Add(paper);
+        var item = paper.Items.Single();
+
+        // Two quick taps are sent as one request for two ready pieces.
+        kitchen.PlusReadyCommand.Execute(item);
+        kitchen.PlusReadyCommand.Execute(item);
+        Device.WaitFor(() => check.TRANS.Single().kitchenready == 2m);
+        Device.WaitFor(() => item.Ready == 2m);
+    }
 }

@@ -175,6 +175,32 @@ public class OrderJobTests
     }
 
     [Fact]
+    public async Task FailedOrderRetriedWithSuccess_LeavesTheListEmpty()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        var cappuccino = server.State.Seed.Products.Single(p => p.id == 3);
+        server.State.Seed.Products.Remove(cappuccino);
+        var order = OpenOrder(launcher, main, 3, 1);
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 3));
+        Dialogs.Answer(L10n.Localize("OK"));
+        order.SendOrderCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        Device.WaitFor(() => main.NumberFailedOrders == 1);
+
+        server.State.Seed.Products.Add(cappuccino);
+        main.btnPendingOrdersCommand.Execute(null);
+        var failed = OnScreen<FailedOrderPageModel>(launcher);
+        Device.WaitFor(() => failed.FailedOrders.Count == 1);
+        failed.isChecked = true;
+        Dialogs.Answer(L10n.Localize("OK"));
+        failed.SendOrdersCommand.Execute(null);
+        Device.WaitFor(() => !failed.IsWorking && server.State.Orders.Count == 1);
+        Assert.Empty(failed.FailedOrders);
+    }
+
+    [Fact]
     public async Task ServerDown_OneSendKeepsOneFailedOrder_AndSaysSo()
     {
         var (server, launcher) = await Start(keepsShifts: false);
