@@ -74,6 +74,24 @@ public class FoundationTests
     }
 
     [Fact]
+    public async Task FilesDownloadedAgainAfterAPurge_ProductsAreReadFromThem()
+    {
+        await using var server = await StartAppAndServer();
+        var model = App.Model;
+        model.AppSettings.ServerSetting = "127.0.0.1";
+        await model.InitProxyAsync();
+        model.Proxy.IdUser = "1";
+        await model.DownloadFilesFromServerAsync(null);
+        var storage = Service<IDataStorageService>();
+        Assert.Equal("Espresso", (await storage.GetProductByIdAsync(1)).perig);
+
+        server.State.Seed.Products.Single(p => p.id == 1).perig = "Ristretto";
+        await model.ClearAllFilesAsync();
+        await model.DownloadFilesFromServerAsync(null);
+        Assert.Equal("Ristretto", (await storage.GetProductByIdAsync(1)).perig);
+    }
+
+    [Fact]
     public async Task PriceListFollowsTheTablesFloor()
     {
         await using var server = await StartAppAndServer();

@@ -101,6 +101,24 @@ public class KioskJobTests
     }
 
     [Fact]
+    public async Task KioskProductsDefaultExtra_LeftTicked_GoesIntoTheCart()
+    {
+        var (server, launcher) = await StartIn(1, s => Task.FromResult(s.State.Seed.Categories[0].Extras[1].ChkDef = true));
+        await using var _ = server;
+        var catalogue = await OpenCatalogue(launcher, "takeout");
+        await catalogue.CategorySelectedCommand.ExecuteAsync(1);
+        await catalogue.ProductSelectCommand.ExecuteAsync(1);
+
+        var product = OnScreen<KioskProductOrderPageModel>(launcher);
+        var extras = launcher.CurrentPage.GetVisualTreeDescendants().OfType<KioskExtrasComponent>().Single();
+        Device.WaitFor(() => product.UnitPrice == 2.5m && extras.Extras != null);
+        Assert.True(extras.Extras.SelectMany(g => g).Single(e => e.Id == 2).IsChecked);
+        await product.AddToCartCommand.ExecuteAsync(null);
+        var line = Assert.Single(catalogue.KioskService.Cart.Items);
+        Assert.Equal((2, 2.8m), (Assert.Single(line.Extras).Id, line.Total));
+    }
+
+    [Fact]
     public async Task KioskWithCashOnly_SendsTheOrderWithoutAskingHowToPay()
     {
         var (server, launcher) = await StartIn(1, s => Task.FromResult(s.State.Seed.Setup[264] = s.State.Seed.Setup[264].Replace("[1, 2]", "[1]")));

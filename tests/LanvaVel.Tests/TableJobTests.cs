@@ -95,6 +95,23 @@ public class TableJobTests
     }
 
     [Fact]
+    public async Task TablesKeypadTurnedOn_TheMainPageShowsOnlyTheKeypad()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var main = LogIn(launcher, "1111");
+        App.Model.AppSettings.ShowTablesOnKeyboardSetting = true;
+        // The tables view is swapped as the main page comes back, and shown the next time it appears.
+        for (var i = 0; i < 2; i++)
+        {
+            Device.WaitFor(() => { main.TableCommand.Execute(5); return launcher.CurrentPage.BindingContext is OrderPageModel; });
+            await ((OrderPageModel)launcher.CurrentPage.BindingContext).PopPageCommand.ExecuteAsync(null);
+            Device.WaitFor(() => main.tablesView is TablesOnKeyboardView);
+        }
+        Assert.Same(main.tablesView, Assert.Single(launcher.CurrentPage.GetVisualTreeDescendants().OfType<ITablesView>()));
+    }
+
+    [Fact]
     public async Task TablesKeypad_TypedBusyTable_OpensItsLines()
     {
         var (server, launcher) = await Start(keepsShifts: false);
