@@ -399,7 +399,7 @@ namespace PrisaRix.Templates
             {
                 var sortingInfos = sortAttr.Value.Split(',').Select(x =>
                {
-                   var splitted = x.Split(' ');
+                   var splitted = x.Trim().Split(' ');
                    return new SortingInfo(splitted[0], splitted.Length < 2 || !splitted[1].Trim().Equals("desc", StringComparison.OrdinalIgnoreCase));
                }).ToArray();
 
