@@ -1,6 +1,7 @@
 using PrisaRix.Hardware.Printer;
 using PrisaRix.Templates;
 using SkiaSharp;
+using System.Globalization;
 using UglyToad.PdfPig;
 
 namespace PrisaRix.Tests;
@@ -33,6 +34,31 @@ public class TemplateTests
         Assert.Contains("Club sandwich", result);
         Assert.Contains("Discount 1.50", result);
         Assert.DoesNotContain("Paid by card", result);
+    }
+
+    [Fact]
+    public void RenderingKeepsTheCallersCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("el-GR");
+        try
+        {
+            var processor = new XamlProcessor();
+            processor.SetBindings(Bindings());
+            processor.ProcessXml(Receipt, new TextGraphics(), new NRectangle(0, 0, 300, 0), out _);
+            Assert.Equal("el-GR", CultureInfo.CurrentCulture.Name);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
+    public void CopiesABraceWithoutClosingBraceAsText()
+    {
+        var text = new TextGraphics();
+        var processor = new XamlProcessor();
+        processor.SetBindings(Bindings());
+        processor.ProcessXml("<Stack><Label Text=\"Table {Table} :-{\" /></Stack>", text, new NRectangle(0, 0, 300, 0), out _);
+        Assert.Contains("Table 7 :-{", text.ToString());
     }
 
     [Fact]
