@@ -93,8 +93,8 @@ namespace PrisaRix.Hardware.Fiscal
             body.Append(number.Length.ToString("00"));
             body.Append(number);
             var responseMessage = await SendCommandAsync(body, 2);
-            // Any response containing "ERR" counts as failure.
-            if (responseMessage.Contains("ERR"))
+            // An empty response or any response containing "ERR" counts as failure.
+            if (responseMessage.Length == 0 || responseMessage.Contains("ERR"))
                 return GetFiscalError(responseMessage);
             return FiscalError.None;
         }
@@ -137,7 +137,7 @@ namespace PrisaRix.Hardware.Fiscal
             body.Append(receipt.Customer.VatId);
 
             var responseMessage = await SendCommandAsync(body, 2);
-            if (responseMessage.Contains("ERR"))
+            if (responseMessage.Length == 0 || responseMessage.Contains("ERR"))
                 return GetFiscalError(responseMessage);
             return FiscalError.None;
         }
