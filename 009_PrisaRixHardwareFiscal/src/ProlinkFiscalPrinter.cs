@@ -132,8 +132,10 @@ public class ProlinkFiscalPrinter : Filebase
         try
          {
             // Each "*" in the path becomes a random number from 1 to 9999, so successive receipts
-            // usually land in different files; a repeat number overwrites the older file.
+            // land in different files; a name already taken by a pending file is drawn again.
             string FilePath = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            while (sPath.Contains('*') && File.Exists(FilePath))
+                FilePath = sPath.Replace("*", new Random().Next(1, 10000).ToString());
             if (File.Exists(FilePath)) File.Delete(FilePath);
             using (var fs = new FileStream(FilePath, FileMode.Create, FileAccess.Write))
             {
