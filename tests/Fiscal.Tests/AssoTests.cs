@@ -45,4 +45,20 @@ public class AssoTests
         Assert.Equal(FiscalError.PaperEnd, await printer.XReportAsync());
         Assert.Equal("x25", printer.LastCommandError);
     }
+
+    [Fact]
+    public async Task StepByStepReceipts_SendOnlyTheirOwnLines()
+    {
+        await using var peer = new AssoPrinterPeer("s3cret", ssdpPort: 0);
+        using var printer = new ASSOFiscalPrinter(IPAddress.Loopback) { ServicePassword = "s3cret" };
+        await printer.OpenAsync();
+        foreach (var item in Sample.Receipt().Items)
+        {
+            await printer.SendReceiptItemAsync(item);
+            await printer.SendPaymentAsync(new ReceiptPayment { Amount = item.UnitPrice * item.Qnt });
+            Assert.Equal(FiscalError.None, await printer.EndReceiptAsync());
+        }
+        Assert.Equal(2, peer.Receipts.Count);
+        Assert.Equal(2, peer.Receipts[1]["F"].AsArray().Count);
+    }
 }

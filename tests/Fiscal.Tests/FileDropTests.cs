@@ -32,4 +32,25 @@ public class FileDropTests
             Directory.Delete(peer.Folder, true);
         }
     }
+
+    [Theory]
+    [InlineData("IpCash"), InlineData("Prolink")]
+    public async Task AmountsOfAThousandOrMore_HaveNoGroupSeparator(string type)
+    {
+        var encoding = Encoding.UTF8;
+        var peer = new FileDropPrinterPeer(Path.Combine(Path.GetTempPath(), "fiscal-" + Guid.NewGuid()), encoding);
+        var path = Path.Combine(peer.Folder, "job_*.txt");
+        IFiscalPrinter printer = type == "IpCash" ? new IpCashFiscalPrinter(path, encoding) : new ProlinkFiscalPrinter(path, encoding);
+        var receipt = Sample.Receipt();
+        receipt.Items[0].UnitPrice = 1234.50m;
+        try
+        {
+            Assert.Equal(FiscalError.None, await printer.SendReceiptAsync(receipt));
+            Assert.Contains("1234.50", Assert.Single(peer.Collect()));
+        }
+        finally
+        {
+            Directory.Delete(peer.Folder, true);
+        }
+    }
 }
