@@ -87,4 +87,15 @@ public class MicrelecFamilyTests
         Assert.Equal(("ΦΑΓΗΤΟ", VatCategory.B, 13m, 500m), (departments[0].Descr, departments[0].VatCategory, departments[0].VatPercent, departments[0].MaxPrice));
         Assert.Equal(24m, departments[1].VatPercent);
     }
+
+    [Fact]
+    public async Task BlankHeaderLine_KeepsTheLinesAfterItInPlace()
+    {
+        using var peer = new MicrelecPrinterPeer();
+        using var printer = Create("Micrelec", peer);
+        await printer.OpenAsync();
+
+        Assert.True(await printer.WriteFiscalHeadersAsync(new[] { new FiscalHeaderLine { Text = "" }, new FiscalHeaderLine { Text = "ΑΘΗΝΑ" } }));
+        Assert.Equal("ΑΘΗΝΑ", (await printer.ReadFiscalHeadersAsync()).ElementAt(1).Text);
+    }
 }
