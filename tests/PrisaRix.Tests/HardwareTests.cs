@@ -47,6 +47,23 @@ public class HardwareTests
     }
 
     [Fact]
+    public async Task CustomPrinterAnswersASecondSearch()
+    {
+        using var printer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15000));
+        using var discovery = new CustomPrinterDiscovery { BroadcastAddress = "127.0.0.1" };
+        Assert.Empty(await discovery.SearchAsync(300)); // the printer leaves the first query unanswered
+        await printer.ReceiveAsync();
+        var answer = Task.Run(async () =>
+        {
+            var query = await printer.ReceiveAsync();
+            await printer.SendAsync(Encoding.ASCII.GetBytes("<CE><STSMOQ><00:11:62:AB:CD:EF>"), query.RemoteEndPoint);
+        });
+
+        Assert.Single(await discovery.SearchAsync(1000));
+        await answer;
+    }
+
+    [Fact]
     public async Task SsdpKeepsDeviceReplies()
     {
         using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -61,6 +78,16 @@ public class HardwareTests
         await ssdp.StartDiscoveryAsync(500);
         await answer;
         Assert.Contains(ssdp.Results, r => r.Contains("location: http://127.0.0.1/cgi/device.xml"));
+    }
+
+    [Fact]
+    public async Task SsdpStopsRightAfterStart()
+    {
+        using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var ssdp = new SSDP { SearchTarget = (IPEndPoint)device.Client.LocalEndPoint };
+
+        await ssdp.StartDiscoveryAsync();
+        await ssdp.StopAsync().WaitAsync(TimeSpan.FromSeconds(5));
     }
 
     [Fact]
@@ -85,6 +112,21 @@ public class HardwareTests
         Assert.All(pinged, ip => Assert.StartsWith("127.0.0.", ip));
         using var accepted = await listener.AcceptTcpClientAsync();
         listener.Stop();
+        File.Delete(arpTable);
+    }
+
+    [Fact]
+    public async Task NoCommunicatorWhenThePrinterRefuses()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var arpTable = Path.GetTempFileName();
+        File.WriteAllText(arpTable, "IP address       HW type     Flags       HW address            Mask     Device\n127.0.0.1        0x1         0x2         00:11:62:ab:cd:ef     *        lo\n");
+        var arp = new ArpHelper(new AndroidARPHandler { ArpTablePath = arpTable }) { PingSweepAddresses = [IPAddress.Loopback] };
+
+        Assert.Null(await arp.CreateTCPCommunicatorAsync("00-11-62-AB-CD-EF", port, 2000));
         File.Delete(arpTable);
     }
 }
