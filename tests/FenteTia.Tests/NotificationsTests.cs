@@ -103,6 +103,25 @@ public class NotificationsTests
         }
     }
 
+    [Fact]
+    public async Task DisposeDoesNotConnectAgain()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new FenleViaNotifications { Port = ((IPEndPoint)listener.LocalEndpoint).Port };
+        try
+        {
+            Assert.True(await client.Start("127.0.0.1", 7, null, [NotifyTypes.NewMessage]));
+            using var peer = await listener.AcceptTcpClientAsync();
+            client.Dispose();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => listener.AcceptTcpClientAsync(new CancellationTokenSource(2000).Token).AsTask());
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
     static T Take<T>(BlockingCollection<T> items)
     {
         Assert.True(items.TryTake(out var item, 5000), "nothing received");
