@@ -1,7 +1,7 @@
 // Stand-in for a Sam4s fiscal printer on its TCP port, speaking the packet protocol of
 // PrisaRix.Hardware.Fiscal.Sam4sFiscalPrinter: ENQ (05) is answered with a 6-byte status
 // (ACK, printer state '0' or '1' = paper end, fiscal state '0', 3-digit packet counter); a packet
-// is STX, fields each followed by 0x0F, the checksum (byte sum of the fields mod 100), ETX. An
+// is STX, fields each followed by 0x0F, the checksum (byte sum of the fields mod 100, two digits), ETX. An
 // item packet (0x20 'D' dept qty price total) is checked and answered with STX 0x20 0x0F
 // error(2 hex digits) 0x0F printer-state 0x0F checksum ETX.
 using System.Globalization;
@@ -36,7 +36,7 @@ public class Sam4sPrinterPeer : TcpPeer
 
         int last = Array.LastIndexOf(packet, SEP);
         string checksum = Encoding.ASCII.GetString(packet, last + 1, packet.Length - last - 1);
-        int error = checksum == (packet.Take(last + 1).Sum(x => x) % 100).ToString("##") ? Execute(Split(packet, last)) : 0x04;
+        int error = checksum == (packet.Take(last + 1).Sum(x => x) % 100).ToString("00") ? Execute(Split(packet, last)) : 0x04;
         return Answer(packet[0], error);
     }
 
