@@ -87,13 +87,8 @@ public class MicrelecPrinterPeer : TcpPeer
         return ((sum & 0xFF) % 100).ToString("D2");
     }
 
-    /// <summary>Amounts arrive as "1.234.50": the last '.' is the decimal point, earlier ones group digits.</summary>
-    private static decimal Num(string s)
-    {
-        int i = s.LastIndexOf('.');
-        if (i < 0) return decimal.Parse(s, CultureInfo.InvariantCulture);
-        return decimal.Parse(s[..i].Replace(".", "") + "." + s[(i + 1)..], CultureInfo.InvariantCulture);
-    }
+    /// <summary>Amounts arrive as "1234.50", with '.' as the decimal point and no group separator.</summary>
+    private static decimal Num(string s) => decimal.Parse(s, CultureInfo.InvariantCulture);
 
     private static string Amount(decimal d) => d.ToString("0.00", CultureInfo.InvariantCulture);
 

@@ -89,6 +89,19 @@ public class MicrelecFamilyTests
     }
 
     [Fact]
+    public async Task AmountOfAThousandOrMore_IsSentWithoutGroupSeparator()
+    {
+        using var peer = new MicrelecPrinterPeer();
+        using var printer = Create("Micrelec", peer);
+        Assert.True(await printer.OpenAsync());
+        var receipt = Sample.Receipt();
+        receipt.Items[0].UnitPrice = 1234.50m;
+
+        await printer.SendReceiptAsync(receipt);
+        Assert.Contains(peer.Received, r => r.Contains("1234.50"));
+    }
+
+    [Fact]
     public async Task BlankHeaderLine_KeepsTheLinesAfterItInPlace()
     {
         using var peer = new MicrelecPrinterPeer();
