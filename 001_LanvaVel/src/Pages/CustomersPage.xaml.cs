@@ -15,7 +15,7 @@ namespace LanvaVel.Pages
     {
         CollectionView lstCustomers;
 
-        // Both orientations show the same customer row (CustomersPage.2).
+        // Both orientations show the same customer row (CustomersPage.CustomerItemTemplate).
         private object LoadPortraitCustomersTemplate() => CreateCustomerItem();
 
         private object LoadLandscapeCustomersTemplate() => CreateCustomerItem();

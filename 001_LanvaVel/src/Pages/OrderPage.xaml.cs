@@ -29,7 +29,7 @@ public partial class OrderPage : ContentPage
     public OrderPage()
     {
         InitializeComponent();
-        // The layout and bar templates are built in code (OrderPage.2/.6/.8/.10/.12); they must be
+        // The layout and bar templates are built in code (the OrderPage.*Template.xaml.cs pieces); they must be
         // in the page's Resources before the first OnSizeAllocated picks one by key.
         Resources["VerticalNavBarTemplate"] = new ControlTemplate(LoadDataTemplate);
         Resources["ExtrasWithLastItem"] = new ControlTemplate(LoadEditingItemTemplate);

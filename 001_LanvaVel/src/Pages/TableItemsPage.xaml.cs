@@ -23,8 +23,8 @@ public partial class TableItemsPage : ContentPage
     }
 
     /// <summary>
-    /// Landscape gets the layout with the option buttons down both sides (TableItemsPage.5),
-    /// portrait the one with a button row under the list (TableItemsPage.4).
+    /// Landscape gets the layout with the option buttons down both sides (TableItemsPage.LandscapeLayout),
+    /// portrait the one with a button row under the list (TableItemsPage.PortraitLayout).
     /// </summary>
     protected override void OnSizeAllocated(double width, double height)
     {
