@@ -5,7 +5,7 @@ using Microsoft.Maui.Controls;
 namespace LanvaVel.Pages {
 
     public partial class ExtrasView : ContentView {
-        private sealed partial class hw {
+        private sealed partial class ExtraItemTemplate {
             internal object[] parentValues;
 
             internal object LoadDataTemplate() {

@@ -55,7 +55,7 @@ public partial class ExtrasView : ContentView
         BackgroundColor = Colors.LightGray;
         Resources.Add(converters);
 
-        var extraView2Template = new DataTemplate(new hw { parentValues = new object[] { this } }.LoadDataTemplate);
+        var extraView2Template = new DataTemplate(new ExtraItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
         Resources.Add("ExtraView2", extraView2Template);
 
         // Rows

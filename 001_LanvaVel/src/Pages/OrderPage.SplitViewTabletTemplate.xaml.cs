@@ -9,7 +9,7 @@ namespace LanvaVel.Pages;
 
 public partial class OrderPage : ContentPage
 {
-    private sealed partial class ij
+    private sealed partial class SplitViewTabletTemplate
     {
         /// <summary>
         /// Builds a fresh layout on every call, so each use of the template gets its own control

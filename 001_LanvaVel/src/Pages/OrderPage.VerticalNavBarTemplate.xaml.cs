@@ -13,7 +13,7 @@ public partial class OrderPage : ContentPage
     /// Builds the side button column as one Grid of six equal star rows (rows 0 to 5), one button
     /// per row, all in column 0.
     /// </summary>
-    private object LoadDataTemplate()
+    private object LoadVerticalNavBarTemplate()
     {
 		var grid = new Grid();
 		// The grid takes its BindingContext from the templated parent, so every binding below

@@ -31,10 +31,10 @@ public partial class OrderPage : ContentPage
         InitializeComponent();
         // The layout and bar templates are built in code (the OrderPage.*Template.xaml.cs pieces); they must be
         // in the page's Resources before the first OnSizeAllocated picks one by key.
-        Resources["VerticalNavBarTemplate"] = new ControlTemplate(LoadDataTemplate);
+        Resources["VerticalNavBarTemplate"] = new ControlTemplate(LoadVerticalNavBarTemplate);
         Resources["ExtrasWithLastItem"] = new ControlTemplate(LoadEditingItemTemplate);
         Resources["OneViewTemplate"] = new ControlTemplate(BuildOrderLayout);
-        Resources["SplitViewTabletTemplate"] = new ControlTemplate(new ij().LoadDataTemplate);
+        Resources["SplitViewTabletTemplate"] = new ControlTemplate(new SplitViewTabletTemplate().LoadDataTemplate);
         Resources["SplitViewTemplate"] = CreateOrderContentTemplate();
         // The setting is read only once, when the page is built, so later changes to it do not
         // affect this page.

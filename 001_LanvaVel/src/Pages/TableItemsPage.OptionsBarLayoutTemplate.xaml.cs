@@ -9,7 +9,7 @@ namespace LanvaVel.Pages;
 
 public partial class TableItemsPage : ContentPage
 {
-	private sealed partial class jv
+	private sealed partial class OptionsBarLayoutTemplate
 	{
 		internal object[] parentValues;
 

@@ -13,12 +13,12 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 
 		internal object LoadDataTemplate()
 		{
-			var button = new Microsoft.Maui.Controls.Button();
-			var titleLabel = new LanvaVel.CustomControls.TitleLabel();
-			var titleLabel_1 = new LanvaVel.CustomControls.TitleLabel();
-			var titleLabel_2 = new LanvaVel.CustomControls.TitleLabel();
-			var titleLabel_3 = new LanvaVel.CustomControls.TitleLabel();
-			var button_1 = new Microsoft.Maui.Controls.Button();
+			var selectAllButton = new Microsoft.Maui.Controls.Button();
+			var tableLabel = new LanvaVel.CustomControls.TitleLabel();
+			var totalLabel = new LanvaVel.CustomControls.TitleLabel();
+			var remainingLabel = new LanvaVel.CustomControls.TitleLabel();
+			var selectedTotalLabel = new LanvaVel.CustomControls.TitleLabel();
+			var pareaFilterButton = new Microsoft.Maui.Controls.Button();
 			var stackLayout = new Microsoft.Maui.Controls.StackLayout();
 
 			stackLayout.SetValue(Microsoft.Maui.Controls.StackLayout.OrientationProperty, Microsoft.Maui.Controls.StackOrientation.Horizontal);
@@ -29,59 +29,59 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 			// The checkbox glyph comes from a converter over AreAllSelected, so the text depends
 			// on the FontAwesome family set below to render as an icon. If FindResource returns
 			// null, the cast still succeeds and the binding runs without a converter.
-			button.SetBinding(Microsoft.Maui.Controls.Button.TextProperty, new Binding("AreAllSelected", converter: (IValueConverter)FindResource("AreAllSelectedCheckBox")));
-			button.SetValue(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, Microsoft.Maui.Graphics.Colors.Transparent);
-			button.SetValue(Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 48.0);
-			button.SetValue(Microsoft.Maui.Controls.Button.PaddingProperty, new Microsoft.Maui.Thickness(0));
-			button.SetValue(Microsoft.Maui.Controls.Button.FontSizeProperty, 22.0);
-			button.SetValue(Microsoft.Maui.Controls.Button.FontFamilyProperty, "FontAwesome");
-			button.SetBinding(Microsoft.Maui.Controls.Button.CommandProperty, new Binding("SelectAllCommand"));
-			button.SetBinding(Microsoft.Maui.Controls.Button.TextColorProperty, new Binding("AreAllSelected", converter: (IValueConverter)FindResource("bool2ColorConverter")));
+			selectAllButton.SetBinding(Microsoft.Maui.Controls.Button.TextProperty, new Binding("AreAllSelected", converter: (IValueConverter)FindResource("AreAllSelectedCheckBox")));
+			selectAllButton.SetValue(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, Microsoft.Maui.Graphics.Colors.Transparent);
+			selectAllButton.SetValue(Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 48.0);
+			selectAllButton.SetValue(Microsoft.Maui.Controls.Button.PaddingProperty, new Microsoft.Maui.Thickness(0));
+			selectAllButton.SetValue(Microsoft.Maui.Controls.Button.FontSizeProperty, 22.0);
+			selectAllButton.SetValue(Microsoft.Maui.Controls.Button.FontFamilyProperty, "FontAwesome");
+			selectAllButton.SetBinding(Microsoft.Maui.Controls.Button.CommandProperty, new Binding("SelectAllCommand"));
+			selectAllButton.SetBinding(Microsoft.Maui.Controls.Button.TextColorProperty, new Binding("AreAllSelected", converter: (IValueConverter)FindResource("bool2ColorConverter")));
 
-			titleLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableCaption"));
+			tableLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableCaption"));
 			// Each label lays out its title and value according to orientation, so portrait and
 			// landscape can stack them differently; the same converter is repeated on all four
 			// labels.
-			titleLabel.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
-			titleLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("TableName"));
-			titleLabel.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
-			titleLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextFontSizeProperty, new Binding("TableNameFontSize"));
+			tableLabel.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
+			tableLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("TableName"));
+			tableLabel.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
+			tableLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextFontSizeProperty, new Binding("TableNameFontSize"));
 
-			titleLabel_1.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableOrderState_Total"));
-			titleLabel_1.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
-			titleLabel_1.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
+			totalLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableOrderState_Total"));
+			totalLabel.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
+			totalLabel.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
 			// "{0:C}" formats with the current culture's currency, e.g. 12.5 shows as "€12.50"
 			// under a euro culture, so the symbol and separators follow device settings.
-			titleLabel_1.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("TotalSum", stringFormat: "{0:C}"));
+			totalLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("TotalSum", stringFormat: "{0:C}"));
 
-			titleLabel_2.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("Remaining"));
+			remainingLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("Remaining"));
 			// Remaining uses a fixed resource color instead of the light/dark theme pair the other
 			// labels use, so it stays red in both themes.
-			titleLabel_2.SetValue(LanvaVel.CustomControls.TitleLabel.TextColorProperty, FindResource("MaterialRed"));
-			titleLabel_2.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
-			titleLabel_2.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("RemainingSum", stringFormat: "{0:C}"));
+			remainingLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TextColorProperty, FindResource("MaterialRed"));
+			remainingLabel.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
+			remainingLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("RemainingSum", stringFormat: "{0:C}"));
 
-			titleLabel_3.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableOrderState_Choice"));
-			titleLabel_3.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
-			titleLabel_3.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
-			titleLabel_3.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("SelectedTotalSum", stringFormat: "{0:C}"));
+			selectedTotalLabel.SetValue(LanvaVel.CustomControls.TitleLabel.TitleProperty, Translate("TableOrderState_Choice"));
+			selectedTotalLabel.SetAppThemeColor(LanvaVel.CustomControls.TitleLabel.TextColorProperty, Colors.Black, Color.FromArgb("#d9d9d9"));
+			selectedTotalLabel.SetBinding(Microsoft.Maui.Controls.StackLayout.OrientationProperty, new Binding("PortraitOrientation", converter: (IValueConverter)FindResource("IsPortrait2Orientation")));
+			selectedTotalLabel.SetBinding(LanvaVel.CustomControls.TitleLabel.TextProperty, new Binding("SelectedTotalSum", stringFormat: "{0:C}"));
 
-			button_1.SetBinding(Microsoft.Maui.Controls.Button.TextProperty, new Binding("PareaFilterText"));
-			button_1.SetValue(Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 60.0);
-			button_1.SetValue(Microsoft.Maui.Controls.Button.FontSizeProperty, 12.0);
-			button_1.SetValue(Microsoft.Maui.Controls.Button.PaddingProperty, new Microsoft.Maui.Thickness(1));
+			pareaFilterButton.SetBinding(Microsoft.Maui.Controls.Button.TextProperty, new Binding("PareaFilterText"));
+			pareaFilterButton.SetValue(Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 60.0);
+			pareaFilterButton.SetValue(Microsoft.Maui.Controls.Button.FontSizeProperty, 12.0);
+			pareaFilterButton.SetValue(Microsoft.Maui.Controls.Button.PaddingProperty, new Microsoft.Maui.Thickness(1));
 			// The area filter button is only visible when HasParees is true, so it takes no width
 			// in the row otherwise.
-			button_1.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, new Binding("HasParees"));
-			button_1.SetBinding(Microsoft.Maui.Controls.Button.CommandProperty, new Binding("btnPAREAFilterCommand"));
+			pareaFilterButton.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, new Binding("HasParees"));
+			pareaFilterButton.SetBinding(Microsoft.Maui.Controls.Button.CommandProperty, new Binding("btnPAREAFilterCommand"));
 
 			// The order of these Add calls is the left-to-right order of the header row.
-			stackLayout.Children.Add(button);
-			stackLayout.Children.Add(titleLabel);
-			stackLayout.Children.Add(titleLabel_1);
-			stackLayout.Children.Add(titleLabel_2);
-			stackLayout.Children.Add(titleLabel_3);
-			stackLayout.Children.Add(button_1);
+			stackLayout.Children.Add(selectAllButton);
+			stackLayout.Children.Add(tableLabel);
+			stackLayout.Children.Add(totalLabel);
+			stackLayout.Children.Add(remainingLabel);
+			stackLayout.Children.Add(selectedTotalLabel);
+			stackLayout.Children.Add(pareaFilterButton);
 			return stackLayout;
 		}
 
