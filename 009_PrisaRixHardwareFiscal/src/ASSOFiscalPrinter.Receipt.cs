@@ -126,8 +126,8 @@ namespace PrisaRix.Hardware.Fiscal
                 {
                     multi = (int)multi + 1;
                 }
-                int woth = (int)multi * 22;
-                sb.Append(x.Text.PadRight(woth, ' '));
+                int width = (int)multi * 22;
+                sb.Append(x.Text.PadRight(width, ' '));
             }
 
             
@@ -148,8 +148,8 @@ namespace PrisaRix.Hardware.Fiscal
                 {
                     multi = (int)multi + 1;
                 }
-                int woth = (int)multi * 22;
-                sb.Append(x.Text.PadRight(woth, ' '));
+                int width = (int)multi * 22;
+                sb.Append(x.Text.PadRight(width, ' '));
             }
 
             assoReceip.Add(new C() { cm = sb.ToString() });
@@ -179,7 +179,7 @@ namespace PrisaRix.Hardware.Fiscal
         public async Task<FiscalError> EndReceiptAsync()
         {
             // assoReceip is cleared after a successful send, so the next item starts a new receipt.
-            FiscalError result = await SendFisclCommand(assoReceip);
+            FiscalError result = await SendFiscalCommand(assoReceip);
             if (result == FiscalError.None)
             {
                 assoReceip = null;
@@ -187,7 +187,7 @@ namespace PrisaRix.Hardware.Fiscal
             return result;
         }
 
-        private async Task<FiscalError> SendFisclCommand(AssoReceipt assoReceip)
+        private async Task<FiscalError> SendFiscalCommand(AssoReceipt assoReceip)
         {
             // A null response (HTTP failure) is reported as an unknown error; unlike
             // SendReceiptAsync, nothing here is caught.
