@@ -310,14 +310,14 @@ namespace FenteTia.Proxy
 
                 // The body is serialized fully into memory and then gzipped. Content-Encoding:
                 // gzip tells the server to inflate it before parsing the JSON.
-                byte[] sv = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data, serialzerOptions);
+                byte[] jsonBytes = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data, serialzerOptions);
                 var stream = new MemoryStream();
                 // leaveOpen is true so that disposing the gzip stream flushes the compressed
                 // trailer without closing the MemoryStream. The MemoryStream must stay open for
                 // StreamContent to read it.
                 using (var gzip = new GZipStream(stream, CompressionMode.Compress, true))
                 {
-                    gzip.Write(sv, 0, sv.Length);
+                    gzip.Write(jsonBytes, 0, jsonBytes.Length);
                 }
 
                 // Rewinds the stream so StreamContent sends it from the start rather than from the
@@ -372,11 +372,11 @@ namespace FenteTia.Proxy
                 else
                 {
 
-                    byte[] sv = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data, serialzerOptions);
+                    byte[] jsonBytes = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data, serialzerOptions);
                     var stream = new MemoryStream();
                     using (var gzip = new GZipStream(stream, CompressionMode.Compress, true))
                     {
-                        gzip.Write(sv, 0, sv.Length);
+                        gzip.Write(jsonBytes, 0, jsonBytes.Length);
                     }
 
                     stream.Position = 0;

@@ -176,11 +176,11 @@ namespace FenteTia.Proxy
                     {
                         // A new gzip stream is built on each pass, because the previous content
                         // may already have been consumed by the first send.
-                        byte[] sv = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data);
+                        byte[] jsonBytes = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data);
                         var stream = new MemoryStream();
                         using (var gzip = new GZipStream(stream, CompressionMode.Compress, true))
                         {
-                            gzip.Write(sv, 0, sv.Length);
+                            gzip.Write(jsonBytes, 0, jsonBytes.Length);
                         }
 
                         stream.Position = 0;
@@ -261,11 +261,11 @@ namespace FenteTia.Proxy
                     }
                     else
                     {
-                        byte[] sv = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data);
+                        byte[] jsonBytes = System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(data);
                         var stream = new MemoryStream();
                         using (var gzip = new GZipStream(stream, CompressionMode.Compress, true))
                         {
-                            gzip.Write(sv, 0, sv.Length);
+                            gzip.Write(jsonBytes, 0, jsonBytes.Length);
                         }
 
                         stream.Position = 0;

@@ -348,8 +348,8 @@ namespace PrisaRix.Hardware.Fiscal
                 {
                     multi = (int)multi + 1;
                 }
-                int woth = (int)multi * 22;
-                sb.Append(x.Text.PadRight(woth, ' '));
+                int width = (int)multi * 22;
+                sb.Append(x.Text.PadRight(width, ' '));
             }
             
             asso.Add(new C() { cm = sb.ToString()});

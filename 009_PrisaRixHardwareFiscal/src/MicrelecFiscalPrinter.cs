@@ -716,14 +716,14 @@ ERR -140 Invalid key for services’ activation or already activated ";
                 requestFrame.Data.Fields.Add(new FrameDataField((int)receiptItem.Department));
                 requestFrame.Data.Fields.Add(new FrameDataField(receiptItem.VatPercent, 2));
 
-                var repl = await communicationManager.SendRequestAsync(requestFrame, this.Timeout);
+                var reply = await communicationManager.SendRequestAsync(requestFrame, this.Timeout);
                 // The item discount is sent only after the device accepts the item. The discount's
                 // own result does not affect the value returned.
-                if (repl?.ReplyCodeOK == true && receiptItem.DiscountAmount > 0)
+                if (reply?.ReplyCodeOK == true && receiptItem.DiscountAmount > 0)
                 {
                     await SendDiscountItemAsync(receiptItem.DiscountAmount, receiptItem.DiscountDescr);
                 }
-                return repl?.ReplyCodeOK == true ? FiscalError.None : FiscalError.UnknownError;
+                return reply?.ReplyCodeOK == true ? FiscalError.None : FiscalError.UnknownError;
             }
             catch (Exception)
             {

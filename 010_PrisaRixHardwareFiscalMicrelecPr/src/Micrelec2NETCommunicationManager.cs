@@ -294,10 +294,10 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                     int cs = fr.Data.Fields.Sum(x=>x.SumAllBytes());
                     cs+= fr.Data.Fields.Count * 47;
                     //Keep last byte
-                    string csbytes = cs.ToString("X");
-                    cs = int.Parse(csbytes.Substring(csbytes.Length - 2), System.Globalization.NumberStyles.HexNumber);
-                    var csBytes2 = System.Text.Encoding.ASCII.GetBytes((cs % 100).ToString("D2"));
-                    await stream.WriteAsync(csBytes2, 0, 2);
+                    string csHex = cs.ToString("X");
+                    cs = int.Parse(csHex.Substring(csHex.Length - 2), System.Globalization.NumberStyles.HexNumber);
+                    var checksumDigits = System.Text.Encoding.ASCII.GetBytes((cs % 100).ToString("D2"));
+                    await stream.WriteAsync(checksumDigits, 0, 2);
                
                     if (RequireSTX_ETX) stream.WriteByte(3);
                     var ByteToSend = mem.ToArray();

@@ -21,7 +21,7 @@ public static class ThermalPrinterHelper
         byte[] cdata = ConvertRasterToColumnFormat(rasterImageData, width, height);
 
         // Only the two low bytes of the width are sent, so widths above 65535 are truncated.
-        byte[] btd = BitConverter.GetBytes(width);
+        byte[] widthBytes = BitConverter.GetBytes(width);
         //首先设置行距为24
         bw.Write(Convert.ToByte(27));
         // BinaryWriter writes a char as one byte in its encoding, so '3' goes out as 0x33 and
@@ -36,8 +36,8 @@ public static class ThermalPrinterHelper
             bw.Write(Convert.ToByte(27));
             bw.Write('*');
             bw.Write(Convert.ToByte(33));
-            bw.Write(btd[0]);//宽度的低字节
-            bw.Write(btd[1]);//宽度的高字节
+            bw.Write(widthBytes[0]);//宽度的低字节
+            bw.Write(widthBytes[1]);//宽度的高字节
             // Each column sends 3 bytes of 8 vertical dots each: 24 dots, with the top dot in the
             // high bit.
             for (int i = 0; i < width; i++)

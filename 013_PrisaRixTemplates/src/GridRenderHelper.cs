@@ -111,26 +111,26 @@ namespace PrisaRix.Templates
                 {
                     for (int rowNum = 0; rowNum <= rowsList.Count - 1; rowNum++)
                     {
-                        float gridCellWixth2;
+                        float gridCellHeight;
                         if (rowsList[rowNum].EndsWith('*'))
                         {
-                            gridCellWixth2 = elemHeight * (float.Parse(rowsList[rowNum].Substring(0, rowsList[rowNum].Length - 1), CultureInfo.InvariantCulture) / 100);
+                            gridCellHeight = elemHeight * (float.Parse(rowsList[rowNum].Substring(0, rowsList[rowNum].Length - 1), CultureInfo.InvariantCulture) / 100);
                         }
                         else if (rowsList[rowNum] == "Auto")
                         {
                             // Auto rows take the full element height, not the height of their
                             // content.
-                            gridCellWixth2 = elemHeight;
+                            gridCellHeight = elemHeight;
                         }
                         else
                         {
-                            gridCellWixth2 = float.Parse(rowsList[rowNum], CultureInfo.InvariantCulture);
+                            gridCellHeight = float.Parse(rowsList[rowNum], CultureInfo.InvariantCulture);
 
                             // A fixed row is capped at the element height only when that height is
                             // known.
-                            if (elemHeight > 0 && gridCellWixth2 > elemHeight)
+                            if (elemHeight > 0 && gridCellHeight > elemHeight)
                             {
-                                gridCellWixth2 = elemHeight;
+                                gridCellHeight = elemHeight;
                             }
                         }
 
@@ -138,10 +138,10 @@ namespace PrisaRix.Templates
                         {
                             Column = columnNum,
                             Row = rowNum,
-                            Rect = new NRectangle(left, top, gridCellWidth, gridCellWixth2),
+                            Rect = new NRectangle(left, top, gridCellWidth, gridCellHeight),
                             Margin = margin
                         });
-                        top += gridCellWixth2;
+                        top += gridCellHeight;
                     }
                 }
                 else

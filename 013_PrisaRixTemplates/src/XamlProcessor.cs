@@ -1198,12 +1198,12 @@ namespace PrisaRix.Templates
 
 
             // A Height that is not numeric gives zero height and nothing is drawn.
-            if (float.TryParse(heightAttribute.Value, out var width))
+            if (float.TryParse(heightAttribute.Value, out var height))
             {
-                float.TryParse(widthAttribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float thick);
-                if (thick == 0)
+                float.TryParse(widthAttribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float width);
+                if (width == 0)
                 {
-                    thick = rect.Width;
+                    width = rect.Width;
                 }
                 if (float.TryParse(thickness.Value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var border))
                 {
@@ -1213,10 +1213,10 @@ namespace PrisaRix.Templates
                         backg = ColorHelper.ToHexColor(background.Value);
                     }
 
-                    g.DrawRectangle(new NRectangle(rect.Left, rect.Top, thick, width), BlackColor, border, backg, true);
+                    g.DrawRectangle(new NRectangle(rect.Left, rect.Top, width, height), BlackColor, border, backg, true);
                 }
                 // The box always reports the full available width and its Height.
-                return new NSize() { Width = rect.Width, Height = width };
+                return new NSize() { Width = rect.Width, Height = height };
             }
             else
             {

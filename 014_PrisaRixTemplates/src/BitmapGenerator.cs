@@ -70,9 +70,9 @@ namespace PrisaRix.Templates
                 {
                     using (var measureBitmap = new SKBitmap(width, 1, false))
                     using (var measureCanvas = new SKCanvas(measureBitmap))
-                    using (var grph = new SKNGraphics(measureCanvas) { ScaleFactor = ScaleFactor })
+                    using (var graphics = new SKNGraphics(measureCanvas) { ScaleFactor = ScaleFactor })
                     {
-                        height = processor.ProcessXml(root, grph, new NRectangle(0, 0, width, float.MaxValue).Srink(PageMargin), processorParams).Height;
+                        height = processor.ProcessXml(root, graphics, new NRectangle(0, 0, width, float.MaxValue).Srink(PageMargin), processorParams).Height;
                     }
                     // As PDFGenerator measures a page: room below the last baseline for descenders.
                     if (height > 0)
@@ -83,10 +83,10 @@ namespace PrisaRix.Templates
 
                 var bitmap = new SKBitmap(width, (int)Math.Ceiling(height), false);
                 using (var canvas = new SKCanvas(bitmap))
-                using (var grph = new SKNGraphics(canvas) { ScaleFactor = ScaleFactor, ClearColor = backgroundColor })
+                using (var graphics = new SKNGraphics(canvas) { ScaleFactor = ScaleFactor, ClearColor = backgroundColor })
                 {
-                    processor.ProcessXml(root, grph, new NRectangle(0, 0, width, height).Srink(PageMargin), processorParams);
-                    grph.Flush();
+                    processor.ProcessXml(root, graphics, new NRectangle(0, 0, width, height).Srink(PageMargin), processorParams);
+                    graphics.Flush();
                 }
                 LastError = processor.LastError;
                 return bitmap;

@@ -47,29 +47,29 @@ namespace FenteTia.Ordering
             var cartAmmout = cartProducts.Sum(x => x.UnitPrice * x.Qnt);
             var cartPoints = SumCartPoints(cartProducts);
 
-            foreach (Bonus bns in AvailableBonus)
+            foreach (Bonus bonus in AvailableBonus)
             {
                 //Za kathe bonus
-                if (await IsBonusApplicable(cartProducts, bns, cartAmmout, cartPoints))
+                if (await IsBonusApplicable(cartProducts, bonus, cartAmmout, cartPoints))
                 {
-                    if (bns.OfferType == OfferTypes.Percent) //Option 1 , Percentage discount
+                    if (bonus.OfferType == OfferTypes.Percent) //Option 1 , Percentage discount
                     {
                         foreach (var x in cartProducts)
                         {
                             // Example: 10% on a line of 3 at 4.00 gives a discount of 1.20.
                             if (x.DiscountAmount == 0 && x.AppliedBonusId <= 0) //Has not discounts yet
                             {
-                                x.DiscountAmount = (bns.OfferPercent / 100m) * (x.UnitPrice * x.Qnt);
-                                x.AppliedBonusId = bns.Id;
+                                x.DiscountAmount = (bonus.OfferPercent / 100m) * (x.UnitPrice * x.Qnt);
+                                x.AppliedBonusId = bonus.Id;
                             }
                         }
                     }
-                    else if (bns.OfferType == OfferTypes.APOTHGift) //Option 2 Giftlist
-                        await ApplyProductGiftBonus(cartProducts, bns);
-                    else if (bns.OfferType == OfferTypes.FixPrice) //Option 3 Fix Price
-                        await ApplyFixedPriceBonus(cartProducts, bns);
-                    else if (bns.OfferType == OfferTypes.ChangeUnitPrice) //Option 4 , Change unit price
-                        await ApplyChangePriceBonus(cartProducts, bns);
+                    else if (bonus.OfferType == OfferTypes.APOTHGift) //Option 2 Giftlist
+                        await ApplyProductGiftBonus(cartProducts, bonus);
+                    else if (bonus.OfferType == OfferTypes.FixPrice) //Option 3 Fix Price
+                        await ApplyFixedPriceBonus(cartProducts, bonus);
+                    else if (bonus.OfferType == OfferTypes.ChangeUnitPrice) //Option 4 , Change unit price
+                        await ApplyChangePriceBonus(cartProducts, bonus);
                 }
             }
         }
@@ -215,10 +215,10 @@ namespace FenteTia.Ordering
             var sumaxia = cartProducts.Sum(x => x.UnitPrice * x.Qnt);
             var sumPoints = SumCartPoints(cartProducts);
 
-            foreach (var bns in AvailableBonus)
+            foreach (var bonus in AvailableBonus)
             {
-                if (await IsBonusApplicable(cartProducts, bns, sumaxia, sumPoints))
-                    results.Add(bns);
+                if (await IsBonusApplicable(cartProducts, bonus, sumaxia, sumPoints))
+                    results.Add(bonus);
             }
 
             return results;

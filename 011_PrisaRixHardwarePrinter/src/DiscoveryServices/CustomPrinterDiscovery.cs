@@ -79,10 +79,10 @@ namespace PrisaRix.Hardware.Printer.DiscoveryServices
             }, cancel.Token);
 
             //发送
-            var bydes = Encoding.ASCII.GetBytes("<CE><STSMOQ><0000>");
+            var bytes = Encoding.ASCII.GetBytes("<CE><STSMOQ><0000>");
             // Sent as a broadcast to every host on the local network; the same printer can be
             // listed twice if it replies twice.
-            udpClient.Send(bydes, bydes.Length, BroadcastAddress, SEND_PORT);
+            udpClient.Send(bytes, bytes.Length, BroadcastAddress, SEND_PORT);
             await receiveTask;
             return results;
         }
