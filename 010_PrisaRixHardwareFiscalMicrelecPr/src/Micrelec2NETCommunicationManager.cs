@@ -185,7 +185,7 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                 // Stale input is discarded first, so an old byte cannot be mistaken for the ACK
                 // (6).
                 await comm.DiscardInBufferAsync();
-                var WriteSuccess = await comm.WriteAsync(new byte[] { 5 }, 0, 1);
+                var WriteSuccess = await comm.WriteAsync(new byte[] { OrderTerminal2FiscalMicrelecElectronics.MessageExchangeControlCodes.ENQ }, 0, 1);
                 if (WriteSuccess)
                 {
                     await comm.FlushAsync();
@@ -299,7 +299,7 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                     var checksumDigits = System.Text.Encoding.ASCII.GetBytes((cs % 100).ToString("D2"));
                     await stream.WriteAsync(checksumDigits, 0, 2);
                
-                    if (RequireSTX_ETX) stream.WriteByte(3);
+                    if (RequireSTX_ETX) stream.WriteByte(OrderTerminal2FiscalMicrelecElectronics.MessageExchangeControlCodes.EXTENDED_END);
                     var ByteToSend = mem.ToArray();
                     await comm.WriteAsync(ByteToSend, 0, ByteToSend.Length);
 

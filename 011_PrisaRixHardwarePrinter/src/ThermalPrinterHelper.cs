@@ -23,7 +23,7 @@ public static class ThermalPrinterHelper
         // Only the two low bytes of the width are sent, so widths above 65535 are truncated.
         byte[] widthBytes = BitConverter.GetBytes(width);
         //首先设置行距为24
-        bw.Write(Convert.ToByte(27));
+        bw.Write(ESCPOSPrinterConfig.ESC);
         // BinaryWriter writes a char as one byte in its encoding, so '3' goes out as 0x33 and
         // builds ESC 3 24.
         bw.Write('3');
@@ -33,7 +33,7 @@ public static class ThermalPrinterHelper
         // setting line spacing to 24 keeps the bands touching.
         for (int k = 0; k < height; k += 24)//因为图片宽度是8的倍数，每3个字节表示8个列点(高度值)*8行，那么3个字节就能表示8*8列*8行，所以高度24个像素点一行，
         {
-            bw.Write(Convert.ToByte(27));
+            bw.Write(ESCPOSPrinterConfig.ESC);
             bw.Write('*');
             bw.Write(Convert.ToByte(33));
             bw.Write(widthBytes[0]);//宽度的低字节
@@ -67,7 +67,7 @@ public static class ThermalPrinterHelper
         }
 
         //把行距重置为30
-        bw.Write(Convert.ToByte(27));
+        bw.Write(ESCPOSPrinterConfig.ESC);
         // Line spacing is reset to 30, so any earlier spacing is lost.
         bw.Write('3');
         bw.Write(Convert.ToByte(30));
