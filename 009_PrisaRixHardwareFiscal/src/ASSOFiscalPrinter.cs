@@ -342,7 +342,7 @@ namespace PrisaRix.Hardware.Fiscal
                 // Each footer is padded to a whole multiple of 22 characters so it starts on a new
                 // printed line; for example, 30 characters pad to 44 and 22 stay at 22. An empty
                 // text adds nothing.
-                double multi = (double)x.Text.Length / (double)22;
+                double multi = (double)x.Text.Length / 22;
                 
                 if(multi != (int)multi)
                 {

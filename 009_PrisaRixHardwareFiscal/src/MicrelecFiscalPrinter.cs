@@ -521,27 +521,27 @@ ERR -140 Invalid key for services’ activation or already activated ";
                     // style first....
                     if (line.DH == false && line.DW == false && line.Bold == false)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)0));
+                        requestFrame.Data.Fields.Add(new FrameDataField(0));
                     }
                     else if (line.DH == true && line.DW == false)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)1));
+                        requestFrame.Data.Fields.Add(new FrameDataField(1));
                     }
                     else if (line.DH == false && line.DW == true)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)2));
+                        requestFrame.Data.Fields.Add(new FrameDataField(2));
                     }
                     else if (line.DH == true && line.DW == true)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)3));
+                        requestFrame.Data.Fields.Add(new FrameDataField(3));
                     }
                     else if (line.Bold == true)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)4));
+                        requestFrame.Data.Fields.Add(new FrameDataField(4));
                     }
                     else
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)0));
+                        requestFrame.Data.Fields.Add(new FrameDataField(0));
                     }
 
                     // then text
@@ -550,22 +550,22 @@ ERR -140 Invalid key for services’ activation or already activated ";
                     // then aligment
                     if (line.Aligment == FiscalHeaderLineAligment.Center)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)0));
+                        requestFrame.Data.Fields.Add(new FrameDataField(0));
 
                     }
                     else if (line.Aligment == FiscalHeaderLineAligment.Left)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)1));
+                        requestFrame.Data.Fields.Add(new FrameDataField(1));
 
                     }
                     else if (line.Aligment == FiscalHeaderLineAligment.Rigth)
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)2));
+                        requestFrame.Data.Fields.Add(new FrameDataField(2));
 
                     }
                     else
                     {
-                        requestFrame.Data.Fields.Add(new FrameDataField((int)0));
+                        requestFrame.Data.Fields.Add(new FrameDataField(0));
 
                     }
                 }

@@ -283,10 +283,9 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                 Logger?.LogEvent(fr.Data.ToString(), LogType.Protocol, LogDirection.Info);
                 using (var mem = new MemoryStream(fr.Data.GetDataLength() + 2))
                 {
-                    Stream stream = mem;
 
-                    if(RequireSTX_ETX) stream.WriteByte(2);
-                    await fr.Data.WriteToStreamAsync(stream);
+                    if(RequireSTX_ETX) mem.WriteByte(2);
+                    await fr.Data.WriteToStreamAsync(mem);
                     // The checksum covers the data plus one '/' per field, but not STX or ETX.
                     // Only the lowest byte of the hex sum is kept; it is then taken modulo 100 and
                     // sent as two ASCII digits. For a sum of 0x1F3 (499), 0xF3 is 243, which is
@@ -297,9 +296,9 @@ namespace PrisaRix.Hardware.Fiscal.MicrelecProtocol;
                     string csHex = cs.ToString("X");
                     cs = int.Parse(csHex.Substring(csHex.Length - 2), System.Globalization.NumberStyles.HexNumber);
                     var checksumDigits = System.Text.Encoding.ASCII.GetBytes((cs % 100).ToString("D2"));
-                    await stream.WriteAsync(checksumDigits, 0, 2);
+                    await mem.WriteAsync(checksumDigits, 0, 2);
                
-                    if (RequireSTX_ETX) stream.WriteByte(OrderTerminal2FiscalMicrelecElectronics.MessageExchangeControlCodes.EXTENDED_END);
+                    if (RequireSTX_ETX) mem.WriteByte(OrderTerminal2FiscalMicrelecElectronics.MessageExchangeControlCodes.EXTENDED_END);
                     var ByteToSend = mem.ToArray();
                     await comm.WriteAsync(ByteToSend, 0, ByteToSend.Length);
 

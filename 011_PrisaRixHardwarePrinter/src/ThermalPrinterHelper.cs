@@ -170,7 +170,7 @@ public static class ThermalPrinterHelper
         /// Command listing.
         /// LF -- Print and Line Feed       0Ahex
         /// </summary>
-        public static byte[] FEED_LINE = { (byte)0x0A};
+        public static byte[] FEED_LINE = { 0x0A};
         /// <summary>
         /// This command allows the printer’s Font A to be selected.  ESC ! - 9x12, ESC M - 12x24, ESC P - 8x12
         /// Command listing.
@@ -190,7 +190,7 @@ public static class ThermalPrinterHelper
         /// n – specifying characters number for the bar code: Command format 2 =>> Data   ----->>>>>   0 – variable length       
         /// d – specifying characters in the bar code: Code39   =>>   48 ‘0’   ...   57 ‘9’,  65 ‘A’   ...   90 ‘Z’  
         /// </summary>
-        public static byte[] PRINT_BAR_CODE_1 = { (byte)0x1d,(byte)0x6b,(byte)0x02};
+        public static byte[] PRINT_BAR_CODE_1 = { 0x1d,0x6b,0x02};
         /// <summary>
         /// Control character used for bar code printing.
         /// </summary>

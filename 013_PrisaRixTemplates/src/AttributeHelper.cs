@@ -515,7 +515,7 @@ public class AttributeHelper
             }
             else if(currentBindingValue?.GetType() == typeof(bool))
             {
-                ret.Append((string)currentBindingValue.ToString());
+                ret.Append(currentBindingValue.ToString());
             }            
             else if (currentBindingValue is IFormattable formattable)
             {

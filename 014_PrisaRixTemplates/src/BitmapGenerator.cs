@@ -275,7 +275,7 @@ namespace PrisaRix.Templates
             else if (imageScaling == ImageScaling.ToScale)
             {
                 // Calculate the scale factor
-                float scale = Math.Min((float)rectangle.Width / img.Width, (float)rectangle.Height / img.Height);
+                float scale = Math.Min(rectangle.Width / img.Width, rectangle.Height / img.Height);
                 float offsetX = (rectangle.Width - (scale * img.Width)) / 2;
                 float offsetY = (rectangle.Height - (scale * img.Height)) / 2;
 
@@ -369,7 +369,7 @@ namespace PrisaRix.Templates
 
             // The font size is multiplied by ScaleFactor, so the returned sizes are in scaled
             // units.
-            using (var paint = new SKPaint(new SKFont(typeface, (float)(font.Size * ScaleFactor), 1.0f, 0.0f)))
+            using (var paint = new SKPaint(new SKFont(typeface, font.Size * ScaleFactor, 1.0f, 0.0f)))
             {
                 paint.IsAntialias = UseAntialising;
                 paint.Color = SKColor.Parse(color);
@@ -389,7 +389,7 @@ namespace PrisaRix.Templates
         {
 
 
-            using (var paint = new SKPaint(new SKFont(SKTypeface.Default, (float)(font.Size * ScaleFactor), 1.0f, 0.0f)))
+            using (var paint = new SKPaint(new SKFont(SKTypeface.Default, font.Size * ScaleFactor, 1.0f, 0.0f)))
             {
                 paint.Color = SKColor.Parse(color);
                 paint.FakeBoldText = font.Bold;

@@ -306,8 +306,7 @@ namespace FenteTia.Storage
         /// </summary>
         public Task<string[]> GetAllKeysStartsWithAsync(string startsWithkey)
         {
-            var a = GetAllKeysStartsWithAsync("", startsWithkey);
-            return a;
+            return GetAllKeysStartsWithAsync("", startsWithkey);
         }
 
         /// <summary>
