@@ -72,7 +72,7 @@ public class CloudPrintHelper
 
             try
             {
-                var reply = await ((FenleViaProxy)App.Model.Proxy).GetPendingPrintsAsync();
+                var reply = await App.Model.Proxy.GetPendingPrintsAsync();
                 if (reply?.PrintJobs?.Length > 0)
                 {
                     // Counts jobs as received before printing, so a job the user aborts still

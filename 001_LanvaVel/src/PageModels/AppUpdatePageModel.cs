@@ -32,8 +32,7 @@ public partial class AppUpdatePageModel : FreshBasePageModel
                 return;
             }
 
-            var updatesProxy = (FenleViaProxy)App.Model.Proxy;
-            var last = await updatesProxy.GetStatusAsync();
+            var last = await App.Model.Proxy.GetStatusAsync();
             LastUpdate = last.MobileXVersion;
             if ((Version.TryParse(LastUpdate, out var lastVersion) &&
                  lastVersion > Microsoft.Maui.ApplicationModel.AppInfo.Version))
@@ -65,7 +64,7 @@ public partial class AppUpdatePageModel : FreshBasePageModel
     {
         State = "Downloading";
         TotalDownloadedBytes = 0;
-        UpdateSize = await ((FenleViaProxy)App.Model.Proxy).GetLastMobileXAndroidUpdateSizeAsync();
+        UpdateSize = await App.Model.Proxy.GetLastMobileXAndroidUpdateSizeAsync();
         if (UpdateSize > 0)
         {
             string file = appUpdateService.GetDownloadFolder();
@@ -85,7 +84,7 @@ public partial class AppUpdatePageModel : FreshBasePageModel
                     byte[] buff;
                     do
                     {
-                        buff = await ((FenleViaProxy)App.Model.Proxy).GetLastMobileXAndroidUpdateAsync(seed, limit);
+                        buff = await App.Model.Proxy.GetLastMobileXAndroidUpdateAsync(seed, limit);
                     } while (buff == null && ++retry < 2);
 
                     if (buff == null)
@@ -106,7 +105,7 @@ public partial class AppUpdatePageModel : FreshBasePageModel
 
             try
             {
-                await ((FenleViaProxy)App.Model.Proxy).ReleaseHardwareAsync(App.Model.HardwareId);
+                await App.Model.Proxy.ReleaseHardwareAsync(App.Model.HardwareId);
             }
             catch (Exception e)
             { /* ignore */ }

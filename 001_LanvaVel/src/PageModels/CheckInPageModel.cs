@@ -200,7 +200,7 @@ namespace LanvaVel.PageModels
                         // The session id is always -1 here.
                         int sessionid = -1;
 
-                        KReply repl = await ((FenleViaProxy)App.Model.Proxy).CheckinUserAsync(sessionid, UserPass, AdminPass, amnt);
+                        KReply repl = await App.Model.Proxy.CheckinUserAsync(sessionid, UserPass, AdminPass, amnt);
                         // Print jobs carried by the reply are handled before success is checked,
                         // so they run whether or not the reply is OK.
                         await CloudPrintHelper.HandleKReply(repl);

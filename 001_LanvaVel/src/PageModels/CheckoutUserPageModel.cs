@@ -94,7 +94,7 @@ namespace LanvaVel.PageModels
         {
             base.ViewIsAppearing();
             Task.Run(async () => {
-                var res = await ((FenleViaProxy)App.Model.Proxy).GetSetupAsync(new int[] { 174 });
+                var res = await App.Model.Proxy.GetSetupAsync(new int[] { 174 });
                 // int.Parse throws on text that is not a number, and that exception is lost inside
                 // the Task.Run task.
                 CheckInMode = (CheckInModes)int.Parse(res[0]);
@@ -121,7 +121,7 @@ namespace LanvaVel.PageModels
                         return;
                 }
 
-                KReply repl = await ((FenleViaProxy)App.Model.Proxy).CheckOutAsync(Password, Amount, AdminPassword, true);
+                KReply repl = await App.Model.Proxy.CheckOutAsync(Password, Amount, AdminPassword, true);
                 // Reply code 300 asks the user whether to override. The first call passes true and
                 // the repeat call passes false.
                 var shouldOverride = repl?.ReplyCode == 300;
@@ -134,7 +134,7 @@ namespace LanvaVel.PageModels
 
                 if (shouldOverride)
                 {
-                    repl = await ((FenleViaProxy)App.Model.Proxy).CheckOutAsync(Password, Amount, AdminPassword, false);
+                    repl = await App.Model.Proxy.CheckOutAsync(Password, Amount, AdminPassword, false);
                 }
                 await CloudPrintHelper.HandleKReply(repl);
 
@@ -169,7 +169,7 @@ namespace LanvaVel.PageModels
             {
                 // The expected cash is fetched for the entered password. Any failure leaves Amount
                 // unchanged.
-                Amount = await ((FenleViaProxy)App.Model.Proxy).GetUserCheckoutCash2Async(Password);
+                Amount = await App.Model.Proxy.GetUserCheckoutCash2Async(Password);
             }
             catch (Exception ex)
             {
@@ -181,13 +181,13 @@ namespace LanvaVel.PageModels
         {
             try
             {
-                var printDeps = await ((FenleViaProxy)App.Model.Proxy).GetTMHMATAAsync();
+                var printDeps = await App.Model.Proxy.GetTMHMATAAsync();
                 // Picking Cancel, or dismissing the sheet, gives a null result, which ends here.
                 var selectedPrintDepName = await DisplayActionSheet("Print Report", "Cancel", null, printDeps.Select(x => x.perig).ToArray());
                 if (selectedPrintDepName == null) return;
                 var selectedDep = printDeps.FirstOrDefault(x => x.perig == selectedPrintDepName);
                 if (selectedDep == null) return;
-                var reportData2 = await ((FenleViaProxy)App.Model.Proxy).GetReportAsync(SelectedPrint.X_FULL_REPORT_BY_CHECKIN, false, true, selectedDep.ID, null, Password);
+                var reportData2 = await App.Model.Proxy.GetReportAsync(SelectedPrint.X_FULL_REPORT_BY_CHECKIN, false, true, selectedDep.ID, null, Password);
 
                 if (reportData2?.reply != null)
                 {

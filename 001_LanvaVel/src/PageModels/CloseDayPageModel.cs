@@ -259,7 +259,7 @@ namespace LanvaVel.PageModels
                         Random rnd = new Random();
                         int reqId = rnd.Next();
                         var startWhen = DateTime.Now;
-                        await ((FenleViaProxy)App.Model.Proxy).CloseDayAsync(DateTime.Now, reqId);
+                        await App.Model.Proxy.CloseDayAsync(DateTime.Now, reqId);
 
                         // The first poll waits at least two seconds after the close request.
                         await Task.Delay(2000);//a minimum amount.
@@ -269,7 +269,7 @@ namespace LanvaVel.PageModels
                         // pass. A null reply is polled again at once, with no delay.
                         do
                         {
-                            repl = await ((FenleViaProxy)App.Model.Proxy).GetCommandStateAsync(reqId);
+                            repl = await App.Model.Proxy.GetCommandStateAsync(reqId);
                             if (repl is not null)
                             {
                                 if (repl.Ready)
@@ -379,7 +379,7 @@ namespace LanvaVel.PageModels
                         // The X-day report is sent the id of the chosen department as its single extra
                         // argument.
                         var extra = new[] { selectedDep.ID.ToString() };
-                        var txt = await ((FenleViaProxy)App.Model.Proxy).ExecuteExtraCommandAsync("printxday", extra);
+                        var txt = await App.Model.Proxy.ExecuteExtraCommandAsync("printxday", extra);
                         TextReport = txt;
                         State = TEXTREPORT_STATE;
                     }
@@ -453,7 +453,7 @@ namespace LanvaVel.PageModels
                     {
                         IsBusy = true;
 
-                        var repl0 = await ((FenleViaProxy)App.Model.Proxy).GetReportAsync(reportType, false, is_checkinbj, iTmhma, departure_list.ToArray(), extra);
+                        var repl0 = await App.Model.Proxy.GetReportAsync(reportType, false, is_checkinbj, iTmhma, departure_list.ToArray(), extra);
                         var escapedSs = repl0.reply?.ToString();
                         // If the reply is null, FromBase64String throws, and the inner catch
                         // leaves the view state unchanged.
@@ -487,7 +487,7 @@ namespace LanvaVel.PageModels
             // list is kept for the life of the page model.
             if (departmentsCache == null || departmentsCache.Length == 0)
             {
-                departmentsCache = await ((FenleViaProxy)App.Model.Proxy).GetTMHMATAAsync();
+                departmentsCache = await App.Model.Proxy.GetTMHMATAAsync();
             }
         }
     }

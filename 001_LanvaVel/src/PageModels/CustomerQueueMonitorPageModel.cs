@@ -99,15 +99,15 @@ namespace LanvaVel.PageModels
             App.Model.Notifications.FenleViaNotificationReceived += Notifications_FenleViaNotificationReceived;
             
             // The setup 260 request is sent twice and only the second result is read.
-            await ((FenleViaProxy)App.Model.Proxy).GetSetupAsync(new int[1] { 260 });
-            var data = await ((FenleViaProxy)App.Model.Proxy).GetSetupAsync(new int[1] { 260 });
+            await App.Model.Proxy.GetSetupAsync(new int[1] { 260 });
+            var data = await App.Model.Proxy.GetSetupAsync(new int[1] { 260 });
             var settings = JsonSerializer.Deserialize<CustomerQueueMonitorSettings>(data[0]);
 
             // Each carousel entry comes in as a bare name and is rewritten in place to the
             // server's "images/" URL, for example "a.jpg" becomes BaseUrl + "images/a.jpg".
             for (int i = 0; i < settings.CarouselImages.Length; i++)
             {
-                settings.CarouselImages[i] = settings.CarouselImages[i].Insert(0, ((FenleViaProxy)App.Model.Proxy).api.BaseUrl + "images/");
+                settings.CarouselImages[i] = settings.CarouselImages[i].Insert(0, App.Model.Proxy.api.BaseUrl + "images/");
             }
 
             BackgroundImages = settings.CarouselImages;

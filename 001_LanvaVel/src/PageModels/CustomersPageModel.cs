@@ -151,7 +151,7 @@ namespace LanvaVel.PageModels
 		{
 			try
 			{
-				var fetchedCustomers = await ((FenleViaProxy)App.Model.Proxy).GetAllPelatsAsync(offset, limit, Filter);
+				var fetchedCustomers = await App.Model.Proxy.GetAllPelatsAsync(offset, limit, Filter);
 
 				int fetchedCount = 0;
 				if (fetchedCustomers is not null)
@@ -275,7 +275,7 @@ namespace LanvaVel.PageModels
 						return;
 					}
 
-					var result = await ((FenleViaProxy)App.Model.Proxy).SaveNewPelatAsync(SelectedCustomer);
+					var result = await App.Model.Proxy.SaveNewPelatAsync(SelectedCustomer);
 
 					// A reply starting with "$" is shown as a message. Otherwise it is treated as
 					// the new id; a non-numeric reply leaves the form open with no notice.
@@ -288,7 +288,7 @@ namespace LanvaVel.PageModels
 						if (int.TryParse(result, out int id))
 						{
 							SelectedCustomer.id = id;
-							var newData = await ((FenleViaProxy)App.Model.Proxy).GetCustomerByIdAsync(id);
+							var newData = await App.Model.Proxy.GetCustomerByIdAsync(id);
 
 
 							// These fields are copied onto the existing object rather than
@@ -340,7 +340,7 @@ namespace LanvaVel.PageModels
 					try
 					{
 
-						Customer cusinfo = await ((FenleViaProxy)App.Model.Proxy).SearchCustomerOnLineAsync(SelectedCustomer.afm);
+						Customer cusinfo = await App.Model.Proxy.SearchCustomerOnLineAsync(SelectedCustomer.afm);
 
 						// The looked-up customer replaces the selection only when it carries a
 						// non-empty tax ID. Otherwise the typed entry is kept.

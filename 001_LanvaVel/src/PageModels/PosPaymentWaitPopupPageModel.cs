@@ -86,7 +86,7 @@ public partial class PosPaymentWaitPopupPageModel : ObservableObject
             // Throws TaskCanceledException if cancelled during the delay, so the Cancel call at
             // the end is then skipped.
             await Task.Delay(1300, cancelPosPayment.Token);
-            status = await ((FenleViaProxy)App.Model.Proxy).GetReceiptStatus(queuedId);
+            status = await App.Model.Proxy.GetReceiptStatus(queuedId);
 
             if (status != null)
                 PosPaymentStatus = status?.ToString() ?? string.Empty;
@@ -120,7 +120,7 @@ public partial class PosPaymentWaitPopupPageModel : ObservableObject
                 break;
 
             await Task.Delay(1300, cancelPosPayment.Token);
-            status = await ((FenleViaProxy)App.Model.Proxy).GetReceiptStatus(queuedId);
+            status = await App.Model.Proxy.GetReceiptStatus(queuedId);
 
             if (status != null)
             {
@@ -129,7 +129,7 @@ public partial class PosPaymentWaitPopupPageModel : ObservableObject
                 // wait, even when Pending is reported on several later polls.
                 if (status == ReceiptIssueStatus.Pending && !paymentCompleted)
                 {
-                    ProviderSignatureDto providerSignature = await ((FenleViaProxy)App.Model.Proxy).GetReceiptPaymentStatusAsync(queuedId);
+                    ProviderSignatureDto providerSignature = await App.Model.Proxy.GetReceiptPaymentStatusAsync(queuedId);
                     PaymentRequest paymentRequest = new PaymentRequest()
                     {
                         Amount = providerSignature.PayableAmount,
@@ -156,7 +156,7 @@ public partial class PosPaymentWaitPopupPageModel : ObservableObject
                     var cardPaymentInfo = Mapper.MapCardPaymentInfo(paymentResult);
                     // The payment result is sent to the server before Success is checked, so
                     // failed attempts are recorded too.
-                    await ((FenleViaProxy)App.Model.Proxy).SetReceiptPaymentAsync(queuedId, cardPaymentInfo);
+                    await App.Model.Proxy.SetReceiptPaymentAsync(queuedId, cardPaymentInfo);
 
                     //if for some reason, payment failed, exit loop
                     if (!paymentResult.Success)

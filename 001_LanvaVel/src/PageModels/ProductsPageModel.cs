@@ -30,7 +30,7 @@ namespace LanvaVel.PageModels
         {
             if (Products == null)
             {
-                var products = await ((FenleViaProxy)App.Model.Proxy).GetProductsAsync(10);
+                var products = await App.Model.Proxy.GetProductsAsync(10);
                 Products = new List<ProductModel>(products);
             }
         }

@@ -74,7 +74,7 @@ public partial class TogoOrderPageModel : OrderPageModel
             // The stock signature is taken before the call so a change made while handling the
             // reply can be detected.
             var stockSignatureBeforeSend = RuntimeSettings.OrderRuntimeSettings.StockRemainingSignature;
-            var repl = await ((FenleViaProxy)App.Model.Proxy!).FastRetailAsync(true, parag.ToArray(), tags.ToArray(), extraField);
+            var repl = await App.Model.Proxy!.FastRetailAsync(true, parag.ToArray(), tags.ToArray(), extraField);
             // The reply is handed to cloud printing before it is checked, so printing runs for
             // failed replies too.
             await CloudPrintHelper.HandleKReply(repl);

@@ -133,7 +133,7 @@ public partial class TogoPageModel : FreshBasePageModel
 
     private async Task ShowPayments(int logarId)
     {
-        IEnumerable<InvoiceItemVM> items = (await ((FenleViaProxy)App.Model.Proxy!).GetKATAST_TRAPAsync(logarId, ProgramType.FastRetail))
+        IEnumerable<InvoiceItemVM> items = (await App.Model.Proxy!.GetKATAST_TRAPAsync(logarId, ProgramType.FastRetail))
             .Select(x => new InvoiceItemVM()
             {
                 ProductId = x.idAPOTH,

@@ -49,7 +49,7 @@ namespace LanvaVel.Services
             var priceLists = await dataStorageService.GetPricelistsAsync();
             if (!priceLists.Any())
             {
-                priceLists = await ((FenleViaProxy)App.Model.Proxy).GetAllTimokatAsync();
+                priceLists = await App.Model.Proxy.GetAllTimokatAsync();
                 await dataStorageService.SavePricelistsAsync(priceLists);
             }
             if (priceLists != null && priceLists.Any())

@@ -33,13 +33,13 @@ namespace LanvaVel.Services
         private async Task FetchAsync()
         {
             productsStock = [];
-            var priceLists = await ((FenleViaProxy)App.Model.Proxy).GetITEMS_APOTHEMA();
+            var priceLists = await App.Model.Proxy.GetITEMS_APOTHEMA();
             if (priceLists == null)
             {
                 priceLists = await dataStorageService.GetProductsStockAsync();
                 if (priceLists == null)
                 {
-                    priceLists = await ((FenleViaProxy)App.Model.Proxy).GetITEMS_APOTHEMA();
+                    priceLists = await App.Model.Proxy.GetITEMS_APOTHEMA();
                 }
             }
             if (productsStock == null)

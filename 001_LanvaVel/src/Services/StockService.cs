@@ -39,7 +39,7 @@ namespace LanvaVel.Services
             var priceLists = await dataStorageService.GetPricelistsAsync();
             if (!priceLists.Any())
             {
-                priceLists = await ((FenleViaProxy)App.Model.Proxy).GetAllTimokatAsync();
+                priceLists = await App.Model.Proxy.GetAllTimokatAsync();
                 await dataStorageService.SavePricelistsAsync(priceLists);
             }
             await DownloadCurrentStockAsync();
@@ -55,7 +55,7 @@ namespace LanvaVel.Services
         }
         private async Task DownloadCurrentStockAsync()
         {
-            byte[] prices = await ((FenleViaProxy)App.Model.Proxy).GetITEMS_APOTHEMA();
+            byte[] prices = await App.Model.Proxy.GetITEMS_APOTHEMA();
             // A single-byte response of 36 leaves the previous stock untouched.
             if (prices.Length == 1 && prices[0] == 36) // "error code", origin no permission/record to read proc  being "$*"
                 return;

@@ -58,7 +58,7 @@ public partial class KioskWelcomePageModel : FreshBasePageModel
         await DownloadFiles();
 
         // Setting 264 is read as JSON and deserialized into the kiosk settings.
-        var settings = await ((FenleViaProxy)App.Model.Proxy).GetSetupAsync([264]);
+        var settings = await App.Model.Proxy.GetSetupAsync([264]);
 
         try
         {
@@ -72,7 +72,7 @@ public partial class KioskWelcomePageModel : FreshBasePageModel
                 if (string.IsNullOrWhiteSpace(App.Model.KioskSettings.ColorHex))
                     App.Model.KioskSettings.ColorHex = "#FF0000";
 
-                var paymentMethods = await ((FenleViaProxy)App.Model.Proxy).GetCreditCardsAsync();
+                var paymentMethods = await App.Model.Proxy.GetCreditCardsAsync();
                 // Only card types listed in the kiosk settings are offered; with no list, no
                 // payment method is offered at all.
                 if (App.Model.KioskSettings.PaymentMethods?.Any() == true)
