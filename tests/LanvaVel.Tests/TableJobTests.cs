@@ -79,7 +79,7 @@ public class TableJobTests
         await using var _ = server;
         var main = LogIn(launcher, "1111");
         Device.WaitFor(() => main.CurrentFlat?.Id == 1 && main.tablesView.GetCurrentFlat() == 1);
-        Assert.IsType<pTablesGraphics>(main.tablesView);
+        Assert.IsType<TablesGraphicsView>(main.tablesView);
 
         // Nothing on this device asks: the notifications hub pushes each change to the table's view model.
         await OtherWaiterOrders(server, 3, (1, 1, 2.5m, 0));

@@ -209,7 +209,7 @@ namespace LanvaVel.PageModels
             BackgroundColor = App.Model.BackgroundColor;
 
             if (!App.Model.AppSettings.ShowTablesOnKeyboardSetting)
-                this.tablesView = new pTablesGraphics(dataStorageService);
+                this.tablesView = new TablesGraphicsView(dataStorageService);
             else
                 this.tablesView = new TablesOnKeyboardView();
 
@@ -258,9 +258,9 @@ namespace LanvaVel.PageModels
                 }
                 else
                 {
-                    if (tablesView.GetType() != typeof(pTablesGraphics))
+                    if (tablesView.GetType() != typeof(TablesGraphicsView))
                     {
-                        tablesView = new pTablesGraphics(dataStorageService);
+                        tablesView = new TablesGraphicsView(dataStorageService);
                         tablesView.TableCommand = TableCommand;
                     }
                 }
@@ -309,7 +309,7 @@ namespace LanvaVel.PageModels
                 {
                     // Only the graphical map subscribes to live table updates. The keypad view is
                     // refreshed from the server on each appearance.
-                    if(tablesView is pTablesGraphics)
+                    if(tablesView is TablesGraphicsView)
                         App.Model.Notifications.FenleViaNotificationReceived += Notifications_FenleViaNotificationReceived;
                 }
             }
@@ -335,7 +335,7 @@ namespace LanvaVel.PageModels
         {
             if (App.Model.Notifications != null)
             {
-                if (tablesView is pTablesGraphics)
+                if (tablesView is TablesGraphicsView)
                     App.Model.Notifications.FenleViaNotificationReceived -= Notifications_FenleViaNotificationReceived;
             };
 
@@ -362,7 +362,7 @@ namespace LanvaVel.PageModels
                             // The byte is cast straight to enumFREE without a range check, so the
                             // server must send only defined state values.
                             table.State = (enumFREE)tableAvail;
-                            (tablesView as pTablesGraphics)?.SetTablesColor(tableID);
+                            (tablesView as TablesGraphicsView)?.SetTablesColor(tableID);
                         }
                     }
                 }

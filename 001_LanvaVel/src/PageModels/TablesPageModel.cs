@@ -47,7 +47,7 @@ namespace LanvaVel.PageModels
             // takes effect only for a newly created page model.
             if (!App.Model.AppSettings.ShowTablesOnKeyboardSetting)
             {
-                tablesView = new Views.pTablesGraphics(dataStorageService);
+                tablesView = new Views.TablesGraphicsView(dataStorageService);
             }
             else
             {

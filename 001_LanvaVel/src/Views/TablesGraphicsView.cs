@@ -6,7 +6,7 @@ using LanvaVel.Services;
 
 namespace LanvaVel.Views;
 
-public partial class pTablesGraphics : ContentView, ITablesView, IDrawable
+public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
 {
     private const int TABLESGRID_COLUMNS = 6;
     /// <summary>
@@ -39,7 +39,7 @@ public partial class pTablesGraphics : ContentView, ITablesView, IDrawable
     private double lastWidth;
     private double lastHeight;
 
-    public pTablesGraphics(IDataStorageService dataStorageService)
+    public TablesGraphicsView(IDataStorageService dataStorageService)
     {
         TablesAsGrid = App.Model.AppSettings.TablesAsGridSetting;
         var mainGrid = new Grid();
