@@ -13,13 +13,13 @@ internal partial class KioskOrderPageModel : FreshBasePageModel
     private readonly IDataStorageService dataStorageService;
     private string CurrentPricelistColumn;
     private ProgramType programType = ProgramType.Takeaway;
-    private List<CategoryModel> fts;
-    private IEnumerable<ICatalogueItem> ftt = new List<KioskProductVM>();
+    private List<CategoryModel> _rootCategories;
+    private IEnumerable<ICatalogueItem> _items = new List<KioskProductVM>();
 
     public List<CategoryModel> RootCategories
     {
-        get => fts;
-        set => SetProperty(ref fts, value, "RootCategories");
+        get => _rootCategories;
+        set => SetProperty(ref _rootCategories, value, "RootCategories");
     }
 
 
@@ -27,8 +27,8 @@ internal partial class KioskOrderPageModel : FreshBasePageModel
 
     public IEnumerable<ICatalogueItem> Items
     {
-        get => ftt;
-        set => SetProperty(ref ftt, value, "Items");
+        get => _items;
+        set => SetProperty(ref _items, value, "Items");
     }
 
     public KioskService KioskService { get; }

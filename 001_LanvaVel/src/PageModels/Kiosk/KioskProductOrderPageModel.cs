@@ -13,32 +13,32 @@ namespace LanvaVel.PageModels.Kiosk;
 internal partial class KioskProductOrderPageModel : FreshBasePageModel
 {
     private readonly IDataStorageService dataStorage;
-    private KioskService fva;
-    private ProductViewModel fvb;
-    private int fvc;
-    private decimal fvd;
-    private List<KioskExtra>? fve;
+    private KioskService _kioskService;
+    private ProductViewModel _product;
+    private int _quantity;
+    private decimal _unitPrice;
+    private List<KioskExtra>? _selectedExtras;
 
     public KioskService KioskService
     {
-        get => fva;
-        set => SetProperty(ref fva, value, "KioskService");
+        get => _kioskService;
+        set => SetProperty(ref _kioskService, value, "KioskService");
     }
 
     public ProductViewModel Product
     {
-        get => fvb;
-        set => SetProperty(ref fvb, value, "Product");
+        get => _product;
+        set => SetProperty(ref _product, value, "Product");
     }
 
     public int Quantity
     {
-        get => fvc;
+        get => _quantity;
         set
         {
-            if (fvc == value)
+            if (_quantity == value)
                 return;
-            fvc = value;
+            _quantity = value;
             RaisePropertyChanged("Total");
             // The command names are raised as well so that controls bound to the increase and
             // decrease commands refresh alongside the quantity.
@@ -56,12 +56,12 @@ internal partial class KioskProductOrderPageModel : FreshBasePageModel
 
     public decimal UnitPrice
     {
-        get => fvd;
+        get => _unitPrice;
         set
         {
-            if (decimal.Equals(fvd, value))
+            if (decimal.Equals(_unitPrice, value))
                 return;
-            fvd = value;
+            _unitPrice = value;
             RaisePropertyChanged("Total");
             RaisePropertyChanged("UnitPrice");
         }
@@ -71,8 +71,8 @@ internal partial class KioskProductOrderPageModel : FreshBasePageModel
 
     public List<KioskExtra>? SelectedExtras
     {
-        get => fve;
-        set => SetProperty(ref fve, value, "SelectedExtras");
+        get => _selectedExtras;
+        set => SetProperty(ref _selectedExtras, value, "SelectedExtras");
     }
 
     public KioskProductOrderPageModel(IDataStorageService dataStorage, KioskService kioskService)

@@ -13,24 +13,24 @@ namespace LanvaVel.PageModels.Kiosk;
 public partial class KioskWelcomePageModel : FreshBasePageModel
 {
     private readonly IDataStorageService _storageService;
-    private bool fvv;
-    private ObservableCollection<KioskBannerModel> fvw = new();
+    private bool _isBusy;
+    private ObservableCollection<KioskBannerModel> _banners = new();
     public bool IsBusy
     {
-        get => fvv;
+        get => _isBusy;
         set
         {
-            if (fvv == value)
+            if (_isBusy == value)
                 return;
 
-            fvv = value;
+            _isBusy = value;
             RaisePropertyChanged("IsBusy");
         }
     }
     public ObservableCollection<KioskBannerModel> Banners
     {
-        get => fvw;
-        set => SetProperty(ref fvw, value, "Banners");
+        get => _banners;
+        set => SetProperty(ref _banners, value, "Banners");
     }
 
     public KioskSettings? KioskSettings => App.Model.KioskSettings;
