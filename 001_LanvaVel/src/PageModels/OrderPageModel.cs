@@ -2291,30 +2291,30 @@ namespace LanvaVel.PageModels
                         {
                             if (idx > 1)
                             {
-                                var ss = discounts[idx - 2].id;
+                                var discountId = discounts[idx - 2].id;
                                 // The order items are cast to ParagItemModel. If they are not of
                                 // that type the cast throws, and the outer catch hides it
                                 // silently.
-                                var rr = await App.Model.Proxy.PreviewCustoEkptosiAsync(ss, OrderItems.Cast<ParagItemModel>().ToArray(),ProgramType);
-                                var errorReply = rr?.ErrorDescr;
+                                var reply = await App.Model.Proxy.PreviewCustoEkptosiAsync(discountId, OrderItems.Cast<ParagItemModel>().ToArray(),ProgramType);
+                                var errorReply = reply?.ErrorDescr;
                                 // Only an error text that starts with "$" is shown. Any other
                                 // error falls into the else and tries to read the reply as items.
-                                if (rr?.HasError == true && errorReply.Trim() != "" && errorReply.StartsWith("$"))
+                                if (reply?.HasError == true && errorReply.Trim() != "" && errorReply.StartsWith("$"))
                                 {
                                     await DisplayAlert("QUATETRO", String.Format(L10n.Localize("ErrorDiscountProOrder"), errorReply), L10n.Localize("OK"));
                                 }
                                 else
                                 {
-                                    var ips = System.Text.Json.JsonSerializer.Deserialize<ParagItemModel[]>(rr?.reply?.ToString());
+                                    var previewItems = System.Text.Json.JsonSerializer.Deserialize<ParagItemModel[]>(reply?.reply?.ToString());
                                     // The preview items are written back to OrderItems by index,
                                     // so the server must return them in cart order and no longer
                                     // than the cart. Otherwise the indexer throws.
-                                    for (int i = 0; i < ips.Length; i++)
+                                    for (int i = 0; i < previewItems.Length; i++)
                                     {
-                                        ((OrderItems[i]) as OrderItemViewModel).DiscountPercent = ips[i].EKPTOSH_100;
-                                        ((OrderItems[i]) as OrderItemViewModel).idDiscount = ips[i].idDiscount;
-                                        ((OrderItems[i]) as OrderItemViewModel).UPrice = ips[i].TIMHM;
-                                        ((OrderItems[i]) as OrderItemViewModel).AxiaEkpt =ips[i].TIMHM * (ips[i].EKPTOSH_100/100M) ;
+                                        ((OrderItems[i]) as OrderItemViewModel).DiscountPercent = previewItems[i].EKPTOSH_100;
+                                        ((OrderItems[i]) as OrderItemViewModel).idDiscount = previewItems[i].idDiscount;
+                                        ((OrderItems[i]) as OrderItemViewModel).UPrice = previewItems[i].TIMHM;
+                                        ((OrderItems[i]) as OrderItemViewModel).AxiaEkpt =previewItems[i].TIMHM * (previewItems[i].EKPTOSH_100/100M) ;
                                     }
                                 }
                             }

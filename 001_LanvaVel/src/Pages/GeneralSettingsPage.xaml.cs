@@ -24,11 +24,11 @@ public partial class GeneralSettingsPage : ContentPage
         if (initializing)
             return;
 
-        if (BindingContext is SettingsPageModel ss)
+        if (BindingContext is SettingsPageModel pageModel)
         {
             // IsCloud is raised by hand because it follows from the edited text and has no change
             // notification of its own.
-            ss.RaisePropertyChanged(nameof(ss.IsCloud));
+            pageModel.RaisePropertyChanged(nameof(pageModel.IsCloud));
         }
         if (App.Model.Proxy != null)
         {
@@ -44,15 +44,15 @@ public partial class GeneralSettingsPage : ContentPage
         initializing = false;
         base.OnAppearing();
 
-        var ss = BindingContext as SettingsPageModel;
+        var pageModel = BindingContext as SettingsPageModel;
 
 
-        if (ss.Settings.LocalPrinterSetting == "embedded")
+        if (pageModel.Settings.LocalPrinterSetting == "embedded")
         {
             useLocalPrinter.IsToggled = true;
             localPrinterEmbedded.IsChecked = true;
         }
-        else if (ss.Settings.LocalPrinterSetting?.Length > 0)
+        else if (pageModel.Settings.LocalPrinterSetting?.Length > 0)
         {
             useLocalPrinter.IsToggled = true;
             localPrinterEmbedded.IsChecked = false;
@@ -60,7 +60,7 @@ public partial class GeneralSettingsPage : ContentPage
 
             // On a failed parse Size is left at the enum default and the switch picks a row from
             // that value. An unlisted value falls back to 80mm, which is row 0.
-            Enum.TryParse<ScreenSizes>(ss.Settings!.LocalPrinterSizeSetting, out ScreenSizes Size);
+            Enum.TryParse<ScreenSizes>(pageModel.Settings!.LocalPrinterSizeSetting, out ScreenSizes Size);
 
             switch (Size)
             {
@@ -86,7 +86,7 @@ public partial class GeneralSettingsPage : ContentPage
         }
 
         // Any unknown or null mode shows as normal, row 0.
-        modePicker.SelectedIndex = ss.Settings.Mode switch
+        modePicker.SelectedIndex = pageModel.Settings.Mode switch
         {
             "kiosk" => 1,
             "customer-queue" => 2,
@@ -109,8 +109,8 @@ public partial class GeneralSettingsPage : ContentPage
         if (!isInitialized)
             return;
 
-        var ss = BindingContext as SettingsPageModel;
-        ss.Settings.LocalPrinterSetting = string.Empty;
+        var pageModel = BindingContext as SettingsPageModel;
+        pageModel.Settings.LocalPrinterSetting = string.Empty;
     }
 
     private void embeddedPrinterRadioCheckedChange(object sender, CheckedChangedEventArgs e)
@@ -120,8 +120,8 @@ public partial class GeneralSettingsPage : ContentPage
 
         if (e.Value == true)
         {
-            var ss = BindingContext as SettingsPageModel;
-            ss.Settings.LocalPrinterSetting = "embedded";
+            var pageModel = BindingContext as SettingsPageModel;
+            pageModel.Settings.LocalPrinterSetting = "embedded";
         }
     }
 
@@ -132,28 +132,28 @@ public partial class GeneralSettingsPage : ContentPage
 
         if (e.Value == true)
         {
-            var ss = BindingContext as SettingsPageModel;
-            ss.Settings.LocalPrinterSetting = string.Empty;
+            var pageModel = BindingContext as SettingsPageModel;
+            pageModel.Settings.LocalPrinterSetting = string.Empty;
         }
     }
 
     private void embdedPrinterChecked(object sender, CheckedChangedEventArgs e)
     {
-        var ss = BindingContext as SettingsPageModel;
+        var pageModel = BindingContext as SettingsPageModel;
 
 
-        if (ss == null)
+        if (pageModel == null)
             return;
 
         if (e.Value == false)
         {
             // Unchecking falls back to the previous printer unless that was also "embedded".
-            if (ss.oldLocalPrinter != "embedded")
-                ss.Settings.LocalPrinterSetting = ss.oldLocalPrinter;
+            if (pageModel.oldLocalPrinter != "embedded")
+                pageModel.Settings.LocalPrinterSetting = pageModel.oldLocalPrinter;
         }
         else
         {
-            ss.Settings.LocalPrinterSetting = "embedded";
+            pageModel.Settings.LocalPrinterSetting = "embedded";
         }
     }
 
@@ -163,33 +163,33 @@ public partial class GeneralSettingsPage : ContentPage
 
     private void selfPrintExternalPaperSize_SelectedIndexChanged(object sender, EventArgs e)
     {
-        var ss = BindingContext as SettingsPageModel;
+        var pageModel = BindingContext as SettingsPageModel;
 
-        if (ss == null)
+        if (pageModel == null)
             return;
 
         // Rows map to sizes as 0 = 80mm, 1 = 58mm and 2 = 40mm, matching OnAppearing. Any other
         // index, including -1 for no selection, stores 80mm.
         if (selfPrintExternalPaperSize.SelectedIndex == 0)
-            ss.Settings.LocalPrinterSizeSetting = ScreenSizes._80mm.ToString();
+            pageModel.Settings.LocalPrinterSizeSetting = ScreenSizes._80mm.ToString();
         else if (selfPrintExternalPaperSize.SelectedIndex == 1)
-            ss.Settings.LocalPrinterSizeSetting = ScreenSizes._58mm.ToString();
+            pageModel.Settings.LocalPrinterSizeSetting = ScreenSizes._58mm.ToString();
         else if (selfPrintExternalPaperSize.SelectedIndex == 2)
-            ss.Settings.LocalPrinterSizeSetting = ScreenSizes._40mm.ToString();
+            pageModel.Settings.LocalPrinterSizeSetting = ScreenSizes._40mm.ToString();
         else
-            ss.Settings.LocalPrinterSizeSetting = ScreenSizes._80mm.ToString();
+            pageModel.Settings.LocalPrinterSizeSetting = ScreenSizes._80mm.ToString();
     }
 
     private void modePickerChanged(object sender, EventArgs e)
     {
-        var ss = BindingContext as SettingsPageModel;
+        var pageModel = BindingContext as SettingsPageModel;
 
-        if (ss == null)
+        if (pageModel == null)
             return;
 
         // The stored strings must match the ones OnAppearing reads back, or the mode reloads as
         // normal.
-        ss.Settings.Mode = modePicker.SelectedIndex switch
+        pageModel.Settings.Mode = modePicker.SelectedIndex switch
         {
             1 => "kiosk",
             2 => "customer-queue",
