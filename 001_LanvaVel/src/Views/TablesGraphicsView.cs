@@ -17,7 +17,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
     private readonly bool TablesAsGrid;
     private readonly IDataStorageService dataStorageService;
     private int? _currentFlat;
-    private GraphicsView tables_abs;
+    private GraphicsView tablesGraphics;
 
     public ICommand TableCommand
     {
@@ -46,9 +46,9 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
 
         var scrollView = new ScrollView();
 
-        tables_abs = new GraphicsView { Drawable = this };
-        tables_abs.EndInteraction += Tables_abs_EndInteraction;
-        scrollView.Content = tables_abs;
+        tablesGraphics = new GraphicsView { Drawable = this };
+        tablesGraphics.EndInteraction += TablesGraphics_EndInteraction;
+        scrollView.Content = tablesGraphics;
 
         mainGrid.Children.Add(scrollView);
 
@@ -57,7 +57,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
         this.dataStorageService = dataStorageService;
     }
 
-    private void Tables_abs_EndInteraction(object sender, TouchEventArgs e)
+    private void TablesGraphics_EndInteraction(object sender, TouchEventArgs e)
     {
         // Only the first touch point is hit-tested; the first table of the current floor whose
         // last drawn region contains it wins, and RenderRegion holds whatever the previous Draw
@@ -98,7 +98,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
 
     public void Clear()
     {
-        tables_abs?.Invalidate();
+        tablesGraphics?.Invalidate();
     }
 
     public async Task<bool> RefreshTablesStatesFromServerAsync()
@@ -119,7 +119,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
     public void SetTablesColor(int? tableId)
     {
         // The table id is ignored; every table is repainted on each call.
-        tables_abs.Invalidate();
+        tablesGraphics.Invalidate();
     }
 
 
@@ -137,7 +137,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
                 // Rows before the last are integer-divided, then one extra row is added: 13 tables
                 // on floor gives 13 / 6 = 2, so 2 * 82 + 80 = 244, never less than the view's own
                 // height.
-                tables_abs.HeightRequest = Math.Max(App.Model.Tables.Where(x => x.Value.iFlat == idFlat).Count() /
+                tablesGraphics.HeightRequest = Math.Max(App.Model.Tables.Where(x => x.Value.iFlat == idFlat).Count() /
                                                     TABLESGRID_COLUMNS * (TABLESGRID_HEIGHT + padding) + TABLESGRID_HEIGHT,
                     Height);
             }
@@ -150,7 +150,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
             // floor again.
             lastHeight = Height;
             lastWidth = Width;
-            tables_abs.Invalidate();
+            tablesGraphics.Invalidate();
         }
         catch (Exception)
         {
