@@ -164,8 +164,7 @@ namespace LanvaVel.PageModels
             if (!decimal.TryParse(GivenAmount, out var amountClientGave) || amountClientGave == 0m)
                 return 0m;
 
-            var changesAmount = amountClientGave - Total;
-            return changesAmount;
+            return amountClientGave - Total;
         }
     }
 }

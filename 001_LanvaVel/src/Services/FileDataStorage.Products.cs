@@ -135,8 +135,7 @@ namespace LanvaVel.Services
                 {
                     try
                     {
-                        var model = JsonSerializer.Deserialize<CategoryModel>(element);
-                        return model;
+                        return JsonSerializer.Deserialize<CategoryModel>(element);
                     }
                     catch (Exception)
                     {

@@ -19,8 +19,7 @@ class PageMessageService : IMessageService
 
     public async Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] options)
     {
-        var display = await page.DisplayActionSheet(title, cancel, destruction, options);
-        return display;
+        return await page.DisplayActionSheet(title, cancel, destruction, options);
     }
 
     public async Task<bool> DisplayMessage(string message, string buttonOk, string cancel)
