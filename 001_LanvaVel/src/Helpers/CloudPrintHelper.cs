@@ -132,11 +132,11 @@ public class CloudPrintHelper
     /// </summary>
     private static void ConvertJsonElementsToBindingDataValues(PrintJob job)
     {
-        if (((Dictionary<string, object?>?)job.BindingData)?.Count > 0)
+        if (job.BindingData?.Count > 0)
         {
-            if (((Dictionary<string, object?>)job.BindingData).First().Value is JsonElement)
+            if (job.BindingData.First().Value is JsonElement)
             {
-                ConvertDictionaryValuesFromJsonElementsToValues((Dictionary<string, object?>)job.BindingData);
+                ConvertDictionaryValuesFromJsonElementsToValues(job.BindingData);
             }
         }
     }

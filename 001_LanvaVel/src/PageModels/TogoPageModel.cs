@@ -139,7 +139,7 @@ public partial class TogoPageModel : FreshBasePageModel
                 ProductId = x.idAPOTH,
                 Description = x.perig,
                 Qnt = x.posot,
-                IdTransTr = (int)x.Id,
+                IdTransTr = x.Id,
                 VatPercent = x.fpa100,
                 UnitPriceVated = x.posot > 0 ? (x.telaxia + x.ekpt) / x.posot : 0,
                 DiscountAmount = x.ekpt,

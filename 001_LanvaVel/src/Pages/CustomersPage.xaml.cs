@@ -240,7 +240,7 @@ namespace LanvaVel.Pages
         {
             // The translation is resolved once against this element and property, through a
             // minimal service provider instead of the XAML parser.
-            return ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(new ValueTargetProvider(target, targetProperty));
+            return new TranslateExtension { Text = key }.ProvideValue(new ValueTargetProvider(target, targetProperty));
         }
 
         private static BindingBase CreateThemeBinding(Setter setter, object light, object dark, object defaultValue)

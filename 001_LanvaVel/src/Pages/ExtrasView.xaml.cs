@@ -27,7 +27,7 @@ public partial class ExtrasView : ContentView
         // any other tap toggles it through the page model.
         if ( extra.IsChecked && args.TapX > args.ItemWidth - 50 )
         {
-            ((OrderExtraModel)extra).Qnt++;
+            extra.Qnt++;
         }
         else
         {

@@ -175,7 +175,7 @@ public class InvoiceItemVM : INotifyPropertyChanged
 	public decimal DiscountAmount
 	{
 		// Rounded to cents from the percent; the amount itself is never stored.
-		get => Math.Round((decimal)(this.TotalPriceVated * (this.DiscountPercent / 100)), 2);
+		get => Math.Round(this.TotalPriceVated * (this.DiscountPercent / 100), 2);
 		set
 		{
 			if(decimal.Equals(this.DiscountAmount, value))
@@ -185,7 +185,7 @@ public class InvoiceItemVM : INotifyPropertyChanged
 			if(this.TotalPriceVated == 0)
 				this.DiscountPercent = 0;
 			else
-				this.DiscountPercent = Math.Round((decimal)(value * 100) / this.TotalPriceVated, 2);
+				this.DiscountPercent = Math.Round(value * 100 / this.TotalPriceVated, 2);
 
 			this.NotifyPropertyChanged(nameof(this.TotalPriceUnVatedAfterDiscount));
 			this.NotifyPropertyChanged(nameof(this.VatAmount));

@@ -44,7 +44,7 @@ public class ProductViewModel : ProductModel, INotifyPropertyChanged, ICatalogue
 			}
 			else
 			{
-				if ((Microsoft.Maui.ApplicationModel.AppTheme)App.Model.Theme != Microsoft.Maui.ApplicationModel.AppTheme.Dark)                  //colors for light
+				if (App.Model.Theme != Microsoft.Maui.ApplicationModel.AppTheme.Dark)                  //colors for light
 				{
 					return Colors.WhiteSmoke;
 				}                //colors for dark

@@ -320,7 +320,7 @@ public partial class TablesGraphicsView : ContentView, ITablesView, IDrawable
             var size = (float)Math.Min(rect.Width, rect.Height) * ChairToTableRatio;
             var offset = size / 2;
             rect = rect.Inflate(-offset, -offset);
-            DrawChairsLeftAndRigth(canvas, rect, size, (int)t.MaxATOMA);
+            DrawChairsLeftAndRigth(canvas, rect, size, t.MaxATOMA);
             return offset;
         }
 

@@ -75,7 +75,7 @@ public class FreshBasePageModel:INotifyPropertyChanged
     {
         try
         {
-            return PushPageModel<T>((IDictionary<string, object>?)null, initData, animate);
+            return PushPageModel<T>(null, initData, animate);
         }
         catch (Exception e)
         {
@@ -115,14 +115,14 @@ public class FreshBasePageModel:INotifyPropertyChanged
     public async Task PushPageModel<T>(IDictionary<string, object>? parameters, object? initData = null, bool animate = true) where T : FreshBasePageModel
     {
         var pageType = GetPageTypeFromPageModel<T>();
-        var page = (Page) ((IServiceProvider) IPlatformApplication.Current.Services).GetRequiredService(pageType);
+        var page = (Page) IPlatformApplication.Current.Services.GetRequiredService(pageType);
         FreshBasePageModel model;
 
         // The page comes from the container, so a reused page instance already carries its model,
         // and that model is kept.
         if (page.BindingContext == null)
         {
-            model = (FreshBasePageModel) IPlatformApplication.Current.Services.GetRequiredService<T>();
+            model = IPlatformApplication.Current.Services.GetRequiredService<T>();
         }
         else
         {
@@ -275,14 +275,14 @@ public class FreshBasePageModel:INotifyPropertyChanged
         var pageType = GetPageTypeFromPageModel<T>();
         
 
-        var page = (Page) ((IServiceProvider) IPlatformApplication.Current.Services).GetRequiredService(pageType);
+        var page = (Page) IPlatformApplication.Current.Services.GetRequiredService(pageType);
         FreshBasePageModel model;
 
         if (page.BindingContext == null)
         {
             // Created with Activator rather than the container, so T needs a public parameterless
             // constructor. Init runs only for a newly created model.
-            model = (FreshBasePageModel) Activator.CreateInstance<T>();
+            model = Activator.CreateInstance<T>();
             model.Init(null);
         }
         else

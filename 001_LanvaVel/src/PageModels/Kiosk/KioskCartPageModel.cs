@@ -153,7 +153,7 @@ namespace LanvaVel.PageModels.Kiosk
                     // price of 3.00 with extras at 0.50 and 0.70 sends 4.20; zero or negative
                     // prices are ignored.
                     decimal? totalPrice = item.UnitGrossPrice;
-                    decimal totalExtrasPrice = item.Extras.Where(x => ((OrderExtraModel)x).FPrice > 0).Sum(x => ((OrderExtraModel)x).FPrice);
+                    decimal totalExtrasPrice = item.Extras.Where(x => x.FPrice > 0).Sum(x => x.FPrice);
                     item.UnitGrossPrice = totalPrice + totalExtrasPrice;
                 }
 

@@ -40,7 +40,7 @@ class TelpoM1UsbPrinter : ISelfPrinter, IDisposable
     {
         BitmapGenerator generator = new BitmapGenerator(PrintingImageWidth);
         string printFormat = System.Text.Encoding.UTF8.GetString(printJob.Data);
-        var genetatedImage = generator.Generate(printFormat, (Dictionary<string, object>)printJob.BindingData);
+        var genetatedImage = generator.Generate(printFormat, printJob.BindingData);
 
         return await PrintImageAsync(genetatedImage);
     }
