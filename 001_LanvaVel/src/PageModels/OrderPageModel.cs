@@ -1259,10 +1259,10 @@ namespace LanvaVel.PageModels
                 {
                     await _dataStorageService.AddFailedOrderAsync(order);
 
-                    var wFailedOrdersCout = await _dataStorageService.GetFailedOrdersCountAsync();
+                    var failedOrdersCount = await _dataStorageService.GetFailedOrdersCountAsync();
                     // The stored failed-order count is re-read after the insert so the shared
                     // counter matches storage.
-                    App.Model.NumberFailedOrders = wFailedOrdersCout;
+                    App.Model.NumberFailedOrders = failedOrdersCount;
                 }
                 return false;
             }
