@@ -273,13 +273,13 @@ namespace LanvaVel.PageModels
             {
                 IsBusy = true;
 
-                var p1 = FetchInNeededInvoiceTypesAsync(true);
-                var p2 = FetchInNeededPaymentTypesAsync();
-                var p3 = FetchInNeededRetailCustomerAsync();
+                var invoiceTypesTask = FetchInNeededInvoiceTypesAsync(true);
+                var paymentTypesTask = FetchInNeededPaymentTypesAsync();
+                var retailCustomerTask = FetchInNeededRetailCustomerAsync();
                 // All three loads run in parallel. The default payment can only be chosen after
                 // they finish, because it needs both the selected invoice type and the payment
                 // rows.
-                await Task.WhenAll(p1, p2, p3);
+                await Task.WhenAll(invoiceTypesTask, paymentTypesTask, retailCustomerTask);
                 SelectDefPayment();
 
                 // initLoad makes the load run only on the first appearance. Coming back from the
