@@ -29,7 +29,7 @@ namespace LanvaVel.PageModels
         public override void Init(object initData)
         {
             // Any other init data, including null, keeps the customer queue mode.
-            if (initData is string ss && ss == "kitchen")
+            if (initData is string mode && mode == "kitchen")
                 KitchenReadyMode = true;
         }
 
@@ -91,8 +91,8 @@ namespace LanvaVel.PageModels
                 {
                     // Matches by full name, so the first waiter carrying a duplicate name is the
                     // one called.
-                    var w = Waiters.First(x => x.FullName == userSelection);
-                    await App.Model.Proxy.CallWaiterAsync(new CallWaiterRequest { OrderId = orderNo, WaiterId = w.id });
+                    var waiter = Waiters.First(x => x.FullName == userSelection);
+                    await App.Model.Proxy.CallWaiterAsync(new CallWaiterRequest { OrderId = orderNo, WaiterId = waiter.id });
                     // The number is cleared only after the call returns; any exception is
                     // swallowed and the number stays.
                     KeyboardValue = string.Empty;
