@@ -151,6 +151,6 @@ public partial class ExtrasView : ContentView
     /// </summary>
     private static object Translate(string key)
     {
-        return ((Microsoft.Maui.Controls.Xaml.IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        return new TranslateExtension { Text = key }.ProvideValue(null);
     }
 }

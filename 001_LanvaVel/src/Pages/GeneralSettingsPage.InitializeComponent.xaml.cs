@@ -248,7 +248,7 @@ public partial class GeneralSettingsPage : ContentPage
     {
         // ProvideValue gets a null service provider; the result is either a binding (so the text
         // follows later language changes) or a plain value, and both cases are handled below.
-        object value = ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null!);
+        object value = new TranslateExtension { Text = key }.ProvideValue(null!);
         if (value is BindingBase binding)
             target.SetBinding(property, binding);
         else

@@ -70,7 +70,7 @@ public partial class OrderPage : ContentPage
 
 		var captionSpan = new Span { FontSize = 20 };
 		// The translated caption is resolved once, here, as a fixed value rather than a binding.
-		captionSpan.SetValue(Span.TextProperty, ((IMarkupExtension)new TranslateExtension { Text = "OrderTotal" }).ProvideValue(null));
+		captionSpan.SetValue(Span.TextProperty, new TranslateExtension { Text = "OrderTotal" }.ProvideValue(null));
 		var separatorSpan = new Span { Text = ": " };
 		var sumSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = 20 };
 		// "{0:C}" formats the sum as currency in the current culture.

@@ -89,7 +89,7 @@ public partial class OrderPage : ContentPage
         var totalCaption = new Span { FontSize = 20 };
         // The caption is resolved once, when the layout is built, so it does not follow a later
         // language change.
-        totalCaption.SetValue(Span.TextProperty, ((IMarkupExtension)new TranslateExtension { Text = "OrderTotal" }).ProvideValue(null));
+        totalCaption.SetValue(Span.TextProperty, new TranslateExtension { Text = "OrderTotal" }.ProvideValue(null));
         var separator = new Span { Text = ": " };
         var sum = new Span { FontAttributes = FontAttributes.Bold, FontSize = 20 };
         // {0:C} formats the sum as currency in the current culture, for example 12.5 as "€12.50"

@@ -88,7 +88,7 @@ public partial class OrderPage : ContentPage
         // The markup extension is invoked by hand with a null service provider, so the title text
         // is resolved once when the template is built and does not follow later changes of
         // language.
-        titleSpan.SetValue(Span.TextProperty, ((Microsoft.Maui.Controls.Xaml.IMarkupExtension)new TranslateExtension { Text = "OrderTotal" }).ProvideValue(null!));
+        titleSpan.SetValue(Span.TextProperty, new TranslateExtension { Text = "OrderTotal" }.ProvideValue(null!));
 
         var sumSpan = new Span { FontAttributes = FontAttributes.Bold, FontSize = 20 };
         // OrderSum is formatted as currency using the current culture, which decides symbol and

@@ -129,7 +129,7 @@ public partial class OrderPage : ContentPage
 		Grid.SetRow(sendButton, 5);
 		// The text is resolved once when the template is built, through the markup extension with
 		// no service provider, so it does not follow a later change of language.
-		sendButton.SetValue(Button.TextProperty, ((IMarkupExtension)new TranslateExtension { Text = "SendOrder" }).ProvideValue(null));
+		sendButton.SetValue(Button.TextProperty, new TranslateExtension { Text = "SendOrder" }.ProvideValue(null));
 		sendButton.SetBinding(Button.CommandProperty, new Binding("SendOrderCommand"));
 		sendButton.FontSize = 9;
 		grid.Children.Add(sendButton);

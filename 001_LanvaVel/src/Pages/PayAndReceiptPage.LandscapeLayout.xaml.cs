@@ -292,6 +292,6 @@ public partial class PayAndReceiptPage : ContentPage
     {
         // The caption is resolved once, here, and set with SetValue rather than a binding. It
         // keeps the text it had when the page was built.
-        return ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        return new TranslateExtension { Text = key }.ProvideValue(null);
     }
 }

@@ -152,7 +152,7 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 	}
 
 	private static object? Translate(string key) =>
-		((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null!);
+		new TranslateExtension { Text = key }.ProvideValue(null!);
 
 	/// <summary>
 	/// Page resources win over application resources; a missing key gives null, which the callers

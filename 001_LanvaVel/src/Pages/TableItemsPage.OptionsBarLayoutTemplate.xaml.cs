@@ -122,7 +122,7 @@ public partial class TableItemsPage : ContentPage
 			var button = new Button();
 			// The translation is resolved once, at build time, so a later language change does not
 			// update these captions.
-			button.SetValue(Button.TextProperty, ((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null));
+			button.SetValue(Button.TextProperty, new TranslateExtension { Text = textKey }.ProvideValue(null));
 			button.ImageSource = new FontImageSource
 			{
 				Size = 19d,

@@ -119,7 +119,7 @@ namespace LanvaVel.Pages
         {
             // A null service provider is passed. The result may be a binding, which is attached so
             // the text follows the translation source, or a plain value, which is set once.
-            object value = ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            object value = new TranslateExtension { Text = key }.ProvideValue(null);
             if (value is BindingBase binding)
                 target.SetBinding(property, binding);
             else

@@ -87,7 +87,7 @@ public partial class TableItemsPage : global::Microsoft.Maui.Controls.ContentPag
 
 		static object Translate(string key)
 		{
-			return ((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+			return new TranslateExtension { Text = key }.ProvideValue(null);
 		}
 
 		/// <summary>
