@@ -264,7 +264,7 @@ namespace FenteTia.Notifications {
                 int offset = 0;
                 while (offset < bytes) {
                     if (offset == RecieveBuffer.Length) {
-                        Array.Resize(ref RecieveBuffer, checked((int)Math.Min((long)bytes, (long)RecieveBuffer.Length * 2)));
+                        Array.Resize(ref RecieveBuffer, checked((int)Math.Min(bytes, (long)RecieveBuffer.Length * 2)));
                     }
                     int read = SocketStream.Read(RecieveBuffer, offset, RecieveBuffer.Length - offset);
                     if (read == 0) {

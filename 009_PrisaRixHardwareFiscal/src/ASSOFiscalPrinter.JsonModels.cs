@@ -14,7 +14,7 @@ namespace PrisaRix.Hardware.Fiscal
                 byte val;
                 if (reader.TryGetByte(out val))
                 {
-                    return val == (byte)1;
+                    return val == 1;
                 }
                 else
                 {

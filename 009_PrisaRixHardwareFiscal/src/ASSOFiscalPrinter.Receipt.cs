@@ -120,7 +120,7 @@ namespace PrisaRix.Hardware.Fiscal
             StringBuilder sb = new StringBuilder();
             foreach (var x in footers)
             {
-                double multi = (double)x.Text.Length / (double)22;
+                double multi = (double)x.Text.Length / 22;
 
                 if (multi != (int)multi)
                 {
@@ -142,7 +142,7 @@ namespace PrisaRix.Hardware.Fiscal
             StringBuilder sb = new StringBuilder();
             foreach (var x in comments)
             {
-                double multi = (double)x.Text.Length / (double)22;
+                double multi = (double)x.Text.Length / 22;
 
                 if (multi != (int)multi)
                 {

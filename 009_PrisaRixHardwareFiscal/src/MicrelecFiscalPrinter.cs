@@ -713,7 +713,7 @@ ERR -140 Invalid key for services’ activation or already activated ";
 
                 requestFrame.Data.Fields.Add(new FrameDataField(receiptItem.Qnt, 3));
                 requestFrame.Data.Fields.Add(new FrameDataField(receiptItem.UnitPrice, 2));
-                requestFrame.Data.Fields.Add(new FrameDataField((int)receiptItem.Department));
+                requestFrame.Data.Fields.Add(new FrameDataField(receiptItem.Department));
                 requestFrame.Data.Fields.Add(new FrameDataField(receiptItem.VatPercent, 2));
 
                 var reply = await communicationManager.SendRequestAsync(requestFrame, this.Timeout);

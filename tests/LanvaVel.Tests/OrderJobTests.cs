@@ -54,8 +54,8 @@ public class OrderJobTests
         Assert.Equal("χωρίς αλάτι", check.SXOLIA);
         var lines = check.TRANS.OrderBy(t => t.idAPOTH).ToArray();
         Assert.Equal(2, lines.Length);
-        Assert.Equal((1, 1m, 3.0m, 0), (lines[0].idAPOTH, lines[0].posot, lines[0].timhm, (int)lines[0].ypologar));
-        Assert.Equal((20, 2m, 4.0m, 1, 2), (lines[1].idAPOTH, lines[1].posot, lines[1].timhm, (int)lines[1].ypologar, (int)lines[1].piato));
+        Assert.Equal((1, 1m, 3.0m, 0), (lines[0].idAPOTH, lines[0].posot, lines[0].timhm, lines[0].ypologar));
+        Assert.Equal((20, 2m, 4.0m, 1, 2), (lines[1].idAPOTH, lines[1].posot, lines[1].timhm, lines[1].ypologar, lines[1].piato));
         var milk = ((TranstrExtendedModel)lines[0]).Extras.Single();
         Assert.Equal((L10n.Localize("Mutch"), 0.3m), (milk.Modif, milk.FPrice));
         Assert.Equal(Math.Round(3.3m * 0.9m, 2), lines[0].telaxia);

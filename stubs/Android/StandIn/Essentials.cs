@@ -31,7 +31,7 @@ public static class Essentials
         ActivityManager.AppPackage = AppInfo.Current.PackageName;
         Call(typeof(Vibration), "SetDefault", new Vibrator());
         Call(typeof(SecureStorage), "SetDefault", new KeystoreSecureStorage());
-        Call(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => true), (Action<Action>)(a => MainLooper.Instance.Dispatch(a)));
+        Call(typeof(MainThread), "SetCustomImplementation", () => true, (Action<Action>)(a => MainLooper.Instance.Dispatch(a)));
         DispatcherProvider.SetCurrent(MainLooper.Instance);
         DependencyService.Register<IFontNamedSizeService, FontNamedSizes>();
     }
