@@ -118,6 +118,18 @@ namespace PrisaRix.Hardware.Fiscal
             }
         }
 
+        /// <summary>
+        /// Each "*" in the path becomes a random number from 1 to 9999; a name already taken by a
+        /// pending file is drawn again. A path without "*" is returned as is.
+        /// </summary>
+        protected string NewFilePath()
+        {
+            string path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            while (sPath.Contains('*') && File.Exists(path))
+                path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            return path;
+        }
+
         protected virtual StringBuilder CreateReceiptItemString(ReceiptItem item)
         {
             var sb = new StringBuilder();

@@ -101,11 +101,8 @@ public class IpCashFiscalPrinter : Filebase
     {
         try
         {
-            // Each "*" in the path is replaced by a random number from 1 to 9999; a name already
-            // taken by a pending file is drawn again. Without "*" an existing file is deleted and replaced.
-            string path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
-            while (sPath.Contains('*') && File.Exists(path))
-                path = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            // Without "*" in the path an existing file is deleted and replaced.
+            string path = NewFilePath();
 
             if (File.Exists(path))
                 File.Delete(path);

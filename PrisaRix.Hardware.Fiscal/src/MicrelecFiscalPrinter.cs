@@ -250,25 +250,7 @@ ERR -140 Invalid key for services’ activation or already activated ";
 
                 // When the receipt has no payments, a single cash payment is made up from the
                 // items. A rejected payment cancels the receipt, as a failed item does.
-                bool paymentOk = true;
-                if (receipt.Payments.Count > 0)
-                {
-                    foreach (var p in receipt.Payments)
-                    {
-                        if (!await SendPaymentAsync(p))
-                        {
-                            paymentOk = false;
-                            break;
-                        }
-                    }
-                }
-                else
-                {
-                    paymentOk = await SendPaymentAsync(CreateOnePaymentForReceipt(receipt));
-
-                }
-
-                if (!paymentOk)
+                if (!await SendPaymentsAsync(receipt))
                 {
                     await this.CancelAsync();
 
@@ -772,6 +754,22 @@ ERR -140 Invalid key for services’ activation or already activated ";
         protected FrameDataField GetDataFieldForFooter(ReceiptFooter footer)
         {
             return new FrameDataField(footer.Text);
+        }
+
+        /// <summary>
+        /// Sends the receipt's payments, or one made up from its items when it has none; stops at
+        /// the first payment the device rejects and returns false.
+        /// </summary>
+        protected async Task<bool> SendPaymentsAsync(Receipt receipt)
+        {
+            if (receipt.Payments.Count == 0)
+                return await SendPaymentAsync(CreateOnePaymentForReceipt(receipt));
+            foreach (var p in receipt.Payments)
+            {
+                if (!await SendPaymentAsync(p))
+                    return false;
+            }
+            return true;
         }
 
         public async Task<bool> SendPaymentAsync(ReceiptPayment payment)

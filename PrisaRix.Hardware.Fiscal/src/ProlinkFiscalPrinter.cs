@@ -131,11 +131,8 @@ public class ProlinkFiscalPrinter : Filebase
     {
         try
          {
-            // Each "*" in the path becomes a random number from 1 to 9999, so successive receipts
-            // land in different files; a name already taken by a pending file is drawn again.
-            string FilePath = sPath.Replace("*", new Random().Next(1, 10000).ToString());
-            while (sPath.Contains('*') && File.Exists(FilePath))
-                FilePath = sPath.Replace("*", new Random().Next(1, 10000).ToString());
+            // Successive receipts land in different files when the path has a "*".
+            string FilePath = NewFilePath();
             if (File.Exists(FilePath)) File.Delete(FilePath);
             using (var fs = new FileStream(FilePath, FileMode.Create, FileAccess.Write))
             {

@@ -108,26 +108,10 @@ public class QuorionFiscalPrinter : MicrelecFiscalPrinter
                     }
                     await SendFootersAsync(receipt.Footers);
                 }
-                // A rejected payment cancels the receipt, as a failed item does.
-                bool paymentOk = true;
-                if (receipt.Payments.Count > 0)
-                {
-                    foreach (ReceiptPayment payment in receipt.Payments)
-                    {
-                        if (!await SendPaymentAsync(payment))
-                        {
-                            paymentOk = false;
-                            break;
-                        }
-                    }
-                }
-                else
-                {
-                    // With no payments given, a single payment built from the receipt is sent,
-                    // because the receipt needs a payment to close.
-                    paymentOk = await SendPaymentAsync(CreateOnePaymentForReceipt(receipt));
-                }
-                if (!paymentOk)
+                // With no payments given, a single payment built from the receipt is sent,
+                // because the receipt needs a payment to close. A rejected payment cancels the
+                // receipt, as a failed item does.
+                if (!await SendPaymentsAsync(receipt))
                 {
                     await CancelAsync();
                     return communicationManager.Status1.PrinterPaperEnd ? FiscalError.PaperEnd : FiscalError.UnknownError;
