@@ -51,12 +51,14 @@ namespace LanvaVel.PageModels
         {
             // The keypad view chooses no floor; the first is shown then, as ChangeFlatCommand does.
             CurrentFlat = App.Model.CurrentFlat ?? (await dataStorageService.GetFlatsAsync()).FirstOrDefault();
-            if (CurrentFlat is not null)
-                await downloadSummaryTables();
+            await downloadSummaryTables();
         }
 
         public async Task downloadSummaryTables()
         {
+            // With no flat stored and none current there is nothing to download.
+            if (CurrentFlat is null)
+                return;
             var url = new Urls();
 
             TableSummaryModel[] data = await App.Model.Proxy.GetCumulativeSalesPerTable(CurrentFlat.Id, CurrentFlat.CompanyID, url.mopos_server(true), App.Model.LoggedInUser.FullName);
@@ -91,8 +93,7 @@ namespace LanvaVel.PageModels
                     if (CurrentFlat is null)
                     {
                         CurrentFlat = allFlats.FirstOrDefault();
-                        if (CurrentFlat is not null)
-						    await downloadSummaryTables();
+						await downloadSummaryTables();
 					}
                     else
                     {

@@ -153,14 +153,10 @@ namespace LanvaVel.PageModels
 			{
 				var fetchedCustomers = await App.Model.Proxy.GetAllPelatsAsync(offset, limit, Filter);
 
-				int fetchedCount = 0;
 				if (fetchedCustomers is not null)
 				{
 					foreach (var customer in fetchedCustomers)
-					{
 						Customers.Add(customer);
-						fetchedCount++;
-					}
 				}
 
 				// EmptyText is set to "no results" only when nothing at all is loaded. Otherwise
@@ -170,7 +166,7 @@ namespace LanvaVel.PageModels
 
 				// This compares the count of the page just fetched with the page size. A full page
 				// means more customers may follow, so load more stays visible.
-				IsLoadMoreVisible = fetchedCount == limit;
+				IsLoadMoreVisible = fetchedCustomers?.Length == limit;
 			}
 			catch (Exception)
 			{
