@@ -44,7 +44,7 @@ public class CardPaymentTests
         Device.Start(d => { });
         var viva = Resolve("viva");
         // As PayAndReceiptPageModel takes the card part before issuing the receipt.
-        PaymentRequest Sale(decimal amount) => new() { Amount = amount, AppId = "gr.prisarix.kalypso8", Uuid = Guid.NewGuid().ToString(), PrintType = PrintType.Receipt };
+        PaymentRequest Sale(decimal amount) => new() { Amount = amount, AppId = "LanvaVel.Tests", Uuid = Guid.NewGuid().ToString(), PrintType = PrintType.Receipt };
 
         Assert.True((await viva.RequestPayment(Sale(990m))).Success);
         var declined = await viva.RequestPayment(Sale(20m));

@@ -315,7 +315,7 @@ namespace LanvaVel.PageModels
             }
             catch (Exception ex)
             {
-                await this.DisplayAlert("KALYPSO", ex.Message, L10n.Localize("OK"));
+                await this.DisplayAlert(string.Empty, ex.Message, L10n.Localize("OK"));
             }
 
             finally
@@ -485,7 +485,7 @@ namespace LanvaVel.PageModels
             }
             catch (Exception ex)
             {
-                await this.DisplayAlert("KALYPSO", ex.Message, L10n.Localize("OK"));
+                await this.DisplayAlert(string.Empty, ex.Message, L10n.Localize("OK"));
             }
             finally
             {
@@ -680,7 +680,7 @@ namespace LanvaVel.PageModels
             }
             catch
             {
-                await this.DisplayAlert("KALYPSO", L10n.Localize("MainPage_ErrorPrintReceiptAll"), L10n.Localize("OK"));
+                await this.DisplayAlert(string.Empty, L10n.Localize("MainPage_ErrorPrintReceiptAll"), L10n.Localize("OK"));
             }
         }
 
