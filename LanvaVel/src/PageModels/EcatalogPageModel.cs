@@ -238,10 +238,9 @@ internal class EcatalogPageModel : FreshMvvm.Maui.FreshBasePageModel
 
         await DownloadCurrentPricelist();
 
-        // The list is refilled in place rather than replaced, so the Languages setter does not
-        // raise change notifications for it or for LanguageItemHeight.
-        Languages.Clear();
-        Languages.AddRange(await App.Model.Proxy.GetLanguageDescr());
+        // A new list is assigned, so the setter raises change notifications for it and for
+        // LanguageItemHeight.
+        Languages = new List<Languages>(await App.Model.Proxy.GetLanguageDescr());
 
         // Items are downloaded one language at a time, and the await keeps the state change below
         // from happening until all of them have finished.
@@ -250,8 +249,8 @@ internal class EcatalogPageModel : FreshMvvm.Maui.FreshBasePageModel
             await App.Model.DownloadItems(item.Id);
         }
 
-        // The language picker is shown only when there is a real choice. With one language, or
-        // none, the page goes straight to products without setting SelectedLanguage.
+        // The language picker is shown only when there is a real choice. With one language the
+        // page selects it, as a tap on it would, and goes straight to products.
         if (Languages.Count > 1)
         {
             State = "LanguageState";
@@ -259,6 +258,8 @@ internal class EcatalogPageModel : FreshMvvm.Maui.FreshBasePageModel
         else
         {
             State = "ProductsState";
+            SelectedLanguage = Languages.FirstOrDefault();
+            LanguageSelectCommand.Execute(null);
         }
 
         IsBusy = false;
