@@ -82,6 +82,43 @@ public class OrderJobTests
         Assert.Equal((L10n.Localize("Mutch"), true), (milk.Modif, milk.IsChecked));
     }
 
+    [Fact]
+    public async Task ExtraTickedFreeThenUnticked_TickedAgainCostsItsPrice()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        var order = OpenOrder(launcher, LogIn(launcher, "1111"), 3, 1);
+        order.ProductSelectCommand.Execute(order.CurrentItems.First(p => p.id == 1));
+        Device.WaitFor(() => order.Extras.CurrentExtras.Count == 2);
+        var milk = order.Extras.CurrentExtras.Single(e => e.Id == 2);
+
+        order.Extras.NoPriceModifierCommand.Execute(null);
+        order.Extras.ExtraCommand.Execute(milk);
+        Assert.Equal(0m, milk.UPrice);
+        order.Extras.ExtraCommand.Execute(milk);
+        order.Extras.ExtraCommand.Execute(milk);
+        Assert.Equal((true, 0.3m), (milk.IsChecked, milk.UPrice));
+    }
+
+    [Fact]
+    public async Task QuickAddWithAutoAddOff_PutsTheLineInTheCart_SendFollowsTheCart()
+    {
+        var (server, launcher) = await Start(keepsShifts: false);
+        await using var _ = server;
+        App.Model.AppSettings.AutoAddOrderItemSetting = false;
+        var order = OpenOrder(launcher, LogIn(launcher, "1111"), 3, 1);
+        var send = launcher.CurrentPage.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Command == order.SendOrderCommand);
+        Assert.False(send.IsEnabled);
+
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 3));
+        Assert.Equal(3, Assert.Single(order.OrderItems).idAPOTH);
+        Assert.True(send.IsEnabled);
+        // The line deleted, there is nothing to send.
+        order.RemoveEditingItemCommand.Execute(order.OrderItems[0]);
+        Assert.Empty(order.OrderItems);
+        Assert.False(send.IsEnabled);
+    }
+
     /// <summary>The order page for the table, its categories loaded and the category's products on show.</summary>
     static OrderPageModel OpenOrder(AndroidSystem launcher, MainPageModel main, int table, int category)
     {

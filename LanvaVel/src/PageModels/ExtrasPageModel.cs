@@ -358,8 +358,8 @@ public partial class ExtrasPageModel : FreshBasePageModel
             extra.Qnt = 1;
             extra.IsChecked = true;
             // "Free of charge" and "without" both zero the unit price of the extra being ticked.
-            // The price is not put back if the extra is unticked later.
-            if (NoPriceModifierIsChecked || WithoutModifierIsChecked) extra.UPrice = decimal.Zero;
+            // The price is set aside and put back when the extra is unticked.
+            if (NoPriceModifierIsChecked || WithoutModifierIsChecked) (extra.ZeroedPrice, extra.UPrice) = (extra.UPrice, decimal.Zero);
             // The null-conditional comparison is false only when EditingItem exists and lacks the
             // extra. A null EditingItem yields null, which is not equal to false, so nothing is
             // added.
@@ -411,6 +411,7 @@ public partial class ExtrasPageModel : FreshBasePageModel
             extra.Qnt = 0;
             extra.IsChecked = false;
             extra.ResetModifiers();
+            if (extra.ZeroedPrice is decimal price) (extra.UPrice, extra.ZeroedPrice) = (price, null);
         }
 
         // The item's summary text depends on Qnt, modifiers and price, so the view is told to

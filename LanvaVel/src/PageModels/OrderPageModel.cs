@@ -973,6 +973,8 @@ namespace LanvaVel.PageModels
         {
             CalculateSums();
             RaisePropertyChanged(nameof(LastItem));
+            (ShowReviewCommand as Command).ChangeCanExecute();
+            (SendOrderCommand as Command).ChangeCanExecute();
         }
 
         private void OrderItems_ItemPropertyChanged(object sender, ItemPropertyChangedEventArgs e)
@@ -1297,9 +1299,6 @@ namespace LanvaVel.PageModels
                     // two separate entries.
                     EditingItem.guid = Guid.NewGuid().ToString();
                     OrderItems.Add(EditingItem);
-
-                    (ShowReviewCommand as Command).ChangeCanExecute();
-                    (SendOrderCommand as Command).ChangeCanExecute();
 
 
                     // With auto-add on, EditingItem is kept after adding, so later quantity, parea
@@ -1852,14 +1851,10 @@ namespace LanvaVel.PageModels
 
             var tmpItem = CreateCartItemFromProduct(item, CurrentSelectedCategory.Id, priceModel.Price);
             EditingItem = tmpItem;
-            if (autoAddOrderItemSetting)
-            {
-                await AddEditingItemToCartAsync();
-            }
-            // The toast names EditingItem. With auto-add off it is the item just built and not yet
-            // added to the cart.
+            await AddEditingItemToCartAsync();
+            // The toast names the item just added, which with auto-add off is no longer EditingItem.
             Extras.ClearModifiers();
-            await Toast.Make(string.Format(L10n.Localize("Order_ProductAddedToCart"), EditingItem.Description), CommunityToolkit.Maui.Core.ToastDuration.Short).Show();
+            await Toast.Make(string.Format(L10n.Localize("Order_ProductAddedToCart"), tmpItem.Description), CommunityToolkit.Maui.Core.ToastDuration.Short).Show();
         }
 
 
@@ -1895,7 +1890,7 @@ namespace LanvaVel.PageModels
             await Extras.ShowExtrasAsync(EditingItem);
 
             // In four-split view, a product with extras is added straight to OrderItems without a
-            // new guid, and with auto-add on it is added a second time.
+            // new guid, unless auto-add has put it there already.
             if (Extras.CurrentExtras.Count > 0)
             {
                 if (OrderViewMode == OrderViewModes.OneView
@@ -1903,7 +1898,7 @@ namespace LanvaVel.PageModels
                 {
                     EnsureElementVisible(ViewElement.Extras);
                 }
-                else if (OrderViewMode == OrderViewModes.FourSpitView)
+                else if (OrderViewMode == OrderViewModes.FourSpitView && !OrderItems.Contains(newOrderItem))
                 {
                     OrderItems.Add(newOrderItem);
 

@@ -82,6 +82,11 @@ public class ExtraViewModel : ExtraModel, INotifyPropertyChanged, IEquatable<Ext
 
     public bool HasPrice => UPrice > 0 ? true : false;
 
+    /// <summary>
+    /// The unit price that "free of charge" or "without" zeroed, until the extra is unticked.
+    /// </summary>
+    internal decimal? ZeroedPrice;
+
     public string DescriptionWithQuantityAndPrice
     {
         get => $"{DescrWithQnt}  {OptionalUnitPriceView:C2}";
