@@ -225,5 +225,27 @@ public class PayJobTests
         customers.LoadMoreCommand.Execute(null);
         Device.WaitFor(() => customers.Customers.Count == 252 && !customers.IsBusy);
         Assert.False(customers.IsLoadMoreVisible);
+
+        // The server gone, a search says so and the list shows no customer.
+        await server.App.StopAsync();
+        Dialogs.Answer("OK");
+        customers.SearchCommand.Execute(null);
+        Device.WaitFor(() => Dialogs.Shown.Count == 1 && !customers.IsBusy);
+        Assert.Empty(customers.Customers);
+    }
+
+    [Fact]
+    public async Task ReceiptNotIssued_ServerGone_TheWaiterIsTold()
+    {
+        var (server, launcher, pay) = await PayingTable3();
+        await using var _ = server;
+        App.Model.AppSettings.PaymentApp = "nbg1155";
+        pay.SelectedPayment = pay.PaymentTypes.First(p => p.tropEisprType == CreditCard.CreditPaymentType.Card);
+        await server.App.StopAsync();
+
+        Dialogs.Answer("OK");
+        await pay.PrintCommand.ExecuteAsync(null);
+        Assert.Single(Dialogs.Shown);
+        Assert.Same(pay, OnScreen<PayAndReceiptPageModel>(launcher));
     }
 }

@@ -145,7 +145,7 @@ namespace LanvaVel.PageModels
 
 		/// <summary>
 		/// This appends one page at the current offset. Callers reset or advance the offset first.
-		/// Any exception is swallowed and the list stays as it was.
+		/// When no page comes back the error is shown and the list stays as it was.
 		/// </summary>
 		async Task FetchCustomers()
 		{
@@ -158,6 +158,8 @@ namespace LanvaVel.PageModels
 					foreach (var customer in fetchedCustomers)
 						Customers.Add(customer);
 				}
+				else if (App.Model.Proxy.api.LastRequestFaild)
+					await DisplayAlert(string.Empty, App.Model.Proxy.api.LastRequestError, "OK");
 
 				// EmptyText is set to "no results" only when nothing at all is loaded. Otherwise
 				// it keeps the "Search..." text set by SearchCommand.
@@ -168,8 +170,9 @@ namespace LanvaVel.PageModels
 				// means more customers may follow, so load more stays visible.
 				IsLoadMoreVisible = fetchedCustomers?.Length == limit;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				await DisplayAlert(string.Empty, ex.Message, "OK");
 			}
 		}
 

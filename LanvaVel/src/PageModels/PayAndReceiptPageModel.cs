@@ -639,8 +639,9 @@ namespace LanvaVel.PageModels
                 else
                     await DisplayAlert("", result?.Err ?? "ERROR", "OK");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert(string.Empty, ex.Message, "OK");
             }
             finally
             {
