@@ -84,11 +84,14 @@ public class FoundationTests
         await model.DownloadFilesFromServerAsync(null);
         var storage = Service<IDataStorageService>();
         Assert.Equal("Espresso", (await storage.GetProductByIdAsync(1)).perig);
+        Assert.Equal(1, (await storage.GetProductByCodeAsync("101")).id);
 
         server.State.Seed.Products.Single(p => p.id == 1).perig = "Ristretto";
+        server.State.Seed.Products.Single(p => p.id == 1).charcode = "111";
         await model.ClearAllFilesAsync();
         await model.DownloadFilesFromServerAsync(null);
         Assert.Equal("Ristretto", (await storage.GetProductByIdAsync(1)).perig);
+        Assert.Equal(1, (await storage.GetProductByCodeAsync("111")).id);
     }
 
     [Fact]

@@ -361,6 +361,8 @@ namespace LanvaVel.Services
         /// </summary>
         public async Task SaveProductsAsync(IEnumerable<ProductModel> products, int? idLanguage)
         {
+            // Codes are read again from the saved files at the next lookup by code.
+            ProductsCharCodes = null;
             var groupedByDomades = products.GroupBy(x => x.idomades);
             foreach (var group in groupedByDomades)
             {
