@@ -79,6 +79,26 @@ public class LocalPrintTests
         Assert.Equal<byte>([0x0D, 0x0A, 0x0D, 0x0A, 0x0D, 0x0A, 0x0D, 0x0A, 0x0D, 0x0A, 0x1B, 0x6D], sent[end..]);
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task UsbKioskPrinter_Unplugged_FailsUntilPluggedBack(bool foundByManufacturer)
+    {
+        var usb = new AndroidDevice.UsbPeer
+        {
+            DeviceName = "/dev/bus/usb/001/005", VendorId = 0x0fe6, ProductId = 0x811e, ManufacturerName = "Printer",
+            Interfaces = { new() { Class = 7, Subclass = 1, Endpoints = { new() { Direction = "In" }, new() { Direction = "Out" } } } },
+        };
+        Device.Start(d => d.UsbDevices.Add(usb));
+        using ISelfPrinter printer = foundByManufacturer ? new RockChipKioskPrinter() : new TelpoK8KioskPrinter();
+        Assert.Equal(PrintResult.Success, await printer.PrintJobAsync(Job()));
+
+        Broadcasts.DetachUsbDevice(usb.DeviceName);
+        Assert.Equal(PrintResult.BadPrinter, await printer.PrintJobAsync(Job()));
+        AndroidDevice.Info.UsbDevices.Add(usb);
+        Assert.Equal(PrintResult.Success, await printer.PrintJobAsync(Job()));
+    }
+
     [Fact]
     public async Task BuiltInThermalPrinter_PrintsTheRasterThroughTheVendorService()
     {

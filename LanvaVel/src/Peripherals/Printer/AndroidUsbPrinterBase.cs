@@ -61,9 +61,9 @@ namespace LanvaVel.Peripherals.Printer
         {
             try
             {
-                // Initialization runs only while usbio is null, so after a Close (for example on
-                // detach) the same closed instance is reused and not reopened.
-                if (usbio == null)
+                // Initialization runs while usbio is null or not open, so a connection closed by
+                // a detach or a failed write is opened again.
+                if (usbio == null || !usbio.IsOpened)
                 {
                     await InitializeAsync();
                 }
@@ -78,9 +78,10 @@ namespace LanvaVel.Peripherals.Printer
                     escposImage.Process(image.GetPixelSpan(), mem);
 
                     var data = mem.ToArray();
-                    // Write returns -1 rather than throwing on failure, so this method still
-                    // reports Success when nothing reached the printer.
-                    usbio.Write(data, 0, data.Length);
+                    // Write returns -1 rather than throwing on failure, when nothing reached the
+                    // printer.
+                    if (usbio.Write(data, 0, data.Length) < 0)
+                        return PrintResult.BadPrinter;
 
                     // Five CR LF pairs move the printed image clear of the cutter before the cut
                     // command.
@@ -132,6 +133,8 @@ namespace LanvaVel.Peripherals.Printer
 
             private bool isOpened;
             private bool isReadyRW;
+
+            public bool IsOpened => isOpened;
 
             private List<byte> rxBuffer = [];
             private ICSNIOCallBack cb;

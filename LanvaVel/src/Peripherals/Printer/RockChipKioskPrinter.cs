@@ -57,9 +57,9 @@ namespace LanvaVel.Peripherals.Printer
         {
             try
             {
-                // Initialization runs only while usbio is null, so a connection closed by a detach
-                // is not reopened.
-                if (usbio == null)
+                // Initialization runs while usbio is null or not open, so a connection closed by a
+                // detach or a failed write, or never opened, is opened again.
+                if (usbio == null || !usbio.IsOpened)
                 {
                     await InitializeAsync();
                 }
@@ -72,9 +72,9 @@ namespace LanvaVel.Peripherals.Printer
                     escposImage.Process(image.GetPixelSpan(), mem);
 
                     var data = mem.ToArray();
-                    // Write returns -1 on failure instead of throwing, so a failed send still ends
-                    // in Success.
-                    usbio.Write(data, 0, data.Length);
+                    // Write returns -1 on failure instead of throwing.
+                    if (usbio.Write(data, 0, data.Length) < 0)
+                        return PrintResult.BadPrinter;
 
                     // Five CR LF pairs move the image past the cutter before the cut.
                     for (var i = 0; i < 5; ++i)
@@ -120,6 +120,8 @@ namespace LanvaVel.Peripherals.Printer
 
             private bool isOpened;
             private bool isReadyRW;
+
+            public bool IsOpened => isOpened;
 
             private List<byte> rxBuffer = [];
             private ICSNIOCallBack cb;
