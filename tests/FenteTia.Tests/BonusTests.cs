@@ -59,6 +59,18 @@ public class BonusTests
     }
 
     [Fact]
+    public async Task GiftLineTakesNoDiscountOrPointsFromTheLineItIsClonedFrom()
+    {
+        // The changed price discounts line 5 first; the gift is cloned from that line.
+        var change = CountParag(OfferTypes.ChangeUnitPrice, "(2*5)", "3.50");
+        change.Id = 8;
+        var cart = new List<Line> { new() { ProductId = 5, Qnt = 2, UnitPrice = 5, Points = 4 }, new() { ProductId = 7, Qnt = 2, UnitPrice = 3 } };
+        await new Manager(change, CountParag(OfferTypes.APOTHGift, "(1*7)")).ApplyBonusToCart(cart);
+        Assert.Equal((3m, 8), (cart[0].DiscountAmount, cart[0].AppliedBonusId));
+        Assert.Equal((7, 0m, 0m, 0, 9), (cart[2].ProductId, cart[2].UnitPrice, cart[2].DiscountAmount, cart[2].Points, cart[2].AppliedBonusId));
+    }
+
+    [Fact]
     public async Task FixedBundlePriceSplitsTheRemainder()
     {
         // 3 of category 20 for 10.00; 7 units at 4.00 make two bundles and one unit at full price.

@@ -90,6 +90,8 @@ namespace FenteTia.Ordering
 
                 giftProd.ProductId = appliedProd.Key;
                 giftProd.UnitPrice = 0;
+                giftProd.DiscountAmount = 0;
+                giftProd.Points = 0;
                 giftProd.Qnt = appliedProd.Value;
                 giftProd.AppliedBonusId = bonus.Id;
 
