@@ -91,6 +91,18 @@ public class BonusTests
     }
 
     [Fact]
+    public async Task ChangedUnitPriceLeavesLinesOfAnEarlierBonus()
+    {
+        // Line 6 gets the fixed price first; the changed price for category 20 takes only line 5.
+        var fix = CountParag(OfferTypes.FixPrice, "(2*6)", "8");
+        fix.Id = 8;
+        var cart = new List<Line> { new() { ProductId = 6, Qnt = 2, UnitPrice = 5 }, new() { ProductId = 5, Qnt = 2, UnitPrice = 5 } };
+        await new Manager(fix, CountParag(OfferTypes.ChangeUnitPrice, "(2$20)", "3.50")).ApplyBonusToCart(cart);
+        Assert.Equal((2m, 8), (cart[0].DiscountAmount, cart[0].AppliedBonusId));
+        Assert.Equal((3m, 9), (cart[1].DiscountAmount, cart[1].AppliedBonusId));
+    }
+
+    [Fact]
     public async Task CountParagRules()
     {
         var category = CountParag(OfferTypes.Percent, "(3$20)");

@@ -122,7 +122,7 @@ namespace FenteTia.Ordering
                     if (bonus.OfferQuantity > 0 && qtySum >= bonus.OfferQuantity)
                         break;
 
-                    if (bonusInfo.ContitionProductAlternatives.ContainsKey(x.ProductId))
+                    if (x.AppliedBonusId <= 0 && bonusInfo.ContitionProductAlternatives.ContainsKey(x.ProductId))
                     {
                         bonusInfo.ContitionProductAlternatives.TryGetValue(x.ProductId, out var matchingQty1);
 
