@@ -43,4 +43,27 @@ public class StorageTests
             if (Directory.Exists(root)) Directory.Delete(root, true);
         }
     }
+
+    [Fact]
+    public async Task UserStorageCacheEntriesPastTheirExpirationAreMisses()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "fentetia-tests-" + Guid.NewGuid());
+        var cache = new UserStorageCache(root, "StorageCache");
+        try
+        {
+            await cache.InsertObjectAsync("customers", "old", new Customer { id = 1 }, TimeSpan.FromMilliseconds(1));
+            await cache.InsertObjectAsync("customers", "new", new Customer { id = 2 }, TimeSpan.FromHours(1));
+            await Task.Delay(50);
+            Assert.Null(await cache.GetObjectAsync<Customer>("customers", "old"));
+            Assert.Equal(2, (await cache.GetObjectAsync<Customer>("customers", "new")).id);
+            Assert.Equal(2, Assert.Single(await cache.GetAllObjectsAsync<Customer>("customers")).id);
+            Assert.Equal(2, Assert.Single(await cache.GetAllObjectsAsync<Customer>("customers", 5, 0)).id);
+            // The stale entry is fetched again.
+            Assert.Equal(3, (await cache.GetOrInsertObjectAsync("customers", "old", () => Task.FromResult(new Customer { id = 3 }))).id);
+        }
+        finally
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+    }
 }

@@ -14,8 +14,8 @@ namespace FenteTia.Storage
         Task<T[]> GetAllObjectsAsync<T>();
         Task<string[]> GetAllKeysStartsWithAsync(string startsWithkey);
         /// <summary>
-        /// The fetch runs only when the key is missing. A null result is returned without being
-        /// stored.
+        /// The fetch runs only when the key is missing or expired. A null result is returned without
+        /// being stored.
         /// </summary>
         Task<T> GetOrInsertObjectAsync<T>(string key, Func<Task<T>> fetchAction,TimeSpan? expiration = null) where T : class;
         

@@ -53,7 +53,7 @@ namespace FenteTia.Storage
                                 using (FileStream fileStream = File.OpenRead(file))
                                 {
                                     ObjectWrapper<T> o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                                    if (o != null)
+                                    if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
                                     {
                                         if (limit > 0 && result.Count == limit)
                                             return;
@@ -92,7 +92,7 @@ namespace FenteTia.Storage
                             using (FileStream fileStream = File.OpenRead(file))
                             {
                                 var o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                                if (o != null)
+                                if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
                                     result.Add(o.Value);
                             }
                         }
@@ -108,7 +108,7 @@ namespace FenteTia.Storage
         }
 
         /// <summary>
-        /// Returns default(T) when the file is missing, unreadable or holds null.
+        /// Returns default(T) when the file is missing, unreadable, holds null or has expired.
         /// </summary>
         public async Task<T> GetObjectAsync<T>(string category, string key)
         {
@@ -146,7 +146,7 @@ namespace FenteTia.Storage
                         using (FileStream fileStream = File.OpenRead(file))
                         {
                             ObjectWrapper<T> o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                            if (o != null)
+                            if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
                             {
                                 result = o.Value;
                                 creationTime = o.CreatedAt;
@@ -190,8 +190,7 @@ namespace FenteTia.Storage
                 try
                 {
                     using FileStream fileStream = File.Create(file);
-                    // The expiry is stored but never checked when reading, so entries do not
-                    // expire by themselves.
+                    // Without an expiration 0 is stored, which the reads take as never expiring.
                     ObjectWrapper<T> o = new ObjectWrapper<T>() { Value = value, CreatedAt = DateTime.Now, ExpiresInMilisec = expiration.HasValue ? (int)expiration.Value.TotalMilliseconds : 0 };
                     JsonSerializer.Serialize<ObjectWrapper<T>>(fileStream, o);
                     await fileStream.FlushAsync();
