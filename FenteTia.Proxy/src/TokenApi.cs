@@ -362,8 +362,8 @@ namespace FenteTia.Proxy
         /// <summary>
         /// Query parameters are URL-encoded and joined with "&amp;". If apiurl ends in "&amp;",
         /// they are appended as is. Otherwise trailing "?" is trimmed and the parameters are
-        /// appended with no separator, so the caller must end apiurl with "?" or "&amp;" (for
-        /// example "list&amp;" plus {a=1} gives "list&amp;a=1").
+        /// appended after a "?" (for example "list?" plus {a=1} gives "list?a=1", and
+        /// "list?b=2&amp;" plus {a=1} gives "list?b=2&amp;a=1").
         /// </summary>
         public async Task<T> GetData<T>(string apiurl, Dictionary<string, string> parameters)
         {
@@ -389,7 +389,7 @@ namespace FenteTia.Proxy
                     }
                     else
                     {
-                        url = url.Trim('?') + DictionaryToParams(parameters);
+                        url = url.Trim('?') + "?" + DictionaryToParams(parameters);
                     }
                 }
 
