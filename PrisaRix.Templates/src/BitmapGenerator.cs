@@ -412,6 +412,7 @@ namespace PrisaRix.Templates
                 float lineHight = paint.TextSize;
 
                 var lines = SplitLines(text, paint, maxWidth);
+                if (!lines.Any()) return new NSize();
 
                 // Line height is the text size, so 3 lines at size 20 give a height of 60.
                 float height = lines.Count() * lineHight;
@@ -434,8 +435,6 @@ namespace PrisaRix.Templates
                 }
 
 
-                // Max throws on an empty sequence. SplitLines returns no lines for empty text, a
-                // width of zero or less, or on any error.
                 return new NSize(lines.Max(m => m.Width), height);
             }
 

@@ -119,6 +119,15 @@ public class TemplateTests
         Assert.Equal(new NSize(width, 40), size);
     }
 
+    [Fact]
+    public void DrawingEmptyTextAtAPointGivesAnEmptySize()
+    {
+        using var canvas = new SKCanvas(new SKBitmap(100, 100));
+        var graphics = new SKNGraphics(canvas);
+        Assert.Equal(new NSize(), graphics.DrawString("", new NFont { Size = 10 }, "#000000", 0, 0, 50, HorizontalTextAlignment.Left, VerticalTextAlignment.Top));
+        Assert.Equal(new NSize(), graphics.DrawString("7", new NFont { Size = 10 }, "#000000", 0, 0, 0, HorizontalTextAlignment.Left, VerticalTextAlignment.Top));
+    }
+
     // Drawn pixels become black on white, as they print, and ZXing reads every code on them.
     static ZXing.Result[] Decode(SKBitmap bitmap)
     {
