@@ -81,12 +81,13 @@ public class UDPCommunicator : UdpClient, ICommunicator
     }
 
     /// <summary>
-    /// Pulls at most one pending datagram into the list before clearing it, so datagrams that
-    /// arrive afterwards survive the discard.
+    /// Pulls every pending datagram into the list before clearing it; datagrams that arrive
+    /// afterwards survive the discard.
     /// </summary>
     public async Task DiscardInBufferAsync()
     {
-        await ReadAllSocketDataInBufferAsync();
+        while (Available > 0)
+            await ReadAllSocketDataInBufferAsync();
         internal_buffer.Clear();
     }
 

@@ -91,6 +91,22 @@ public class HardwareTests
     }
 
     [Fact]
+    public async Task UdpDiscardDropsEveryStaleDatagram()
+    {
+        using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var communicator = new UDPCommunicator("127.0.0.1", ((IPEndPoint)device.Client.LocalEndPoint).Port);
+        await communicator.WriteAsync("?");
+        var from = (await device.ReceiveAsync()).RemoteEndPoint;
+        await device.SendAsync("old1"u8.ToArray(), from);
+        await device.SendAsync("old2"u8.ToArray(), from);
+        await Task.Delay(200);
+
+        await communicator.DiscardInBufferAsync();
+        await device.SendAsync("new!"u8.ToArray(), from);
+        Assert.Equal("new!"u8.ToArray(), await communicator.WaitReadAsync(4, 2000));
+    }
+
+    [Fact]
     public async Task FindsPrinterByMacAfterPingSweep()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
