@@ -36,7 +36,6 @@ public class ProlinkFiscalPrinter : Filebase
     protected override StringBuilder CreateReceiptItemString(ReceiptItem item)
     {
         var qnt = item.Qnt.ToString(cult);
-        // Total is never reset, so one instance keeps summing across every receipt it sends.
         Total += (item.UnitPrice * item.Qnt);
         DiscountTotal += item.DiscountAmount;
         return new StringBuilder($"SL/{item.Descr}//{item.Qnt.ToString("N3",cult)}/{item.UnitPrice.ToString("N2", cult)}/{item.Department}/{item.VatPercent.ToString("N1", cult)}");
@@ -109,6 +108,8 @@ public class ProlinkFiscalPrinter : Filebase
     public override async Task<FiscalError> SendReceiptAsync(Receipt receipt)
     {
         StringBuilder receiptString = new StringBuilder();
+        Total = 0;
+        DiscountTotal = 0;
         var array = receipt.Items;
         foreach (var item in array)
         {

@@ -53,4 +53,22 @@ public class FileDropTests
             Directory.Delete(peer.Folder, true);
         }
     }
+
+    [Fact]
+    public async Task ProlinkSecondReceipt_CarriesOnlyItsOwnDiscount()
+    {
+        var peer = new FileDropPrinterPeer(Path.Combine(Path.GetTempPath(), "fiscal-" + Guid.NewGuid()), Encoding.UTF8);
+        var printer = new ProlinkFiscalPrinter(Path.Combine(peer.Folder, "job_*.txt"), Encoding.UTF8);
+        try
+        {
+            await printer.SendReceiptAsync(Sample.Receipt());
+            Assert.Contains("TE/0.50", Assert.Single(peer.Collect()));
+            await printer.SendReceiptAsync(Sample.Receipt());
+            Assert.Contains("TE/0.50", Assert.Single(peer.Collect()));
+        }
+        finally
+        {
+            Directory.Delete(peer.Folder, true);
+        }
+    }
 }
