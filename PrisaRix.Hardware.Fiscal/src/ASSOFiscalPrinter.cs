@@ -284,6 +284,10 @@ namespace PrisaRix.Hardware.Fiscal
                     asso.Add(new D() { sum = Math.Abs(item.DiscountAmount) * -1 });
                 }
             }
+            if (receipt.DiscountAmountOnTotal > 0)
+            {
+                asso.Add(new D() { sum = Math.Abs(receipt.DiscountAmountOnTotal) * -1, all = 1 });
+            }
             // pNo carries over between payments. A PaymentCode that is not a number sets it to 0
             // through TryParse.
             int pNo = 1;

@@ -24,6 +24,7 @@ public class AssoTests
         var sent = peer.Received[^1];
         Assert.Contains("\"name\":\"ΤΟΣΤ\"", sent);
         Assert.Contains("{\"D\":{\"sum\":-0.50}}", sent);
+        Assert.Contains("{\"D\":{\"sum\":-1.00,\"all\":1}}", sent);
         Assert.Contains("ΕΥΧΑΡΙΣΤΟΥΜΕ", sent);
 
         Assert.Equal(FiscalError.None, await printer.XReportAsync());
