@@ -322,12 +322,10 @@ namespace PrisaRix.Hardware.Fiscal
                     pNo = 1;
                 }
 
-                // Every payment is given the full item total (unit price times quantity, before
-                // discounts), so several payments repeat the same sum.
                 P p = new P()
                 {
                     no = pNo,
-                    Sum = receipt.Items.Sum(x => x.UnitPrice * x.Qnt)
+                    Sum = item.Amount
                 };
 
                 asso.Add(p);

@@ -25,6 +25,7 @@ public class AssoTests
         Assert.Contains("\"name\":\"ΤΟΣΤ\"", sent);
         Assert.Contains("{\"D\":{\"sum\":-0.50}}", sent);
         Assert.Contains("{\"D\":{\"sum\":-1.00,\"all\":1}}", sent);
+        Assert.Contains("{\"P\":{\"Sum\":5.00,\"no\":1}},{\"P\":{\"Sum\":5.00,\"no\":2}}", sent);
         Assert.Contains("ΕΥΧΑΡΙΣΤΟΥΜΕ", sent);
 
         Assert.Equal(FiscalError.None, await printer.XReportAsync());
