@@ -109,7 +109,7 @@ public class ProlinkFiscalPrinter : Filebase
     {
         StringBuilder receiptString = new StringBuilder();
         Total = 0;
-        DiscountTotal = 0;
+        DiscountTotal = receipt.DiscountAmountOnTotal;
         var array = receipt.Items;
         foreach (var item in array)
         {

@@ -21,7 +21,7 @@ public class FileDropTests
             var text = Assert.Single(peer.Collect()).Replace("\r\n", "\n");
             Assert.Equal(type == "IpCash"
                 ? "#TRE\nD\tΚΑΦΕΣ ΦΡΕΝΤΟ\t2\t3.50\t2.000\t0\nD\tΤΟΣΤ\t1\t4.00\t1.000\t0\nT\tΕΥΧΑΡΙΣΤΟΥΜΕ\nT\tΚΑΛΗ ΣΑΣ ΗΜΕΡΑ\nP\t0\t5.00\nP\t1\t5.00\n!CASHCLOSE"
-                : "SL/ΚΑΦΕΣ ΦΡΕΝΤΟ//2.000/3.50/2/24.0SL/ΤΟΣΤ//1.000/4.00/1/13.0TE/0.50\nCM/ΕΥΧΑΡΙΣΤΟΥΜΕ/ΚΑΛΗ ΣΑΣ ΗΜΕΡΑ/CR|2CR|2", text);
+                : "SL/ΚΑΦΕΣ ΦΡΕΝΤΟ//2.000/3.50/2/24.0SL/ΤΟΣΤ//1.000/4.00/1/13.0TE/1.50\nCM/ΕΥΧΑΡΙΣΤΟΥΜΕ/ΚΑΛΗ ΣΑΣ ΗΜΕΡΑ/CR|2CR|2", text);
 
             Assert.Equal(FiscalError.None, await printer.ZReportAsync());
             Assert.Equal("RP|2", Assert.Single(peer.Collect()));
@@ -62,9 +62,9 @@ public class FileDropTests
         try
         {
             await printer.SendReceiptAsync(Sample.Receipt());
-            Assert.Contains("TE/0.50", Assert.Single(peer.Collect()));
+            Assert.Contains("TE/1.50", Assert.Single(peer.Collect()));
             await printer.SendReceiptAsync(Sample.Receipt());
-            Assert.Contains("TE/0.50", Assert.Single(peer.Collect()));
+            Assert.Contains("TE/1.50", Assert.Single(peer.Collect()));
         }
         finally
         {
