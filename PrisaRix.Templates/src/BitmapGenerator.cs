@@ -208,22 +208,20 @@ namespace PrisaRix.Templates
 
             if (imageScaling == ImageScaling.ToFit)
             {
-                // SKRect takes left, top, right and bottom. Width and Height are passed here as
-                // right and bottom, so the clip reaches from Left to Width, not Left plus Width.
-                SKRect clippingRect = new SKRect(rectangle.Left, rectangle.Top, rectangle.Width, rectangle.Height);
+                SKRect clippingRect = new SKRect(rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom);
 
                 // First we prealign the Rectangle with the already clipped values if needed
                 // Horizontal Alignment
                 if (horizontalAligment == HorizontalTextAlignment.Center)
                 {
-                    float newLeft = rectangle.Width / 2 - img.Width / 2;
+                    float newLeft = rectangle.Left + rectangle.Width / 2 - img.Width / 2;
                     float widthAdjustment = rectangle.Left - newLeft;
                     rectangle.Left = newLeft;
                     rectangle.Width -= widthAdjustment;
                 }
                 else if (horizontalAligment == HorizontalTextAlignment.RightBottom)
                 {
-                    float newLeft = rectangle.Width - img.Width;
+                    float newLeft = rectangle.Right - img.Width;
                     float widthAdjustment = rectangle.Left - newLeft;
                     rectangle.Left = newLeft;
                     rectangle.Width -= widthAdjustment;
@@ -232,14 +230,14 @@ namespace PrisaRix.Templates
                 // Vertical Alignment
                 if (verticalaligment == VerticalTextAlignment.Center)
                 {
-                    float newTop = rectangle.Height / 2 - img.Height / 2;
+                    float newTop = rectangle.Top + rectangle.Height / 2 - img.Height / 2;
                     float heightAdjustment = newTop - rectangle.Top;
                     rectangle.Top = newTop;
                     rectangle.Height -= heightAdjustment;
                 }
                 else if (verticalaligment == VerticalTextAlignment.RightBottom)
                 {
-                    float newTop = rectangle.Height - img.Height;
+                    float newTop = rectangle.Bottom - img.Height;
                     float heightAdjustment = rectangle.Top - newTop;
                     rectangle.Top = newTop;
                     rectangle.Height -= heightAdjustment;
@@ -270,17 +268,15 @@ namespace PrisaRix.Templates
             }
             else if (imageScaling == ImageScaling.Fill)
             {
-                canvas.DrawImage(img, new SKRect(rectangle.Left, rectangle.Top, rectangle.Width, rectangle.Height));
+                canvas.DrawImage(img, new SKRect(rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom));
             }
             else if (imageScaling == ImageScaling.ToScale)
             {
                 // Calculate the scale factor
                 float scale = Math.Min(rectangle.Width / img.Width, rectangle.Height / img.Height);
-                float offsetX = (rectangle.Width - (scale * img.Width)) / 2;
-                float offsetY = (rectangle.Height - (scale * img.Height)) / 2;
+                float offsetX = rectangle.Left + (rectangle.Width - (scale * img.Width)) / 2;
+                float offsetY = rectangle.Top + (rectangle.Height - (scale * img.Height)) / 2;
 
-                // The offsets are not added to rectangle.Left or Top, so this centres the image
-                // relative to the origin.
                 var scaledRect = new SKRect(offsetX, offsetY, offsetX + (scale * img.Width), offsetY + (scale * img.Height));
 
                 canvas.DrawImage(img, scaledRect);

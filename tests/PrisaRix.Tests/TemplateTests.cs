@@ -128,6 +128,22 @@ public class TemplateTests
         Assert.Equal(new NSize(), graphics.DrawString("7", new NFont { Size = 10 }, "#000000", 0, 0, 0, HorizontalTextAlignment.Left, VerticalTextAlignment.Top));
     }
 
+    [Theory]
+    [InlineData("Scale=\"None\""), InlineData("Scale=\"Resize\""), InlineData("Scale=\"Fixed\"")]
+    [InlineData("HAlign=\"Center\" VAlign=\"Center\""), InlineData("HAlign=\"Right\" VAlign=\"Bottom\"")]
+    public void DrawsAnImageBelowALabelInItsOwnPlace(string attributes)
+    {
+        using var red = new SKBitmap(20, 20);
+        red.Erase(SKColors.Red);
+        var png = Convert.ToBase64String(red.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        using var bitmap = new BitmapGenerator(384, ScreenSizes.Size384x688).Generate(
+            $"<Stack><Label Text=\"Logo\" FontSize=\"30\" /><Image Margin=\"5,0,0,0\" Width=\"20\" Height=\"20\" {attributes}><Image.Data>{png}</Image.Data></Image></Stack>", new());
+        var pixels = Enumerable.Range(0, bitmap.Width * bitmap.Height).Where(i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width) == SKColors.Red).ToList();
+        Assert.Equal(400, pixels.Count);
+        // right above the room Generate leaves below the content, and past the margin (5 at scale 2)
+        Assert.Equal((bitmap.Height - 50 - 20, 10), (pixels[0] / bitmap.Width, pixels[0] % bitmap.Width));
+    }
+
     // Drawn pixels become black on white, as they print, and ZXing reads every code on them.
     static ZXing.Result[] Decode(SKBitmap bitmap)
     {
