@@ -632,12 +632,11 @@ namespace PrisaRix.Templates
                 }
                 else if (horizontalAligment == HorizontalTextAlignment.Center)
                 {
-                    // Centre and right alignment are measured from 0, not from rectangle.Left.
-                    x = rectangle.Width / 2 - barcodeWidth / 2;
+                    x = rectangle.Left + rectangle.Width / 2 - barcodeWidth / 2;
                 }
                 else if (horizontalAligment == HorizontalTextAlignment.RightBottom)
                 {
-                    x = rectangle.Width - barcodeWidth;
+                    x = rectangle.Right - barcodeWidth;
                     if (x < 0)
                     {
                         x = 0;

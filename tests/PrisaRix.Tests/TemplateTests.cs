@@ -144,6 +144,15 @@ public class TemplateTests
         Assert.Equal((bitmap.Height - 50 - 20, 10), (pixels[0] / bitmap.Width, pixels[0] % bitmap.Width));
     }
 
+    [Fact]
+    public void CentresABarcodeBetweenItsMargins()
+    {
+        using var bitmap = new BitmapGenerator(384, ScreenSizes.Size384x688).Generate(
+            "<Stack><Barcode Type=\"Code128\" Text=\"A-10042\" Height=\"40\" HAlign=\"Center\" Margin=\"20,0,20,0\" /></Stack>", new());
+        var bars = Enumerable.Range(0, bitmap.Width).Where(x => bitmap.GetPixel(x, 20).Alpha > 0).ToList();
+        Assert.InRange(bars[0] + bars[^1] + 1, 379, 383); // about the middle of the content, 381 wide
+    }
+
     // Drawn pixels become black on white, as they print, and ZXing reads every code on them.
     static ZXing.Result[] Decode(SKBitmap bitmap)
     {
