@@ -416,6 +416,7 @@ namespace PrisaRix.Hardware.Fiscal
             // An empty "{}" body means success. Any error other than paper end is also reported as
             // None, and lastErr is not updated.
             string resp = await GetAsync<string>("proc/printreport?10");
+            if (resp == null) return FiscalError.UnknownError;
             if (resp != "{}")
             {
                 BaseResponse err = JsonSerializer.Deserialize<BaseResponse>(resp);
@@ -435,6 +436,7 @@ namespace PrisaRix.Hardware.Fiscal
             // Gets 10000 ms instead of the default 6000 ms because a Z report takes longer to
             // print.
             string resp = await GetAsync<string>("proc/printreport?0", 10000);
+            if (resp == null) return FiscalError.UnknownError;
             if (resp != "{}")
             {
                 BaseResponse err = JsonSerializer.Deserialize<BaseResponse>(resp);

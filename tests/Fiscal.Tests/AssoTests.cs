@@ -18,6 +18,8 @@ public class AssoTests
         await intruder.OpenAsync();
         Assert.True(await printer.TestAsync());
         Assert.False(await intruder.TestAsync());
+        Assert.Equal(FiscalError.UnknownError, await intruder.XReportAsync());
+        Assert.Equal(FiscalError.UnknownError, await intruder.ZReportAsync());
 
         Assert.Equal(FiscalError.None, await printer.SendReceiptAsync(Sample.Receipt()));
         Assert.Single(peer.Receipts);
