@@ -413,8 +413,8 @@ namespace PrisaRix.Hardware.Fiscal
 
         public async Task<FiscalError> XReportAsync()
         {
-            // An empty "{}" body means success. Any error other than paper end is also reported as
-            // None, and lastErr is not updated.
+            // An empty "{}" body means success. Any error other than paper end is reported as
+            // UnknownError, and lastErr is not updated.
             string resp = await GetAsync<string>("proc/printreport?10");
             if (resp == null) return FiscalError.UnknownError;
             if (resp != "{}")
@@ -426,6 +426,7 @@ namespace PrisaRix.Hardware.Fiscal
                     {
                         return FiscalError.PaperEnd;
                     }
+                    return FiscalError.UnknownError;
                 }
             }
             return FiscalError.None;
@@ -446,6 +447,7 @@ namespace PrisaRix.Hardware.Fiscal
                     {
                         return FiscalError.PaperEnd;
                     }
+                    return FiscalError.UnknownError;
                 }
             }
             return FiscalError.None;
