@@ -231,10 +231,12 @@ ERR -140 Invalid key for services’ activation or already activated ";
                 }
 
                 // The discount on the total is sent after all items and before the footers and
-                // payments. Its result is not checked.
-                if (receipt.DiscountAmountOnTotal > 0)
+                // payments. A refused one cancels the receipt, as a failed item does.
+                if (receipt.DiscountAmountOnTotal > 0 && !await this.SendDiscountOnTotalAsync(receipt.DiscountAmountOnTotal, receipt.DiscountDescOnTotal))
                 {
-                    await this.SendDiscountOnTotalAsync(receipt.DiscountAmountOnTotal, receipt.DiscountDescOnTotal);
+                    await this.CancelAsync();
+
+                    return communicationManager.Status1.PrinterPaperEnd ? FiscalError.PaperEnd : FiscalError.UnknownError;
                 }
 
                 // Footers go out before payment, after an optional pause. Their result is not

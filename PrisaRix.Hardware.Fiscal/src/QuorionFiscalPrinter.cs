@@ -96,9 +96,11 @@ public class QuorionFiscalPrinter : MicrelecFiscalPrinter
             }
             else
             {
-                if (receipt.DiscountAmountOnTotal > 0)
+                // A refused discount on the total cancels the receipt, as a failed item does.
+                if (receipt.DiscountAmountOnTotal > 0 && !await SendDiscountOnTotalAsync(receipt.DiscountAmountOnTotal, receipt.DiscountDescOnTotal))
                 {
-                    await SendDiscountOnTotalAsync(receipt.DiscountAmountOnTotal, receipt.DiscountDescOnTotal);
+                    await CancelAsync();
+                    return communicationManager.Status1.PrinterPaperEnd ? FiscalError.PaperEnd : FiscalError.UnknownError;
                 }
                 if (receipt.Footers.Count > 0)
                 {
