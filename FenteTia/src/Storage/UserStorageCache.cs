@@ -53,7 +53,7 @@ namespace FenteTia.Storage
                                 using (FileStream fileStream = File.OpenRead(file))
                                 {
                                     ObjectWrapper<T> o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                                    if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
+                                    if (o != null && o.IsCurrent())
                                     {
                                         if (limit > 0 && result.Count == limit)
                                             return;
@@ -92,7 +92,7 @@ namespace FenteTia.Storage
                             using (FileStream fileStream = File.OpenRead(file))
                             {
                                 var o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                                if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
+                                if (o != null && o.IsCurrent())
                                     result.Add(o.Value);
                             }
                         }
@@ -146,7 +146,7 @@ namespace FenteTia.Storage
                         using (FileStream fileStream = File.OpenRead(file))
                         {
                             ObjectWrapper<T> o = JsonSerializer.Deserialize<ObjectWrapper<T>>(fileStream);
-                            if (o != null && (o.ExpiresInMilisec == 0 || o.CreatedAt.AddMilliseconds(o.ExpiresInMilisec) >= DateTime.Now))
+                            if (o != null && o.IsCurrent())
                             {
                                 result = o.Value;
                                 creationTime = o.CreatedAt;
@@ -216,6 +216,11 @@ namespace FenteTia.Storage
             public T Value { get; set; }
             public int ExpiresInMilisec { get; set; }
             public DateTime CreatedAt { get; set; }
+
+            /// <summary>
+            /// An entry stored without an expiration (0) never expires.
+            /// </summary>
+            public bool IsCurrent() => ExpiresInMilisec == 0 || CreatedAt.AddMilliseconds(ExpiresInMilisec) >= DateTime.Now;
         }
 
         /// <summary>
