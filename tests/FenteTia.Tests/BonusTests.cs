@@ -49,9 +49,24 @@ public class BonusTests
     public async Task GiftLineAddedWhenTheRuleIsMet()
     {
         var cart = new List<Line> { new() { ProductId = 7, Qnt = 2, UnitPrice = 3 } };
-        await new Manager(CountParag(OfferTypes.APOTHGift, "(2*7)")).ApplyBonusToCart(cart);
+        var gift = new Manager(CountParag(OfferTypes.APOTHGift, "(2*7)"));
+        await gift.ApplyBonusToCart(cart);
         Assert.Equal(2, cart.Count);
         Assert.Equal((7, 2m, 0m, 9), (cart[1].ProductId, cart[1].Qnt, cart[1].UnitPrice, cart[1].AppliedBonusId));
+        // Applied again to the same cart, the rule still gives one gift.
+        await gift.ApplyBonusToCart(cart);
+        Assert.Equal(2, cart.Count);
+
+        // Product 5 stands in category 20 and on its own.
+        var both = new List<Line> { new() { ProductId = 5, Qnt = 1, UnitPrice = 3 } };
+        await new Manager(CountParag(OfferTypes.APOTHGift, "(1$20)|(1*5)")).ApplyBonusToCart(both);
+        Assert.Equal((5, 0m), (both[1].ProductId, both[1].UnitPrice));
+
+        // A gift for the customer's history meets an empty cart.
+        var history = new Bonus { Id = 4, ConditionUnit = ConditionUnits.Euro, ConditionType = ConditionTypes.Istoriko, ConditionEquality = ">=", ConditionCountParag = "(1*7)", OfferType = OfferTypes.APOTHGift };
+        var empty = new List<Line>();
+        await new Manager(history).ApplyBonusToCart(empty);
+        Assert.Empty(empty);
 
         var one = new List<Line> { new() { ProductId = 7, Qnt = 1, UnitPrice = 3 } };
         await new Manager(CountParag(OfferTypes.APOTHGift, "(2*7)")).ApplyBonusToCart(one);

@@ -30,15 +30,18 @@ namespace FenteTia.Ordering
 
         /// <summary>
         /// Clears earlier bonus results first, so running this twice on the same cart does not
-        /// stack discounts. Gift lines and split lines added by an earlier run stay in the cart.
+        /// stack discounts or gifts: a gift line of an earlier run is taken out, and split lines
+        /// added by an earlier run stay in the cart.
         /// </summary>
         public async Task ApplyBonusToCart(ICollection<T> cartProducts)
         {
             //Remove previous bonus
-            foreach (var itm in cartProducts)
+            foreach (var itm in cartProducts.ToList())
             {
                 if (itm.AppliedBonusId > 0)
                 {
+                    if (AvailableBonus.Any(b => b.Id == itm.AppliedBonusId && b.OfferType == OfferTypes.APOTHGift))
+                        cartProducts.Remove(itm);
                     itm.AppliedBonusId = 0;
                     itm.DiscountAmount = 0;
                 }
@@ -78,10 +81,10 @@ namespace FenteTia.Ordering
         {
             var bonusInfo = await GetBonusInfo(bonus);
 
-            if (bonusInfo != null && bonusInfo.ContitionProductAlternatives.Count > 0)
+            if (bonusInfo != null && bonusInfo.ContitionProductAlternatives.Count > 0 && cartProducts.Count > 0)
             {
                 // The gift line is cloned from the first cart line so it carries the same concrete
-                // type; First throws on an empty cart.
+                // type; an empty cart has no line to clone and gets no gift.
                 var tmp = cartProducts.First();
                 var giftProd = (T)tmp.Clone();
                 // Only the first alternative is given as the gift, at zero price and with its
@@ -287,9 +290,9 @@ namespace FenteTia.Ordering
                         var prodIdsOfCategory = await GetProductsOfCategory(catId);
                         foreach (var prod in prodIdsOfCategory)
                         {
-                            // Dictionary.Add throws if a product id appears twice, for example in
-                            // two listed categories.
-                            bonusInfo.ContitionProductAlternatives.Add(prod, posot1);
+                            // A product id that appears twice, for example in two listed
+                            // categories, keeps the quantity of its first part.
+                            bonusInfo.ContitionProductAlternatives.TryAdd(prod, posot1);
                         }
                     }
                     else //product
@@ -301,7 +304,7 @@ namespace FenteTia.Ordering
                             posot = bonus.OfferQuantity;
                         }
                         var idApoth = int.Parse(helpStr[1]);
-                        bonusInfo.ContitionProductAlternatives.Add(idApoth, posot);
+                        bonusInfo.ContitionProductAlternatives.TryAdd(idApoth, posot);
                     }
                 }
                 cachedBonusInfo.Add(bonus, bonusInfo);
