@@ -426,7 +426,12 @@ namespace PrisaRix.Templates
                     {
                         canvas.DrawText(line.Value, x, y, paint);
                         if (font.Underline)
-                            canvas.DrawLine(x, y, x + line.Width, y, paint);
+                        {
+                            // The underline starts where the aligned line starts: half its width
+                            // left of x when centred, its whole width when right-aligned.
+                            float left = paint.TextAlign == SKTextAlign.Center ? x - line.Width / 2 : paint.TextAlign == SKTextAlign.Right ? x - line.Width : x;
+                            canvas.DrawLine(left, y, left + line.Width, y, paint);
+                        }
                     }
                 }
 

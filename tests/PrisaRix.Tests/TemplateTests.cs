@@ -129,6 +129,19 @@ public class TemplateTests
     }
 
     [Theory]
+    [InlineData(HorizontalTextAlignment.Center), InlineData(HorizontalTextAlignment.RightBottom)]
+    public void UnderlinesTextAlignedAtAPointUnderTheText(HorizontalTextAlignment alignment)
+    {
+        using var bitmap = new SKBitmap(200, 30);
+        using var canvas = new SKCanvas(bitmap);
+        var size = new SKNGraphics(canvas).DrawString("Total", new NFont { Size = 10, Underline = true }, "#000000", 100, 0, 100, alignment, VerticalTextAlignment.Top);
+        var right = alignment == HorizontalTextAlignment.Center ? 100 + size.Width / 2 : 100;
+        var drawn = Enumerable.Range(0, bitmap.Width).Where(x => Enumerable.Range(0, bitmap.Height).Any(y => bitmap.GetPixel(x, y).Alpha > 0)).ToList();
+        Assert.InRange(drawn[^1], right - 2, right + 1);
+        Assert.InRange(drawn[^1] - drawn[0], size.Width - 3, size.Width + 2);
+    }
+
+    [Theory]
     [InlineData("Scale=\"None\""), InlineData("Scale=\"Resize\""), InlineData("Scale=\"Fixed\"")]
     [InlineData("HAlign=\"Center\" VAlign=\"Center\""), InlineData("HAlign=\"Right\" VAlign=\"Bottom\"")]
     public void DrawsAnImageBelowALabelInItsOwnPlace(string attributes)
