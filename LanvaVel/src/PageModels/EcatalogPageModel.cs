@@ -239,8 +239,8 @@ internal class EcatalogPageModel : FreshMvvm.Maui.FreshBasePageModel
         await DownloadCurrentPricelist();
 
         // A new list is assigned, so the setter raises change notifications for it and for
-        // LanguageItemHeight.
-        Languages = new List<Languages>(await App.Model.Proxy.GetLanguageDescr());
+        // LanguageItemHeight. A failed request gives null, which is no languages.
+        Languages = new List<Languages>(await App.Model.Proxy.GetLanguageDescr() ?? []);
 
         // Items are downloaded one language at a time, and the await keeps the state change below
         // from happening until all of them have finished.
