@@ -252,6 +252,17 @@ public class OrderJobTests
         OnScreen<MainPageModel>(launcher);
         Assert.Equal(1, App.Model.NumberFailedOrders);
         Assert.EndsWith(L10n.Localize("Order_TheOrderSavedAndSendLater") + ".", Dialogs.Shown[0].Message);
+
+        // With the failed orders' file unwritable, the order is not said to be saved.
+        var file = Directory.GetFiles(AndroidDevice.DataFolder, "failedOrders.json", SearchOption.AllDirectories).Single();
+        File.Delete(file);
+        Directory.CreateDirectory(file);
+        order = OpenOrder(launcher, main, 3, 1);
+        await order.ProductQuickAddCommand.ExecuteAsync(order.CurrentItems.First(p => p.id == 1));
+        Dialogs.Answer(L10n.Localize("Cancel"));
+        order.SendOrderCommand.Execute(null);
+        OnScreen<MainPageModel>(launcher);
+        Assert.Equal(L10n.Localize("SendOrderFailed"), Dialogs.Shown[^1].Message);
     }
 
     [Fact]

@@ -1250,8 +1250,8 @@ namespace LanvaVel.PageModels
         }
 
         /// <summary>
-        /// This always returns false, even when storing succeeded, so its result says nothing about
-        /// the outcome. Exceptions from storage are swallowed.
+        /// True once the order is stored. A storage error is passed on, so the send's retry prompt
+        /// shows it and the waiter is never told that an order was saved when it was not.
         /// </summary>
         private async Task<bool> PushFailedOrder(FailedOrderModel order)
         {
@@ -1266,11 +1266,11 @@ namespace LanvaVel.PageModels
                     // counter matches storage.
                     App.Model.NumberFailedOrders = failedOrdersCount;
                 }
-                return false;
+                return order != null;
             }
             catch (Exception ex)
             {
-                return false;
+                throw;
             }
         }
 
