@@ -38,6 +38,14 @@ public class OrderJobTests
         Device.WaitFor(() => order.OrderItems.Count == 2);
         order.QntItemCommand.Execute(null);
         order.PareaItemCommand.Execute(null);
+        // A course past the last one (255) is refused, and the popup stays open.
+        order.LongPressPiato.Execute(null);
+        var course = OnScreen<PopUpPageModel>(launcher);
+        course.InputValue = "300";
+        course.OkCommand.Execute(null);
+        Assert.Equal((byte)2, order.OrderItems[1].PIATO);
+        course.CancelCommand.Execute(null);
+        OnScreen<OrderPageModel>(launcher);
 
         var commented = order.SetOrderCommentsCommand.ExecuteAsync(null);
         var comments = OnScreen<PopUpPageModel>(launcher);

@@ -1639,9 +1639,9 @@ namespace LanvaVel.PageModels
                 return new Command(o =>
                 {
                     PopUpModel item = (o as PopUpModel);
-                    // int.Parse throws on input that is not a number, and a value above 255 wraps
-                    // in the cast to byte.
-                    CurrentPIATO = (byte)int.Parse(item.ObjectValue);
+                    // byte.Parse throws on input that is not a number or above 255, and the popup's
+                    // OK catches it, so the course stays as it was and the popup stays open.
+                    CurrentPIATO = byte.Parse(item.ObjectValue);
                     if (EditingItem != null)
                     {
                         EditingItem.PIATO = CurrentPIATO;
