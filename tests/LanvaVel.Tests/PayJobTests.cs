@@ -120,6 +120,9 @@ public class PayJobTests
         var (server, launcher) = await Start(keepsShifts: false);
         await using var _ = server;
         App.Model.AppSettings.ShowChangeSetting = false;
+        // Sorted by name, the cappuccino is still listed for take-away, though not for the tables.
+        App.Model.AppSettings.ProductsOrderingSetting = 2;
+        server.State.Seed.Products.Single(p => p.id == 3).ShowPPC = false;
         var main = LogIn(launcher, "3333");
 
         Dialogs.Answer("Take Away");

@@ -2005,11 +2005,12 @@ namespace LanvaVel.PageModels
                 else if (ProgramType == ProgramType.Delivery)
                     qprods = qprods.Where(x => x.ShowDelivery == true);
 
-                // Both ordering settings also filter on ShowPPC, even for take-away and delivery.
+                // Ordering setting 1 sorts by OrderInOmad and 2 by perig; the service filter above
+                // has already chosen the products.
                 if (App.Model.AppSettings.ProductsOrderingSetting == 1)
-                    qprods = qprods.Where(x => x.ShowPPC).OrderBy(p => p.OrderInOmad);
+                    qprods = qprods.OrderBy(p => p.OrderInOmad);
                 else if (App.Model.AppSettings.ProductsOrderingSetting == 2)
-                    qprods = qprods.Where(x => x.ShowPPC).OrderBy(p => p.perig);
+                    qprods = qprods.OrderBy(p => p.perig);
 
 
                 // A stock code of 20 means out of stock, and any other listed code means near end.
