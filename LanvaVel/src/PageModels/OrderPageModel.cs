@@ -1255,23 +1255,16 @@ namespace LanvaVel.PageModels
         /// </summary>
         private async Task<bool> PushFailedOrder(FailedOrderModel order)
         {
-            try
+            if (order != null)
             {
-                if (order != null)
-                {
-                    await _dataStorageService.AddFailedOrderAsync(order);
+                await _dataStorageService.AddFailedOrderAsync(order);
 
-                    var failedOrdersCount = await _dataStorageService.GetFailedOrdersCountAsync();
-                    // The stored failed-order count is re-read after the insert so the shared
-                    // counter matches storage.
-                    App.Model.NumberFailedOrders = failedOrdersCount;
-                }
-                return order != null;
+                var failedOrdersCount = await _dataStorageService.GetFailedOrdersCountAsync();
+                // The stored failed-order count is re-read after the insert so the shared
+                // counter matches storage.
+                App.Model.NumberFailedOrders = failedOrdersCount;
             }
-            catch (Exception ex)
-            {
-                throw;
-            }
+            return order != null;
         }
 
 
